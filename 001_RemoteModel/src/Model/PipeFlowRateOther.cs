@@ -1,0 +1,73 @@
+using System;
+
+namespace RemoteModel.Model
+{
+    /// <summary>
+    /// Telrovex pipe flow rate plus a sensor enable flag. FlowRate and both limits come from the
+    /// base class.
+    /// </summary>
+    [Serializable]
+    public class PipeFlowRateOther : PipeFlowRateTelrovex, IEquatable<PipeFlowRateOther>
+    {
+        private bool _enableSensor;
+
+        public bool EnableSensor
+        {
+            get { return _enableSensor; }
+            set { SetProperty(ref _enableSensor, value, "EnableSensor"); }
+        }
+
+        public PipeFlowRateOther()
+        { }
+
+        /// <summary>
+        /// Copies all four fields that Equals compares, including EnableSensor.
+        /// </summary>
+        public override object Clone()
+        {
+            return new PipeFlowRateOther()
+            {
+                FlowRate = FlowRate,
+                EnableSensor = EnableSensor,
+                FlowHighLimit = FlowHighLimit,
+                FlowLowLimit = FlowLowLimit
+            };
+        }
+
+        /// <summary>
+        /// An exact type match is required. Null or any other flow rate type gives false.
+        /// </summary>
+        public bool Equals(PipeFlowRateOther other)
+        {
+            if (other != null && other.GetType() == GetType() &&
+                other.FlowRate == FlowRate && other.FlowHighLimit == FlowHighLimit &&
+                other.FlowLowLimit == FlowLowLimit && other.EnableSensor == EnableSensor)
+                return true;
+            return false;
+        }
+
+        /// <summary>
+        /// Base-typed overloads route here through as, so a flow rate of another type compares
+        /// unequal instead of throwing.
+        /// </summary>
+        public override bool Equals(PipeFlowRate other)
+        {
+            return Equals(other as PipeFlowRateOther);
+        }
+
+        public override bool Equals(PipeFlowRateTelrovex other)
+        {
+            return Equals(other as PipeFlowRateOther);
+        }
+
+        public override bool Equals(object obj)
+        {
+            return Equals(obj as PipeFlowRateOther);
+        }
+
+        public override int GetHashCode()
+        {
+            return base.GetHashCode();
+        }
+    }
+}
