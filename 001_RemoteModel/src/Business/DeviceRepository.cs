@@ -87,7 +87,7 @@ namespace RemoteModel.Business
         {
             try
             {
-                this.DeviceCollection.RemoveAt(address);
+                this.DeviceCollection.RemoveAt(this.DeviceCollection.IndexOf(this.GetDevice(address)));
             }
             catch (System.Exception e)
             {
@@ -106,7 +106,7 @@ namespace RemoteModel.Business
         {
             try
             {
-                this.OfflineDeviceCollection.RemoveAt(address);
+                this.OfflineDeviceCollection.RemoveAt(this.OfflineDeviceCollection.IndexOf(this.GetOfflineDevice(address)));
             }
             catch (System.Exception e)
             {

@@ -10,6 +10,7 @@ using System.IO.Ports;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using Command = PCInterfaceProtocol.Command;
 
 namespace RemoteModel.Communications
 {
@@ -259,6 +260,20 @@ namespace RemoteModel.Communications
             _deviceConnectionType = DeviceConnection.Telrovex;
 
             Connect();
+        }
+
+        /// <summary>
+        /// The display now answers at a new address: the old link is dropped without closing its
+        /// session, and a Multisense session is opened at the new address.
+        /// </summary>
+        public void Reconnect(IPAddress ip, int tcpPort)
+        {
+            _pollingTimer.Stop();
+            _heartbeatTimer.Stop();
+            _timeoutTimer.Stop();
+            _connection.Close();
+
+            ConnectEthernet(ip, tcpPort, true);
         }
 
         /// <summary>

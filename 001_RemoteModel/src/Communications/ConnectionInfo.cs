@@ -1,6 +1,3 @@
-using Connects.SerialConnection;
-using Connects.TCPConnection;
-using RemoteModel.Protocol;
 using System;
 using System.Net;
 

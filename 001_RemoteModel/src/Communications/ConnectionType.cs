@@ -28,6 +28,11 @@ namespace RemoteModel.Communications
         /// <summary>
         /// Type of connection Bluetooth.
         /// </summary>
-        Bluetooth
+        Bluetooth,
+
+        /// <summary>
+        /// Type of connection Direct.
+        /// </summary>
+        Direct
     }
 }

@@ -3,7 +3,6 @@ namespace RemoteModel.Communications
     using System;
     using System.Net;
 
-    using RemoteModel.Protocol;
 
     /// <summary>
     /// Interface for ComManager.

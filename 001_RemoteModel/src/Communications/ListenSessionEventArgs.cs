@@ -1,4 +1,3 @@
-using RemoteModel.Constants;
 using System;
 
 namespace RemoteModel.Communications

@@ -47,6 +47,11 @@ namespace RemoteModel.Core
         protected byte _commandAddress;
         protected byte[] _commandSent;
 
+        /// <summary>
+        /// Milliseconds an operation waits for the reply to a command it has sent.
+        /// </summary>
+        protected const int ResponseTimeout = Timeouts.SendCommand;
+
         #endregion
 
         #region Public Properties

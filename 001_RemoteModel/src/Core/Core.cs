@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Threading;
+using System.Windows.Threading;
 using PCInterfaceProtocol;
 using RemoteModel.Business;
 using RemoteModel.Communications;
@@ -11,6 +12,7 @@ using RemoteModel.Helpers;
 using RemoteModel.Model;
 using SenseNET;
 using DeviceSettings = RemoteModel.Model.DeviceSettings;
+using DeviceInfoMultisense = RemoteModel.Model.DeviceInfoMultisense;
 
 namespace RemoteModel.Core
 {
@@ -1141,7 +1143,7 @@ namespace RemoteModel.Core
                 CurrentState = MainState.ReadingChartRecord;
                 _commandDevice = device;
 
-                _currentOperation = new ReadMultisenseChartRecordOperation(_repository, _comManager, _timeoutTimer, device, startDate, endDate);
+                _currentOperation = new ReadMultisenseChartRecordOperation(_repository, _comManager, _timeoutTimer, device, startDate, endDate, ChartMode.DateTimePeriod);
 
                 _currentOperation.OperationFinished += _currentOperation_OperationFinished;
                 _currentOperation.PropertyChanged += _currentOperation_PropertyChanged;
@@ -1153,7 +1155,7 @@ namespace RemoteModel.Core
             {
                 if (_pendingOperation.Count != 1)
                 {
-                    _pendingOperation.Enqueue(new ReadMultisenseChartRecordOperation(_repository, _comManager, _timeoutTimer, device, startDate, endDate));
+                    _pendingOperation.Enqueue(new ReadMultisenseChartRecordOperation(_repository, _comManager, _timeoutTimer, device, startDate, endDate, ChartMode.DateTimePeriod));
                 }
             }
             else
@@ -1782,7 +1784,7 @@ namespace RemoteModel.Core
                     if (device is Detector && !alarmStatus.HasFlag(BasicStatusFlags.Fault))
                     {
                         ((Detector)device).DevHistogram.DetectorOutput = outputAverage * 100.0 / 255;
-                        ((Detector)device).ExtendedStatus.AlarmStatus = alarmStatus;
+                        ((Detector)device).ExtendedStatus.AlarmStatus = SenseNETProtocolToModelConverter.ConvertExtendedStatus(alarmStatus).AlarmStatus;
                     }                        
                 }
             }

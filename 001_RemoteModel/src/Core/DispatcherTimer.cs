@@ -28,6 +28,16 @@ namespace RemoteModel.Core
             _timer.Tick += TickHandler;
         }
 
+        /// <summary>
+        /// The same, with the priority at which the dispatcher raises Tick.
+        /// </summary>
+        public DispatcherTimer(DispatcherPriority priority, int interval = 0)
+        {
+            _timer = new System.Windows.Threading.DispatcherTimer(priority);
+            _timer.Interval = new TimeSpan(0, 0, 0, 0, interval);
+            _timer.Tick += TickHandler;
+        }
+
         private void TickHandler(object sender, EventArgs e)
         {
             if (Tick != null)

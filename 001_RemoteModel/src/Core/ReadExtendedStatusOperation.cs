@@ -7,6 +7,7 @@ namespace RemoteModel.Core
     using Model;
     using PCInterfaceProtocol;
     using SenseNET;
+    using Command = SenseNET.Command;
 
     /// <summary>
     /// Reads the status of one device. Telrovex command modules and detectors answer a short poll;

@@ -5,6 +5,12 @@ using RemoteModel.Helpers;
 using RemoteModel.Model;
 using SenseNET;
 using System.Threading;
+using DetectorSettings = RemoteModel.Model.DetectorSettings;
+using DeviceMiscellaneousTelrovex = RemoteModel.Model.DeviceMiscellaneousTelrovex;
+using DeviceMiscellaneousTelrovexNano = RemoteModel.Model.DeviceMiscellaneousTelrovexNano;
+using DeviceSettings = RemoteModel.Model.DeviceSettings;
+using MultisenseDetectorSettings = SenseNET.MultisenseDetectorSettings;
+using TelrovexDetectorSettings = SenseNET.TelrovexDetectorSettings;
 
 namespace RemoteModel.Core
 {

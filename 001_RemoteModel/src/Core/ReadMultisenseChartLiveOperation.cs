@@ -6,6 +6,8 @@ using RemoteModel.Helpers;
 using RemoteModel.Model;
 using SenseNET;
 using System.Collections.Generic;
+using DeviceStatus = RemoteModel.Model.DeviceStatus;
+using MultisenseChartRecord = RemoteModel.Model.MultisenseChartRecord;
 
 namespace RemoteModel.Core
 {

@@ -9,6 +9,7 @@ using RemoteModel.Exceptions;
 using RemoteModel.Helpers;
 using RemoteModel.Model;
 using SenseNET;
+using Command = SenseNET.Command;
 
 namespace RemoteModel.Core
 {

@@ -8,6 +8,7 @@ using RemoteModel.Communications;
 using RemoteModel.Helpers;
 using RemoteModel.Exceptions;
 using RemoteModel.Model;
+using Command = SenseNET.Command;
 
 namespace RemoteModel.Core
 {

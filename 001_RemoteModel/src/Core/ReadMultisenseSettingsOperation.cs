@@ -6,6 +6,8 @@ using RemoteModel.Communications;
 using RemoteModel.Helpers;
 using RemoteModel.Exceptions;
 using RemoteModel.Model;
+using Command = SenseNET.Command;
+using DeviceInfoMultisense = RemoteModel.Model.DeviceInfoMultisense;
 
 namespace RemoteModel.Core
 {

@@ -7,6 +7,7 @@ namespace RemoteModel.Core
     using Model;
     using PCInterfaceProtocol;
     using SenseNET;
+    using Command = SenseNET.Command;
 
     /// <summary>
     /// Reads the network status flags of a MultisenseDisplay and stores them on the repository's

@@ -60,7 +60,7 @@ namespace RemoteModel.Core
             _timeoutTimer.Start(5000);
 
             // V3 is compatible with PCI2.2
-            if (_comManager.DeviceConnectionType == DeviceType.SMARTsense_Monitor)
+            if ((DeviceType)_comManager.DisplayType == DeviceType.SMARTsense_Monitor)
             {
                 // A SMARTsense_Monitor connection is queried with V3 first. If that NACKs with a
                 // SenseNET timeout, HandleMessageReceived falls back to V2. Other connections

@@ -7,6 +7,8 @@ namespace RemoteModel.Core
     using Model;
     using PCInterfaceProtocol;
     using SenseNET;
+    using Command = SenseNET.Command;
+    using DeviceStatus = RemoteModel.Model.DeviceStatus;
 
     /// <summary>
     /// Sends a short poll to one detector and stores its status, bargraph and fault bytes on the

@@ -6,6 +6,7 @@ using RemoteModel.Model;
 using SenseNET;
 using System;
 using System.Collections.Generic;
+using HSSD2ChartRecord = RemoteModel.Model.HSSD2ChartRecord;
 
 namespace RemoteModel.Core
 {

@@ -7,6 +7,9 @@ using SenseNET;
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using DeviceInfoMultisense = RemoteModel.Model.DeviceInfoMultisense;
+using DeviceMultisensePasswords = RemoteModel.Model.DeviceMultisensePasswords;
+using MultisenseDisplaySettings = SenseNET.MultisenseDisplaySettings;
 
 namespace RemoteModel.Core
 {

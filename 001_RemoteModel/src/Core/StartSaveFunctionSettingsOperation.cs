@@ -7,6 +7,7 @@ using RemoteModel.Exceptions;
 using RemoteModel.Helpers;
 using RemoteModel.Model;
 using SenseNET;
+using DeviceSettings = RemoteModel.Model.DeviceSettings;
 
 namespace RemoteModel.Core
 {

@@ -11,6 +11,8 @@ using RemoteModel.Model;
 using SenseNET;
 using DebugTrace = RemoteModel.Helpers.DebugTrace;
 using DeviceSettings = RemoteModel.Model.DeviceSettings;
+using Command = SenseNET.Command;
+using MultisenseDisplaySettings = RemoteModel.Model.MultisenseDisplaySettings;
 
 namespace RemoteModel.Core
 {

@@ -9,6 +9,7 @@ using RemoteModel.Model;
 using SenseNET;
 using DebugTrace = RemoteModel.Helpers.DebugTrace;
 using DeviceSettings = RemoteModel.Model.DeviceSettings;
+using Command = SenseNET.Command;
 
 namespace RemoteModel.Core
 {

@@ -2,7 +2,6 @@ using System;
 using System.Xml.Serialization;
 using RemoteModel.Helpers;
 using SenseNET;
-using PCIProtocol;
 
 
 

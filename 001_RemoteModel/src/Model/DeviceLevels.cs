@@ -1,7 +1,6 @@
 using System;
 using System.Xml.Serialization;
 using RemoteModel.Helpers;
-using SenseNET.Diagnostics;
 
 namespace RemoteModel.Model
 {

@@ -1,5 +1,4 @@
 using RemoteModel.Model;
-using RemoteModel.Protocol;
 
 namespace RemoteModel.Model
 {

@@ -12,7 +12,10 @@ using RemoteModel.Core;
 using RemoteModel.Model;
 using RemoteSW.Helpers;
 using RemoteSW.Languages;
-using SenseNET;
+using DeviceType = SenseNET.DeviceType;
+using ProgrammableParameters = SenseNET.ProgrammableParameters;
+using SenseNETProtocol = SenseNET.SenseNETProtocol;
+using SenseNETVersion = SenseNET.SenseNETVersion;
 
 namespace RemoteSW.ViewModels
 {

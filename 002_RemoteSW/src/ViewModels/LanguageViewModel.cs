@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Microsoft.Practices.Prism.Commands;
 using System.Linq;
-using AspirationCommunications;
 using RemoteModel.Communications;
 using RemoteSW.Languages;
 using RemoteSW.LangResources;

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
-using AspirationCommunications;
 using Microsoft.Win32;
 using Microsoft.Practices.Prism.Commands;
 using RemoteModel.Business;

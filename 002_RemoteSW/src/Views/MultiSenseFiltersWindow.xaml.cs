@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using RemoteSW.Resources;
-using RemoteSW.Services;
 using RemoteSW.ViewModels;
 
 namespace RemoteSW.Views

@@ -1,0 +1,34 @@
+using System;
+using RemoteModel.Business;
+using RemoteModel.Communications;
+using RemoteModel.Model;
+
+namespace RemoteModel.Core
+{
+    public class LatchRelaysOperation : BaseOperation
+    {
+        #region Constructor
+
+        public LatchRelaysOperation(IDeviceRepository repository, IComManager comManager, ITimer timeoutTimer, Device device)
+        {
+            Operation = MainState.LatchingRelays;
+            _repository = repository;
+            _comManager = comManager;
+            _timeoutTimer = timeoutTimer;
+            _commandDevice = device;
+            _commandAddress = device.Address;
+        }
+
+        #endregion
+
+        public override void Start()
+        {
+            throw new NotImplementedException();
+        }
+
+        public override void HandleTimeoutExpired()
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

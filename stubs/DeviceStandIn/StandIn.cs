@@ -1,0 +1,187 @@
+// Device stand-in: listens on a loopback TCP port and plays a small bus. Telrovex links carry raw
+// SenseNET frames; Multisense links carry them wrapped in a PCI session.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using PCInterfaceProtocol;
+using SenseNET;
+
+namespace DeviceStandIn
+{
+    /// <summary>
+    /// Serves one client at a time until stopped. Usable in-process: new StandIn(kind, code), then
+    /// Start(0) returns the free port it listens on.
+    /// </summary>
+    public class StandIn
+    {
+        private TcpListener _listener;
+        private Thread _thread;
+        private volatile Socket _client;
+        private readonly object _writeLock = new object();
+
+        public Bus Bus { get; private set; }
+        public int Port { get; private set; }
+        /// <summary>Set while a Multisense client has a session open.</summary>
+        public bool SessionOpen { get; private set; }
+
+        public StandIn(BusKind kind, int accessCode = 0)
+        {
+            Bus = new Bus(kind, accessCode);
+        }
+
+        public int Start(int port)
+        {
+            _listener = new TcpListener(IPAddress.Loopback, port);
+            _listener.Start();
+            Port = ((IPEndPoint)_listener.LocalEndpoint).Port;
+            _thread = new Thread(AcceptLoop) { IsBackground = true, Name = "DeviceStandIn" };
+            _thread.Start();
+            return Port;
+        }
+
+        public void Stop()
+        {
+            _listener.Stop();
+            Socket client = _client;
+            if (client != null)
+                client.Close();
+            _thread.Join(2000);
+        }
+
+        /// <summary>
+        /// Sends one SenseNET frame to the client unasked, wrapped for a Multisense link.
+        /// </summary>
+        public void Push(byte[] frame)
+        {
+            Write(Bus.Kind == BusKind.Multisense ? PCIProtocol.CreateSNMsgReceived(frame) : frame);
+        }
+
+        private void AcceptLoop()
+        {
+            while (true)
+            {
+                try
+                {
+                    _client = _listener.AcceptSocket();
+                }
+                catch (Exception)
+                {
+                    return; // stopped
+                }
+                try
+                {
+                    Serve();
+                }
+                catch (Exception)
+                {
+                    // the client went away
+                }
+                _client.Close();
+                _client = null;
+                SessionOpen = false;
+                Bus.Listening = false;
+            }
+        }
+
+        private void Serve()
+        {
+            byte[] pending = new byte[0];
+            byte[] chunk = new byte[4096];
+            int read;
+            while ((read = _client.Receive(chunk)) > 0)
+            {
+                byte[] buffer = new byte[pending.Length + read];
+                Array.Copy(pending, buffer, pending.Length);
+                Array.Copy(chunk, 0, buffer, pending.Length, read);
+                pending = Bus.Kind == BusKind.Multisense ? ServePCI(buffer) : ServeRaw(buffer);
+            }
+        }
+
+        /// <summary>Frames raw SenseNET polls; returns the bytes left for later.</summary>
+        private byte[] ServeRaw(byte[] buffer)
+        {
+            byte[] frame;
+            try
+            {
+                while (SenseNETProtocol.IsCompleteMessage(buffer, out frame, out buffer))
+                {
+                    if (frame.Length > 0 && frame[0] == 0x00)
+                        frame = Skip(frame, 1);
+                    if (frame.Length > 0 && SenseNETProtocol.IsValidMsg(frame))
+                        foreach (byte[] reply in Bus.Dispatch(frame))
+                            Write(reply);
+                }
+            }
+            catch (SenseNETProtocolException)
+            {
+                return new byte[0];
+            }
+            return buffer;
+        }
+
+        /// <summary>Frames PCI requests; returns the bytes left for later.</summary>
+        private byte[] ServePCI(byte[] buffer)
+        {
+            byte[] message;
+            while (PCIProtocol.IsCompleteMessage(buffer, out message, out buffer))
+            {
+                PCInterfaceProtocol.Command type = PCIProtocol.MsgTypeReceived(message);
+                if (type == PCInterfaceProtocol.Command.OpenSession)
+                {
+                    SessionOpen = true;
+                    Write(PCIProtocol.CreateAcceptedMsg(Bus.Head.Address, (byte)Bus.Head.Type, PCIProtocol.CurrentPCIVersion));
+                }
+                else if (!SessionOpen)
+                {
+                    Write(PCIProtocol.CreateNackMsg(NACKErrorCode.SessionNotOpen));
+                }
+                else if (type == PCInterfaceProtocol.Command.SendCommand)
+                {
+                    byte[] poll = PCIProtocol.DecodeSNMsgReceived(message);
+                    if (!SenseNETProtocol.IsValidMsg(poll))
+                    {
+                        Write(PCIProtocol.CreateNackMsg(NACKErrorCode.InvalidPacketValueOrChecksum));
+                        continue;
+                    }
+                    Write(PCIProtocol.CreateAckMsg());
+                    foreach (byte[] reply in Bus.Dispatch(poll))
+                        Write(PCIProtocol.CreateSNMsgReceived(reply));
+                }
+                else
+                {
+                    if (type == PCInterfaceProtocol.Command.Listen || type == PCInterfaceProtocol.Command.StopListen)
+                        Bus.Listening = type == PCInterfaceProtocol.Command.Listen;
+                    else if (type == PCInterfaceProtocol.Command.CloseSession)
+                        SessionOpen = false;
+                    else if (type != PCInterfaceProtocol.Command.Heartbeat)
+                    {
+                        Write(PCIProtocol.CreateNackMsg(NACKErrorCode.GeneralInvalidMessage));
+                        continue;
+                    }
+                    Write(PCIProtocol.CreateAckMsg());
+                }
+            }
+            return buffer;
+        }
+
+        private void Write(byte[] data)
+        {
+            lock (_writeLock)
+            {
+                Socket client = _client;
+                if (client != null)
+                    client.Send(data);
+            }
+        }
+
+        private static byte[] Skip(byte[] source, int count)
+        {
+            byte[] result = new byte[source.Length - count];
+            Array.Copy(source, count, result, 0, result.Length);
+            return result;
+        }
+    }
+}
