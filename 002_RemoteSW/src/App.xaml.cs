@@ -1,11 +1,34 @@
 using System.Windows;
+using Connection;
+using RemoteModel.Business;
+using RemoteModel.Communications;
+using RemoteModel.Core;
+using RemoteSW.Languages;
+using RemoteSW.ViewModels;
+using RemoteSW.Views;
 
 namespace RemoteSW
 {
     /// <summary>
-    /// The WPF application; its generated Main starts here.
+    /// The WPF application; its generated Main starts here. It joins the library and opens the main
+    /// window. The timers are DispatcherTimers, so the ComManager and the Core run and raise their
+    /// events on this UI thread.
     /// </summary>
     public partial class App : Application
     {
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            base.OnStartup(e);
+
+            ComManager comManager = new ComManager(new ConnectionFactory(), new DispatcherTimer(), new DispatcherTimer(), new DispatcherTimer());
+            DeviceRepository repository = new DeviceRepository();
+            RemoteModel.Core.Core core = new RemoteModel.Core.Core(comManager, new DispatcherTimer(), repository);
+            Translator translator = new Translator();
+            ViewModelLocator locator = new ViewModelLocator();
+            MainViewModel mainViewModel = new MainViewModel(core, comManager, repository, translator, locator);
+
+            MainWindow = new MainWindow(mainViewModel, core, comManager, repository, translator, locator);
+            MainWindow.Show();
+        }
     }
 }

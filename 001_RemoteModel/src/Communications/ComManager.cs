@@ -692,7 +692,7 @@ namespace RemoteModel.Communications
                             DebugTrace.WriteLine(DebugTrace.TraceType.Information, this.ToString(), "ProcessPCIMessage", "Expected STOP LISTEN ACK received.");
                             _timeoutTimer.Stop();
                             _pciState = PCIState.Idle;
-                            OnListenSessionChanged(true);
+                            OnListenSessionChanged(false);
                             break;
                         case PCIState.WaitingForListenACK:
                             DebugTrace.WriteLine(DebugTrace.TraceType.Information, this.ToString(), "ProcessPCIMessage", "Expected LISTEN ACK received.");

@@ -13,13 +13,18 @@ namespace RemoteModel.Core
     /// </summary>
     public class ApplyFactoryDefaultOperation : BaseOperation
     {
-        private const int DefaultTcpPort = 2505;
         private bool _isBroadcast;
+
         /// <summary>
         /// Address reported to listeners, together with DefaultTcpPort, after a display has been
-        /// reset.
+        /// reset: the display's factory address unless set otherwise.
         /// </summary>
-        private byte[] _defaultIpAddress = new byte[] { 192, 168, 104, 140 };
+        public static IPAddress DefaultIpAddress { get; set; } = new IPAddress(new byte[] { 192, 168, 104, 140 });
+
+        /// <summary>
+        /// The display's factory TCP port unless set otherwise.
+        /// </summary>
+        public static int DefaultTcpPort { get; set; } = 2505;
 
         public ApplyFactoryDefaultOperation(IComManager comManager, ITimer timeoutTimer, Device device, bool isBroadCast)
         {
@@ -61,7 +66,7 @@ namespace RemoteModel.Core
                 // finish with no error and no address.
                 if (_commandDevice is MultisenseDisplay)
                 {
-                    OnOperationFinished(Operation, null, new IPAddress(_defaultIpAddress), DefaultTcpPort);
+                    OnOperationFinished(Operation, null, DefaultIpAddress, DefaultTcpPort);
                 }
                 else
                 {

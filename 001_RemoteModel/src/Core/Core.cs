@@ -1254,7 +1254,7 @@ namespace RemoteModel.Core
         {
             if (CurrentState == MainState.Idle)
             {
-                CurrentState = MainState.ErasingEventLog;
+                CurrentState = MainState.ErasingChartRecord;
                 _commandDevice = device;
 
                 _currentOperation = new EraseChartRecordOperation(_repository, _comManager, _timeoutTimer, device);
@@ -1285,12 +1285,13 @@ namespace RemoteModel.Core
         /// <param name="isFirstSample">If true, is the first time when the user access to Chart Live Menu.</param>
         public void StartReadChartRecordLive(Device device, bool isFirstSample = false)
         {
-            if (CurrentState == MainState.Idle)
+            // Live chart reading is built only for Multisense and Telrovex detectors; for any
+            // other device an Idle core refuses the request below.
+            if (CurrentState == MainState.Idle && (device is MultisenseDetector || device is TelrovexDetector))
             {
                 CurrentState = MainState.ReadingChartLive;
                 _commandDevice = device;
 
-                // Live chart reading is built only for Multisense and Telrovex detectors.
                 if (_commandDevice is MultisenseDetector)
                     _currentOperation = new ReadMultisenseChartLiveOperation(_repository, _comManager, _timeoutTimer, device, isFirstSample);
                 else if (_commandDevice is TelrovexDetector)
@@ -1668,7 +1669,7 @@ namespace RemoteModel.Core
                 // A lost link ends whatever operation was running: its handlers are detached and
                 // it is dropped without a finish event of its own. Listeners get a single
                 // Disconnected finish carrying the communication error.
-                if (e.Error.GetType() == typeof(CommunicationRemoteModelException))
+                if (e.Error?.GetType() == typeof(CommunicationRemoteModelException))
                 {
                     _timeoutTimer.Stop();
                     if (_currentOperation != null)

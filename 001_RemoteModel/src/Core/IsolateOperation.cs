@@ -1,10 +1,14 @@
-using System;
-using RemoteModel.Business;
 using RemoteModel.Communications;
-using RemoteModel.Model;
+using RemoteModel.Exceptions;
+using RemoteModel.Helpers;
+using SenseNET;
 
 namespace RemoteModel.Core
 {
+    /// <summary>
+    /// Isolates or de-isolates one device, as the isolate flag says. The operation completes as
+    /// soon as the poll has been sent; no reply is awaited.
+    /// </summary>
     public class IsolateOperation : BaseOperation
     {
         bool _isolate;
@@ -25,12 +29,36 @@ namespace RemoteModel.Core
 
         public override void Start()
         {
-            throw new NotImplementedException();
+            _timeoutTimer.Start(ResponseTimeout);
+            _comManager.SendSenseNETMessage(_commandSent = SenseNETMessageEncoding.CreateIsolatePoll(_commandAddress, _isolate));
         }
 
+        public override void HandleMessageSent(byte[] message)
+        {
+            if (_commandState == CommandState.SendingCommand)
+            {
+                _timeoutTimer.Stop();
+                OnOperationFinished(Operation);
+            }
+            else
+                DebugTrace.WriteLine(DebugTrace.TraceType.Error, ToString(), "HandleMessageSent", "Unexpected message sent in isolate operation.");
+        }
+
+        /// <summary>
+        /// A timeout before the send is confirmed ends the operation with
+        /// TimeoutRemoteModelException. The state moves to Idle first, so a second expiry only
+        /// logs.
+        /// </summary>
         public override void HandleTimeoutExpired()
         {
-            throw new NotImplementedException();
+            if (_commandState == CommandState.SendingCommand)
+            {
+                _commandState = CommandState.Idle;
+                DebugTrace.WriteLine(DebugTrace.TraceType.Error, ToString(), "HandleTimeoutExpired", "Timeout expired while waiting Isolate message ACK. [Timeout: " + ResponseTimeout + " ms]");
+                OnOperationFinished(Operation, new TimeoutRemoteModelException());
+            }
+            else
+                DebugTrace.WriteLine(DebugTrace.TraceType.Error, ToString(), "HandleTimeoutExpired", "Unexpected timeout in isolate operation.");
         }
     }
 }

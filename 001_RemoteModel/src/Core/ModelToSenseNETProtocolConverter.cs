@@ -10,14 +10,15 @@ namespace RemoteModel.Core
 		/// <summary>
 		/// Chooses the protocol settings type from DevInfo.DeviceType. The runtime types of
 		/// settings and its parts must match that device type, because every downcast below is a
-		/// direct cast and throws InvalidCastException on a mismatch. CommandModule and APIC take
-		/// the command module path; every other device type is treated as a detector.
+		/// direct cast and throws InvalidCastException on a mismatch. TelrovexCommandModule and
+		/// CommandModuleClassic take the command module path; every other device type is treated
+		/// as a detector.
 		/// </summary>
 		public static DeviceSettings ConvertTelrovexSettings(Model.DeviceSettings settings)
 		{
 			DeviceSettings depSettings;
 
-		    if (settings.DevInfo.DeviceType == DeviceType.CommandModule || settings.DevInfo.DeviceType == DeviceType.APIC)
+		    if (settings.DevInfo.DeviceType == DeviceType.TelrovexCommandModule || settings.DevInfo.DeviceType == DeviceType.CommandModuleClassic)
 			{
 				depSettings = new TelrovexCommandModuleSettings();
 

@@ -48,11 +48,11 @@ namespace RemoteModel.Core
             this.Error = error;
             if (errorId.Count == 0)
             {
-                IsFinishedCorrectly = false;
+                IsFinishedCorrectly = true;
             }
             else
             {
-                IsFinishedCorrectly = true;
+                IsFinishedCorrectly = false;
             }
         }
 

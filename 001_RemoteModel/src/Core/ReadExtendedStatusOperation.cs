@@ -150,11 +150,11 @@ namespace RemoteModel.Core
                     // For these devices the fault byte of the reply is read as fault flags.
                     stat = SenseNETProtocolToModelConverter.ConvertExtendedStatus(basicStatus, (FaultFlags)faults);
                     // The histogram output is updated only while no flow fault is reported. The
-                    // fault byte divided by 2.55 maps 0 to 255 onto 0 to 100, so 51 gives 20 and
+                    // bargraph divided by 2.55 maps 0 to 255 onto 0 to 100, so 51 gives 20 and
                     // 255 gives 100.
                     if (this._commandDevice is TelrovexDetector && !basicStatus.HasFlag(BasicStatusFlags.FlowFault))
                     {
-                        (_commandDevice as TelrovexDetector).DevHistogram.DetectorOutput = faults / 2.55;
+                        (_commandDevice as TelrovexDetector).DevHistogram.DetectorOutput = bargraph / 2.55;
                     }
                 }
                 else

@@ -75,9 +75,10 @@ namespace RemoteModel.Core
             switch (_histogramState)
             {
                 case HistogramState.WaitingHistogram:
-                // A timeout in either waiting state ends the operation and discards the partly
+                // A timeout in any waiting state ends the operation and discards the partly
                 // filled histogram.
                 case HistogramState.WaitingStatus:
+                case HistogramState.WaitingStatus2:
                     _commandState = CommandState.Idle;
                     _histogramState = HistogramState.Idle;
                     _histogram = null;

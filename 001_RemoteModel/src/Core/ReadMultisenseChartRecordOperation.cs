@@ -551,6 +551,7 @@ namespace RemoteModel.Core
                     break;
                 case ChartMode.DateTimePeriod:
                 case ChartMode.AllRecords:
+                case ChartMode.NumberRecords:
                     sensenetChart = SenseNETMessageDecoding.DecodeDateTimeChartRecordFile(_currentFileData);
                     break;
                 

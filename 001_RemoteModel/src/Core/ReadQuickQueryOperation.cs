@@ -169,6 +169,7 @@ namespace RemoteModel.Core
                             {
                                 DebugTrace.WriteLine(DebugTrace.TraceType.Error, this.ToString(), "HandleMessageReceived", "Some error has ocurred during the query decodification. Device address: " + _commandAddress);
                                 OnOperationFinished(this.Operation, new ResponseProcessingRemoteModelException());
+                                break;
                             }
                         }
                         // If an error occurs, an ResponseProcessingRemoteModelException will be thrown.
@@ -176,6 +177,7 @@ namespace RemoteModel.Core
                         {
                             DebugTrace.WriteLine(DebugTrace.TraceType.Error, this.ToString(), "HandleMessageReceived", "SenseNETProtocolException catched in Query response processing. Exception: " + SenseNETEXception.Message);
                             OnOperationFinished(this.Operation, new ResponseProcessingRemoteModelException());
+                            break;
                         }
 
 
@@ -205,6 +207,7 @@ namespace RemoteModel.Core
                             {
                                 DebugTrace.WriteLine(DebugTrace.TraceType.Error, this.ToString(), "HandleMessageReceived", "Some error has ocurred during the query decodification. Device address: " + _commandAddress);
                                 OnOperationFinished(this.Operation, new ResponseProcessingRemoteModelException());
+                                break;
                             }
                         }
                         // If an error occurs, an ResponseProcessingRemoteModelException will be thrown.
@@ -212,6 +215,7 @@ namespace RemoteModel.Core
                         {
                             DebugTrace.WriteLine(DebugTrace.TraceType.Exception, this.ToString(), "HandleMessageReceived", "SenseNETProtocolException catched in Query response processing. Exception: " + SenseNETEXception.Message);
                             OnOperationFinished(this.Operation, new ResponseProcessingRemoteModelException());
+                            break;
                         }
 
                         OnOperationFinished(this.Operation, null);
@@ -251,10 +255,11 @@ namespace RemoteModel.Core
                         return false;
                     }
 
-                    // isMultisense comes from the converter, and the device is added to the
-                    // repository in either case.
+                    // isMultisense comes from the converter. A Multisense device is added after
+                    // its V3 reply.
                     convertedDevice = SenseNETProtocolToModelConverter.CreateNewDevice(deviceInfo, _commandAddress, out isMultisense);
-                    _repository.AddDevice(convertedDevice);
+                    if (convertedDevice != null)
+                        _repository.AddDevice(convertedDevice);
                     return true;
                 }
             }
@@ -269,7 +274,7 @@ namespace RemoteModel.Core
         private bool CanProcessQueryV3Response(byte[] message)
         {
             if (SenseNETProtocol.IsValidMsg(message) &&
-                SenseNETProtocol.IsExpectedMsg(Command.Query, _commandAddress, message))
+                SenseNETProtocol.IsExpectedMsg(Command.QueryV3, _commandAddress, message))
             {
                 Device convertedDevice = null;
 

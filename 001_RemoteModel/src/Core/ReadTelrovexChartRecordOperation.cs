@@ -131,9 +131,11 @@ namespace RemoteModel.Core
                             if (_commandDevice is Hssd2Detector)
                             {
                                 //hssd2 need to get the DFP 181 function too 
+                                _blocking = false;
                                 _timeoutTimer.Start(15000);
                                 _chartState = ASChartState.ReadingSettings;
                                 _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateTelrovexGetFunctionPoll(_commandDevice.Address, FuncID.DetectorFlowParameters, FuncID.LastDetectorCialibrationTime));
+                                return;
                             }
                             else
                             {
@@ -164,8 +166,7 @@ namespace RemoteModel.Core
                 DebugTrace.WriteLine(DebugTrace.TraceType.Exception, ToString(), "HandleMessageReceived", "SenseNETProtocolException catched in TelrovexChartRecord response processing. Exception: " + ex.Message);
                 OnOperationFinished(Operation, new ResponseProcessingRemoteModelException());
             }
-            // Reached on every path that does not return early, including the one that has just
-            // sent the HSSD2 settings poll.
+            // Reached on every path that does not return early.
             _commandState = CommandState.Idle;
             _blocking = false;
         }

@@ -81,8 +81,8 @@ namespace RemoteModel.Core
             this._timeoutTimer = timeoutTimer;
             this._repository = repository;
 
-            // Just for the Security Sentry case 
-            this._password = password.Value;
+            // Just for the Security Sentry case; no password is the same as -1.
+            this._password = password ?? -1;
 
             this._putKOCollection = new List<int>();
             this._changedId = new List<int>();
@@ -92,15 +92,15 @@ namespace RemoteModel.Core
             this._currentIndexAddress = 0;
             this._devicesAddressList = new List<byte>();
 
-            // A read failure is reported through OnOperationFinished instead of thrown, so the
-            // object is still constructed and the counters remain zero.
+            // A read failure is kept instead of thrown, so the object is still constructed, the
+            // counters remain zero and Start finishes with this error.
             try
             {
                 ReadSettingsFromAFile(filePath);
             }
             catch (Exception e)
             {
-                OnOperationFinished(this.Operation, e);
+                LastError = e;
             }
 
             CalculateReceptionProgressPercentage(this._currentIndexAddress, this._devicesAddressList.Count - 1);
@@ -726,6 +726,7 @@ namespace RemoteModel.Core
                         _writeSettingsState = SettingsState.WritingSettings;
                         // Settings ids are written one per poll, in the order AllSettingsIds
                         // returns them. Each reply moves _indexId on in the WritingSettings case.
+                        _timeoutTimer.Start(15000);
                         _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateMultisensePutFunctionPoll(_commandDevice.Address, (byte)(_changedId[_indexId]), _newSenseNETSettings, _commandDevice.Settings.DevInfo.DeviceType));
                         break;
 
@@ -846,12 +847,13 @@ namespace RemoteModel.Core
                     break;
 
                 case SettingsState.WritingSettings:
-                    _putKOCollection.Add(_changedId[_indexId - 1]);
+                    _putKOCollection.Add(_changedId[_indexId]);
+                    _indexId++;
                     if (_indexId < _changedId.Count)
                     {
                         _commandState = CommandState.SendingCommand;
                         _timeoutTimer.Start(15000);
-                        _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateMultisensePutFunctionPoll(_commandDevice.Address, (byte)(_changedId[_indexId++]), _newSenseNETSettings, _commandDevice.Settings.DevInfo.DeviceType));
+                        _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateMultisensePutFunctionPoll(_commandDevice.Address, (byte)(_changedId[_indexId]), _newSenseNETSettings, _commandDevice.Settings.DevInfo.DeviceType));
                     }
                     else
                     {

@@ -937,8 +937,8 @@ namespace RemoteModel.Core
                 if (eLog.Collection[i] is SenseNET.MultisenseEventMsg)
                 {
                     eventMsg = new Model.MultisenseEventMsg((SenseNET.MultisenseEventMsg)eLog.Collection[i]);
+                    modelEventLog.AddEventMsg(eventMsg);
                 }
-                modelEventLog.AddEventMsg(eventMsg);
             }
 
             return modelEventLog;
@@ -956,9 +956,8 @@ namespace RemoteModel.Core
                 if (eLog.Collection[i] is SenseNET.TelrovexEventMsg)
                 {
                     eventMsg = new Model.TelrovexEventMsg((SenseNET.TelrovexEventMsg)eLog.Collection[i]);
-
+                    modelEventLog.AddEventMsg(eventMsg);
                 }
-                modelEventLog.AddEventMsg(eventMsg);
             }
 
             return modelEventLog;

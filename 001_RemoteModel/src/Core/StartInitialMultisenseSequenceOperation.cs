@@ -96,8 +96,8 @@ namespace RemoteModel.Core
         /// <summary>
         /// A device that stays silent while the cluster is queried is skipped, and the next address
         /// is polled, so one missing device does not abort discovery. A silent cluster-map read
-        /// ends the operation without an error. A timeout while reading the access code does
-        /// nothing here.
+        /// ends the operation without an error. A timeout while reading the access code ends it
+        /// with a timeout error.
         /// </summary>
         public override void HandleTimeoutExpired()
         {
@@ -130,6 +130,7 @@ namespace RemoteModel.Core
                     }
                     break;
                 case ConnectionState.ReadingAccessCode:
+                    OnOperationFinished(Operation, new TimeoutRemoteModelException());
                     break;
                 default:
                     DebugTrace.WriteLine(DebugTrace.TraceType.Error, this.ToString(), "HandleTimeoutExpired", "Unexpected timeout in connection operation.");

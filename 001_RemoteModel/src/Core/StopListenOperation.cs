@@ -6,8 +6,8 @@ using System.Threading;
 namespace RemoteModel.Core
 {
     /// <summary>
-    /// Takes the PC interface out of listening mode. It reports the same MainState.Listening as
-    /// StartListenOperation, so the finished state alone does not tell the two apart.
+    /// Takes the PC interface out of listening mode. It finishes as soon as the interface reports
+    /// a message sent.
     /// </summary>
     public class StopListenOperation : BaseOperation
     {
@@ -15,7 +15,7 @@ namespace RemoteModel.Core
 
         public StopListenOperation(IComManager comManager, ITimer timeoutTimer)
         {
-            this.Operation = MainState.Listening;
+            this.Operation = MainState.StoppingListen;
             _comManager = comManager;
             _timeoutTimer = timeoutTimer;
             _commandState = CommandState.SendingCommand;

@@ -236,7 +236,7 @@ namespace RemoteModel.Core
             {
                 bytesToWrite = new byte[MaxFileBytesInASegment];
 
-                for (int j = _currentFileByteIndex; j < _currentFileByteIndex + MaxFileBytesInASegment; j++)
+                for (int j = _currentFileByteIndex; i < MaxFileBytesInASegment; j++)
                 {
                     bytesToWrite[i++] = _fileBytes[j];
                     // The index carries over between calls, so each segment continues where the

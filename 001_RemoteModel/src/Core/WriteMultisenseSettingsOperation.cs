@@ -308,6 +308,7 @@ namespace RemoteModel.Core
                 {
                     _commandState = CommandState.Idle;
                     _settingsState = SettingsState.Idle;
+                    LastError = new ResponseProcessingRemoteModelException();
                     if (_reconnectingPutErrorIdList.Count == 0)
                     {
                         OnOperationFinished(Operation, LastError);
@@ -337,6 +338,7 @@ namespace RemoteModel.Core
                                     _indexId = 0;
                                     _commandState = CommandState.SendingCommand;
                                     _settingsState = SettingsState.WritingSettings;
+                                    _timeoutTimer.Start(15000);
                                     _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateMultisensePutFunctionPoll(_commandDevice.Address, (byte)_changedId[_indexId], _newSenseNETSettings, _commandDevice.Settings.DevInfo.DeviceType));
                                 }
                                 else

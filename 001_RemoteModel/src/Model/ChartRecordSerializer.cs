@@ -66,7 +66,7 @@ namespace RemoteModel.Model
                 using (binReader = new BinaryReader(File.Open(filePath, FileMode.Open)))
                 {
                     binReader.ReadBytes(4);
-                    string sFirmwareVersion = binReader.ReadBytes(2).ToString();
+                    string sFirmwareVersion = string.Join(".", binReader.ReadBytes(2));
                     int iNumberOfSamples = binReader.ReadInt32();
                     Int16 data2 = (binReader.ReadInt16());
                     // The stored value is one below the address used here; a stored 4 gives

@@ -49,7 +49,8 @@ namespace RemoteModel.Model
 
         /// <summary>
         /// Legacy file: a list of records, each holding an address, a function ID and a value. A
-        /// change of address closes the previous device's settings into settingsCollection.
+        /// change of address, and the end of the file, close the device's settings into
+        /// settingsCollection.
         /// </summary>
         private static SerializableDeviceSettings DeserializePreviousSettings(string filePath)
         {
@@ -97,6 +98,12 @@ namespace RemoteModel.Model
                 currentIndexToRead++;
                 currentIndexToRead++;
                 settings.Add(funcID, address);
+            }
+            // The last device's settings are closed after the loop.
+            if (settings.Count != 0)
+            {
+                settingsCollection.Add(SenseNETProtocolToModelConverter.ConvertTelrovexSettings
+                    (TelrovexSettingsDictionary.GetSettingsFromDictionary(settings), (DeviceType)settings[FuncID.Device]));
             }
 
             var devices = new List<Device>();

@@ -26,7 +26,11 @@ namespace RemoteSW
         Histogram,
         Scan,
         Language,
-        Relays
+        Relays,
+        /// <summary>
+        /// The chart record window, which the chart mode chooser opens.
+        /// </summary>
+        ChartRecord
     }
 
     /// <summary>

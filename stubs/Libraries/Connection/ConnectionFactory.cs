@@ -1,11 +1,12 @@
 // Stand-in for the outside Connection library: the factory the program creates. TCP goes through
 // sockets; serial, USB (a virtual COM port) and Bluetooth (the serial port its link shows as, named
-// by path) go through System.IO.Ports.SerialPort.
+// by path) go through System.IO.Ports.SerialPort, or on Unix a raw tty file for a pty it cannot open.
 using System;
 using System.IO;
 using System.IO.Ports;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 
 namespace Connection
 {
@@ -75,10 +76,18 @@ namespace Connection
         }
     }
 
+    /// <summary>
+    /// A serial port. Mono's SerialPort cannot open a pseudo-terminal on newer Linux kernels (its
+    /// DTR ioctl fails with ENOTTY), so on Unix a port that SerialPort cannot open but that exists
+    /// (such as a pty made by socat) is opened as a raw tty file, with a reader thread collecting
+    /// the bytes so that ReadData never blocks.
+    /// </summary>
     internal class SerialConnection : IConnection
     {
         private readonly SerialPort _port;
         private readonly bool _isUSB;
+        private FileStream _tty;
+        private MemoryStream _received;
 
         public SerialConnection(string portName, bool isUSB)
         {
@@ -92,16 +101,47 @@ namespace Connection
             {
                 _port.Open();
             }
+            catch (IOException) when (Environment.OSVersion.Platform == PlatformID.Unix && File.Exists(_port.PortName))
+            {
+                OpenTty();
+            }
             catch (IOException ex) when (_isUSB)
             {
                 throw new USBIOException(ex.Message, ex);
             }
         }
 
+        private void OpenTty()
+        {
+            FileStream tty = new FileStream(_port.PortName, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1);
+            MemoryStream received = new MemoryStream();
+            Thread reader = new Thread(() =>
+            {
+                byte[] buffer = new byte[4096];
+                int read;
+                try
+                {
+                    while ((read = tty.Read(buffer, 0, buffer.Length)) > 0)
+                        lock (received)
+                            received.Write(buffer, 0, read);
+                }
+                catch (Exception)
+                {
+                    // closed
+                }
+            }) { IsBackground = true };
+            _tty = tty;
+            _received = received;
+            reader.Start();
+        }
+
         public void Close()
         {
             if (_port.IsOpen)
                 _port.Close();
+            if (_tty != null)
+                _tty.Dispose();
+            _tty = null;
         }
 
         /// <summary>
@@ -109,6 +149,15 @@ namespace Connection
         /// </summary>
         public byte[] ReadData()
         {
+            if (_tty != null)
+            {
+                lock (_received)
+                {
+                    byte[] bytes = _received.ToArray();
+                    _received.SetLength(0);
+                    return bytes;
+                }
+            }
             byte[] data = new byte[_port.BytesToRead];
             int read = data.Length > 0 ? _port.Read(data, 0, data.Length) : 0;
             if (read < data.Length)
@@ -118,7 +167,13 @@ namespace Connection
 
         public void WriteData(byte[] data)
         {
-            _port.Write(data, 0, data.Length);
+            if (_tty != null)
+            {
+                _tty.Write(data, 0, data.Length);
+                _tty.Flush();
+            }
+            else
+                _port.Write(data, 0, data.Length);
         }
     }
 }

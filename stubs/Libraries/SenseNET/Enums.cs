@@ -53,8 +53,12 @@ namespace SenseNET
         CommandModuleReset = (byte)'Z',
         ExecuteOperation = (byte)'x',
         ProgrammedIsolate = (byte)'I',
+        Isolate = (byte)'J',
+        LatchRelays = (byte)'L',
         SetDateTime = (byte)'d',
         WriteFileCancelTx = (byte)'c',
+        EraseEventLog = (byte)'e',
+        EraseChartRecord = (byte)'k',
     }
 
     /// <summary>First byte of a frame.</summary>
@@ -136,14 +140,16 @@ namespace SenseNET
         FlowSetup = 0x02,
     }
 
+    /// <summary>Chart record read mode (one byte of the prepare poll). Core names the whole read Both and the graphical
+    /// reads GraphicalRange (with or without dates), the read operation AllRecords and GraphicalChartRecord: synonyms.</summary>
     public enum ChartMode : byte
     {
         AllRecords = 0,
         DateTimePeriod = 1,
         NumberRecords = 2,
         GraphicalChartRecord = 3,
-        GraphicalRange = 4,
-        Both = 5,
+        GraphicalRange = GraphicalChartRecord,
+        Both = AllRecords,
     }
 
     public enum ConfigurationSessionOperation : byte
@@ -154,7 +160,10 @@ namespace SenseNET
         ApplyFactoryDefault = 3,
     }
 
-    /// <summary>Device type code (one byte on the wire).</summary>
+    /// <summary>Device type code (one byte on the wire). The model-to-protocol converter and the protocol-to-model
+    /// converter name the same types differently (their casts pair them: VESDAHSSD2/HSSDetector -> HSSD2 flow,
+    /// StratosNano/BloodlessDetector -> Nano levels, MultisenseExtendedDetector/MultisenseDetector ->
+    /// DeviceLevelsMultisenseStandard, MultisenseCommandModule/Display -> CMD bus setup), so those names share a value.</summary>
     public enum DeviceType : byte
     {
         Unknown = 0,
@@ -163,23 +172,23 @@ namespace SenseNET
         StratosNano = 0x02,
         StratosLaminar = 0x03,
         StratosFarPlus = 0x04,
-        StratosDetector = 0x05,
-        StratosHSSD2 = 0x06,
+        StratosDetector = Stratos,
+        StratosHSSD2 = VESDAHSSD2,
         StratosMicra10 = 0x07,
         Nano = 0x08,
-        CompactNanoDetector = 0x09,
-        HSSDetector = 0x0A,
+        CompactNanoDetector = StratosFarPlus,
+        HSSDetector = VESDAHSSD2,
         VESDAHSSD2 = 0x0B,
         VESDAVLSD3 = 0x0C,
         VESDAVLSD3Laminar = 0x0D,
         L_StampME = 0x0E,
         AIR = 0x0F,
         OAS = 0x10,
-        ABL_Detector = 0x11,
-        AutoFieldAdjustDetector = 0x12,
-        BloodlessDetector = 0x13,
-        HydroIonDetector = 0x14,
-        NeutronDetector = 0x15,
+        ABL_Detector = StratosLaminar,
+        AutoFieldAdjustDetector = OAS,
+        BloodlessDetector = StratosNano,
+        HydroIonDetector = VESDAVLSD3Laminar,
+        NeutronDetector = VESDAVLSD3,
         MSUTTOMETER = 0x16,
         ModuLaserCMD = 0x17,
         ModuLaserMIN = 0x18,
@@ -190,8 +199,8 @@ namespace SenseNET
         // Multisense devices
         Detector = 0x40,
         MultisenseDetector = 0x41,
-        MultisenseStandardDetector = 0x42,
-        MultisenseExtendedDetector = 0x43,
+        MultisenseStandardDetector = Detector,
+        MultisenseExtendedDetector = MultisenseDetector,
         SN_DEVICE_TYPE_U3 = 0x44,
         Detect = 0x45,
         Detect_3GUI = 0x46,
@@ -207,9 +216,9 @@ namespace SenseNET
         SMARTsense_BMS_MultiSensor = 0x50,
         Display = 0x60,
         CommandModule = 0x61,
-        MultisenseCommandModule = 0x62,
-        MultisenseDisplay_v3 = 0x63,
-        MultisenseDisplay_v5 = 0x64,
+        MultisenseCommandModule = Display,
+        MultisenseDisplay_v3 = CommandModule,
+        MultisenseDisplay_v5 = APIC,
         SMARTsense_Monitor = 0x65,
     }
 
@@ -229,6 +238,7 @@ namespace SenseNET
     {
         NONE = 0,
         START_PIPE_CALIBRATION = 1,
+        START_FAST_LEARN = 2,
     }
 
     public enum FileErrorCode : byte
@@ -243,6 +253,11 @@ namespace SenseNET
         ChartRecord = 1,
         EventLog = 2,
         GraphicalChartRecord = 3,
+        // Files written to a display: the language text, and the release binaries named as RemoteModel's BinaryType.
+        LanguageText = 4,
+        DcuApp = 0x10, SpuApp, McuFire, McuRecovery, DcuBoot, McuBoot1, McuBoot2, McuManufacturing,
+        LangEnglish, LangEnglish2, LangNorwegian, LangSwedish, LangFrench, LangGerman, LangSpanish, LangPortuguese,
+        LangItalian, LangDutch, LangDanish, LangMandarin,
     }
 
     /// <summary>Telrovex function id (one byte). FIRST_VALID_FUNCTION..LAST_VALID_FUNCTION encloses
@@ -257,7 +272,7 @@ namespace SenseNET
         SN_TELROVEX_FUNC_ID_GET_SENSOR_CALIB = 0x03,
         PO2MaxErr = 0x10,
         Device = 0x11,
-        Configured = 0x1F,
+        Configured = 0x21,
         Temperature = 0x30,
         TempComp = 0x31,
         SN_TELROVEX_FUNC_ID_GET_CONFIG = 0x7C,

@@ -138,34 +138,5 @@ namespace SenseNET
         {
             return message != null && message.Length >= 2 && message[1] == (byte)(0x80 + address);
         }
-
-        #region Settings comparison (written by the settings owner)
-
-        public static bool AreSettingChanges(DeviceSettings newSettings, DeviceSettings oldSettings, List<FuncID> changed)
-        {
-            throw new NotImplementedException();
-        }
-
-        public static bool AreSettingChanges(DeviceSettings newSettings, DeviceSettings oldSettings, List<int> changed)
-        {
-            throw new NotImplementedException();
-        }
-
-        public static List<int> AllSettingsIds(DeviceSettings settings)
-        {
-            throw new NotImplementedException();
-        }
-
-        public static List<FuncID> AllSettingsFuncIds(DeviceSettings settings)
-        {
-            throw new NotImplementedException();
-        }
-
-        public static bool AreDateTimeChanges(DeviceTime newTime, DeviceTime oldTime)
-        {
-            throw new NotImplementedException();
-        }
-
-        #endregion
     }
 }

@@ -525,8 +525,9 @@ namespace SenseNET
 
     public class TelrovexChartRecord
     {
-        /// <summary>Kind of traces the record carries.</summary>
-        public enum SampleType : byte { Fire = 0, FlowSingle = 1, FlowQuad = 2, Fast = 3, FullSecond = 4, HalfSecond = 5 }
+        /// <summary>Kind of traces the record carries. The legacy chart file reader names them by sample speed: fast samples
+        /// carry Fire1, full-second ones one flow, half-second ones (HSSD2) four flows, so those names are synonyms.</summary>
+        public enum SampleType : byte { Fire = 0, FlowSingle = 1, FlowQuad = 2, Fast = Fire, FullSecond = FlowSingle, HalfSecond = FlowQuad }
 
         /// <summary>numberOfSamples samples, chartRate seconds apart, the newest at newestSample; Time runs oldest first.</summary>
         public TelrovexChartRecord(int numberOfSamples, DateTime newestSample, int chartRate)

@@ -1,0 +1,87 @@
+// Device stand-in: answers the live-reading polls (histogram, status, status flags, network status flags, short poll)
+// from each detector's live state (SimDevice.Live.cs). Each histogram, status or short poll takes a new sample first.
+// Payload layouts: stubs/Libraries/SenseNET/SenseNETMessageDecoding.Live.cs.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using SenseNET;
+
+namespace DeviceStandIn
+{
+    public partial class Bus
+    {
+        /// <summary>Sensitivity the stand-in's detectors report with the histogram, in hundredths of %/m.</summary>
+        public const int Sensitivity = 500;
+
+        partial void RegisterLive()
+        {
+            Handlers[Command.ReqHistogram] = Histogram;
+            Handlers[Command.GetStatus] = (d, poll) => d == null || !d.IsDetector || !d.IsMultisense ? null : new[] { StatusReply(d) };
+            Handlers[Command.GetStatusFlags] = (d, poll) => d == null ? null : new[] { Reply(d, Command.GetStatusFlags, Flags(new[] { d })) };
+            Handlers[Command.GetNetworkStatusFlags] = (d, poll) => d != Head || Kind != BusKind.Multisense ? null
+                : new[] { Reply(d, Command.GetNetworkStatusFlags, Flags(Devices.Where(x => x == Head || x.InCluster))) };
+            ShortPollHandler = (d, poll) =>
+            {
+                if (d == null)
+                    return null;
+                d.Sample();
+                return new[] { SenseNETFrame.Build(ShortStart, d.Address, null, new[] { (byte)d.Status, (byte)d.Faults, (byte)(d.Level * 255 / 100) }) };
+            };
+        }
+
+        /// <summary>
+        /// '>' addr 'H' (Multisense: one selector byte): the period, levels, spread of the latest samples and both histograms;
+        /// a U3 detector sends the class shares in two bytes, others in one (whole percent).
+        /// </summary>
+        private IEnumerable<byte[]> Histogram(SimDevice d, byte[] poll)
+        {
+            if (d == null || !d.IsDetector || (SenseNETFrame.Payload(poll).Length == 1) != d.IsMultisense)
+                return null;
+            d.Sample();
+            double mean = d.Recent.Average(), variance = d.Recent.Average(l => (l - mean) * (l - mean));
+            bool u3 = d.Type == DeviceType.SN_DEVICE_TYPE_U3;
+            DeviceLevels levels = d.Levels;
+            // Day period, no fast learn running.
+            var data = new List<byte> { 0, 0, levels.AlarmFactor, (byte)d.Level, levels.Fire1Level, levels.Fire2Level, levels.PreAlarmLevel, levels.AuxLevel,
+                (byte)Math.Round(mean * 2.55) };
+            data.AddRange(Be16((int)Math.Round(variance * 100)).Concat(Be16(Sensitivity)).Concat(Be16(SimDevice.ClassWidth * 100)));
+            data.Add((byte)d.Classes.Length);
+            foreach (int share in d.Shares(d.FastClasses()).Concat(d.Shares(d.Classes)))
+                data.AddRange(u3 ? Be16(share) : new[] { (byte)(share / 100) });
+            return new[] { Reply(d, Command.ReqHistogram, data) };
+        }
+
+        /// <summary>[TypeID] addr 'S': the status of a Multisense detector.</summary>
+        private static byte[] StatusReply(SimDevice d)
+        {
+            d.Sample();
+            DeviceLevels thresholds = d.Levels;
+            byte[] levels = new[] { d.Level, d.Level, thresholds.Fire1Level, thresholds.Fire2Level, thresholds.PreAlarmLevel, thresholds.AuxLevel, d.Flow, 20, 80 }
+                .SelectMany(x => Be16(x * 100)).ToArray();
+            // Pipe calibration and fast learn as started by commands (SimDevice.Commands.cs), blower at 50 %, day, filter at 100 %;
+            // 21.5 degrees, no drift.
+            var data = new byte[] { (byte)(d.PipeCalibration ? StatusFlagsCode.PipeCalibration : StatusFlagsCode.None), (byte)(d.Level * 255 / 100), 50, 0,
+                (byte)(d.FastLearn ? StatusLearning.FastLearn : StatusLearning.None), 0, 100 }.Concat(levels).Concat(Be16(215)).Concat(Be16(0));
+            var type = d.Type == DeviceType.SN_DEVICE_TYPE_U3 ? TypeID.SN_STATUS_RESPONSE_U3 : TypeID.SN_STATUS_RESPONSE_U2;
+            return SenseNETFrame.Build((byte)type, d.Address, Command.GetStatus, data.ToArray());
+        }
+
+        /// <summary>Alarm and fault flags of the devices together; no warnings or setup flags.</summary>
+        private static byte[] Flags(IEnumerable<SimDevice> devices)
+        {
+            var alarms = AlarmFlags.NONE;
+            var faults = FaultFlags.NONE;
+            foreach (SimDevice device in devices)
+            {
+                alarms |= (AlarmFlags)(device.Alarm & (BasicStatusFlags.FireAlarm1 | BasicStatusFlags.FireAlarm2 | BasicStatusFlags.PreAlarm | BasicStatusFlags.AuxAlarm));
+                faults |= device.Faults;
+            }
+            return new byte[] { (byte)alarms, (byte)faults, 0, 0 };
+        }
+
+        private static byte[] Be16(int value)
+        {
+            return new[] { (byte)(value >> 8), (byte)value };
+        }
+    }
+}

@@ -1,0 +1,147 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using DeviceStandIn;
+using RemoteModel.Core;
+using RemoteModel.Exceptions;
+using Xunit;
+
+namespace RemoteModel.Tests
+{
+    public class ConnectionTests
+    {
+        [Fact]
+        public void TelrovexConverterConnectsAndDisconnects()
+        {
+            using (var h = new Harness(BusKind.Telrovex))
+            {
+                h.ConnectConverter();
+                var connected = h.WaitFinished(MainState.Connecting);
+                Assert.NotNull(connected);
+                Assert.Null(connected.Error);
+                Assert.Equal(MainState.Idle, h.Core.CurrentState);
+
+                h.Core.Disconnect();
+                var disconnected = h.WaitFinished(MainState.Disconnecting);
+                Assert.NotNull(disconnected);
+                Assert.Null(disconnected.Error);
+                Assert.Equal(MainState.Disconnected, h.Core.CurrentState);
+                Assert.False(h.ComManager.IsConnected);
+            }
+        }
+
+        [Fact]
+        public void MultisenseSessionOpensWithDisplayAndCloses()
+        {
+            using (var h = new Harness(BusKind.Multisense))
+            {
+                h.ConnectAndWaitIdle();
+                var session = h.ConnectionChanges.Single();
+                Assert.Equal(h.Bus.Head.Address, session.DisplayAddress);
+                Assert.Equal((byte)h.Bus.Head.Type, session.DisplayType);
+                Assert.True(h.StandIn.SessionOpen);
+
+                h.Core.Disconnect();
+                var disconnected = h.WaitFinished(MainState.Disconnecting);
+                Assert.NotNull(disconnected);
+                Assert.Null(disconnected.Error);
+                Assert.Equal(MainState.Disconnected, h.Core.CurrentState);
+                Assert.True(Harness.WaitFor(() => !h.StandIn.SessionOpen));
+            }
+        }
+
+        [Fact]
+        public void WrongAccessCodeEndsConnectAndClosesSessionWithoutLinkError()
+        {
+            using (var h = new Harness(BusKind.Multisense))
+            {
+                h.ConnectEthernet(Harness.AccessCode + 1);
+                var failed = h.WaitFinished(MainState.Connecting);
+                Assert.NotNull(failed);
+                Assert.IsType<ResponseProcessingRemoteModelException>(failed.Error);
+                Assert.True(Harness.WaitFor(() => h.ConnectionChanges.Count >= 2));
+                Thread.Sleep(500);
+
+                // The close ACK arrives with no operation and no error; Core takes it quietly.
+                Assert.Equal(2, h.ConnectionChanges.Count);
+                Assert.Null(h.ConnectionChanges[1].Error);
+                Assert.False(h.StandIn.SessionOpen);
+                Assert.Equal(MainState.Disconnected, h.Core.CurrentState);
+            }
+        }
+
+        [Fact]
+        public void MultisenseListenStartsAndStops()
+        {
+            using (var h = new Harness(BusKind.Multisense))
+            {
+                h.ConnectAndWaitIdle();
+
+                h.Core.StartListenSenseNETBus();
+                var started = h.WaitFinished(MainState.Listening);
+                Assert.NotNull(started);
+                Assert.Null(started.Error);
+                Assert.True(h.Bus.Listening);
+
+                h.Core.StopListenSenseNETBus();
+                var stopped = h.WaitFinished(MainState.StoppingListen);
+                Assert.NotNull(stopped);
+                Assert.Null(stopped.Error);
+                Assert.False(h.Bus.Listening);
+                Assert.Equal(new[] { true, false }, h.ListenChanges);
+                Assert.Equal(MainState.Idle, h.Core.CurrentState);
+            }
+        }
+
+        [Fact]
+        public void ConnectWhereNothingListensEndsWithConnectError()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int closedPort = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+
+            using (var h = new Harness(BusKind.Telrovex))
+            {
+                h.Core.ConnectEthernetConverter(IPAddress.Loopback, closedPort);
+                var failed = h.WaitFinished(MainState.Connecting);
+                Assert.NotNull(failed);
+                Assert.IsType<ConnectingRemoteModelException>(failed.Error);
+                Assert.Equal(MainState.Disconnected, h.Core.CurrentState);
+            }
+        }
+
+        [Fact]
+        public void TelrovexSerialConnectsOverPty()
+        {
+            using (var h = new Harness(BusKind.Telrovex))
+            {
+                string link = Path.Combine(Path.GetTempPath(), "h2-pty-" + Guid.NewGuid().ToString("N"));
+                var socat = Process.Start(new ProcessStartInfo("socat", "pty,link=" + link + ",raw,echo=0 tcp:127.0.0.1:" + h.Port) { UseShellExecute = false });
+                try
+                {
+                    Assert.True(Harness.WaitFor(() => File.Exists(link), 5000));
+
+                    h.Core.ConnectSerial(link);
+                    var connected = h.WaitFinished(MainState.Connecting);
+                    Assert.NotNull(connected);
+                    Assert.Null(connected.Error);
+                    Assert.Equal(MainState.Idle, h.Core.CurrentState);
+
+                    h.Core.Disconnect();
+                    Assert.NotNull(h.WaitFinished(MainState.Disconnecting));
+                    Assert.Equal(MainState.Disconnected, h.Core.CurrentState);
+                }
+                finally
+                {
+                    socat.Kill();
+                    socat.WaitForExit(2000);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,123 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using Connection;
+using DeviceStandIn;
+using RemoteModel.Business;
+using RemoteModel.Communications;
+using RemoteModel.Core;
+using RemoteCore = RemoteModel.Core.Core;
+
+namespace RemoteModel.Tests
+{
+    /// <summary>
+    /// Starts the device stand-in in-process on a free loopback port and joins the library as the
+    /// program does: ConnectionFactory, ComManager with ThreadTimers, Core and DeviceRepository.
+    /// Finished operations, connection changes and listen changes are recorded for bounded waits.
+    /// </summary>
+    public sealed class Harness : IDisposable
+    {
+        public const int AccessCode = 1234;
+        public const int Wait = 10000;
+
+        private readonly List<OperationFinishedEventArgs> _finished = new List<OperationFinishedEventArgs>();
+
+        public StandIn StandIn { get; private set; }
+        public Bus Bus { get { return StandIn.Bus; } }
+        public int Port { get { return StandIn.Port; } }
+        public ComManager ComManager { get; private set; }
+        public RemoteCore Core { get; private set; }
+        public DeviceRepository Repository { get; private set; }
+        public List<ConnectionEventArgs> ConnectionChanges { get; private set; }
+        public List<bool> ListenChanges { get; private set; }
+
+        public Harness(BusKind kind, int accessCode = AccessCode)
+        {
+            StandIn = new StandIn(kind, accessCode);
+            StandIn.Start(0);
+            ConnectionChanges = new List<ConnectionEventArgs>();
+            ListenChanges = new List<bool>();
+
+            ComManager = new ComManager(new ConnectionFactory(), new ThreadTimer(), new ThreadTimer(), new ThreadTimer());
+            // Recorded before Core subscribes, so an event Core's handler throws on is still seen.
+            ComManager.ConnectedChanged += (s, e) => { lock (ConnectionChanges) ConnectionChanges.Add(e); };
+            ComManager.ListenSessionChanged += (s, e) => { lock (ListenChanges) ListenChanges.Add(e.StartListen); };
+            Repository = new DeviceRepository();
+            Core = new RemoteCore(ComManager, new ThreadTimer(), Repository);
+            Core.OperationFinished += (s, e) => { lock (_finished) _finished.Add(e); };
+        }
+
+        /// <summary>Telrovex over the Ethernet converter.</summary>
+        public void ConnectConverter()
+        {
+            Core.ConnectEthernetConverter(IPAddress.Loopback, Port);
+        }
+
+        /// <summary>Multisense over Ethernet with the given access code.</summary>
+        public void ConnectEthernet(int accessCode = AccessCode)
+        {
+            Core.ConnectEthernet(IPAddress.Loopback, Port, accessCode);
+        }
+
+        public static bool WaitFor(Func<bool> condition, int timeoutMs = Wait)
+        {
+            DateTime end = DateTime.UtcNow.AddMilliseconds(timeoutMs);
+            while (!condition())
+            {
+                if (DateTime.UtcNow > end)
+                    return false;
+                Thread.Sleep(20);
+            }
+            return true;
+        }
+
+        public bool WaitState(MainState state, int timeoutMs = Wait)
+        {
+            return WaitFor(() => Core.CurrentState == state, timeoutMs);
+        }
+
+        /// <summary>
+        /// Waits for Core to report a finish of the given operation and takes it out of the record;
+        /// null when none comes in time.
+        /// </summary>
+        public OperationFinishedEventArgs WaitFinished(MainState operation, int timeoutMs = Wait)
+        {
+            OperationFinishedEventArgs found = null;
+            WaitFor(() =>
+            {
+                lock (_finished)
+                {
+                    found = _finished.FirstOrDefault(e => e.Operation == operation);
+                    _finished.Remove(found);
+                    return found != null;
+                }
+            }, timeoutMs);
+            return found;
+        }
+
+        /// <summary>
+        /// Connects and waits until Core is Idle (Multisense: after the initial sequence).
+        /// </summary>
+        public void ConnectAndWaitIdle()
+        {
+            if (Bus.Kind == BusKind.Multisense)
+                ConnectEthernet();
+            else
+                ConnectConverter();
+            if (!WaitState(MainState.Idle))
+                throw new TimeoutException("Connect did not reach Idle; state " + Core.CurrentState);
+        }
+
+        public void Dispose()
+        {
+            if (Core.CurrentState != MainState.Disconnected)
+            {
+                Core.Disconnect();
+                WaitState(MainState.Disconnected, 5000);
+            }
+            StandIn.Stop();
+        }
+    }
+}
