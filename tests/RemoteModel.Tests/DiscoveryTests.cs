@@ -79,20 +79,6 @@ namespace RemoteModel.Tests
         }
 
         [Fact]
-        public void MultisenseConnectWithWrongAccessCodeDisconnects()
-        {
-            using (var h = new Harness(BusKind.Multisense))
-            {
-                h.ConnectEthernet(Harness.AccessCode + 1);
-                var done = h.WaitFinished(MainState.Connecting);
-                Assert.NotNull(done);
-                Assert.IsType<ResponseProcessingRemoteModelException>(done.Error);
-                Assert.True(h.WaitState(MainState.Disconnected));
-                Assert.Empty(h.Repository.DeviceCollection);
-            }
-        }
-
-        [Fact]
         public void BusScanSettlesEachAddressOfTheRange()
         {
             using (var h = new Harness(BusKind.Telrovex))

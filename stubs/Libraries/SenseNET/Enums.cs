@@ -163,7 +163,9 @@ namespace SenseNET
     /// <summary>Device type code (one byte on the wire). The model-to-protocol converter and the protocol-to-model
     /// converter name the same types differently (their casts pair them: VESDAHSSD2/HSSDetector -> HSSD2 flow,
     /// StratosNano/BloodlessDetector -> Nano levels, MultisenseExtendedDetector/MultisenseDetector ->
-    /// DeviceLevelsMultisenseStandard, MultisenseCommandModule/Display -> CMD bus setup), so those names share a value.</summary>
+    /// DeviceLevelsMultisenseStandard, MultisenseCommandModule/Display -> CMD bus setup), so those names share a value.
+    /// The live chart names the flow types as well (Nano/BloodlessDetector -> Nano flow, L_StampME/StratosDetector ->
+    /// Stamp/Stratos flow).</summary>
     public enum DeviceType : byte
     {
         Unknown = 0,
@@ -175,13 +177,13 @@ namespace SenseNET
         StratosDetector = Stratos,
         StratosHSSD2 = VESDAHSSD2,
         StratosMicra10 = 0x07,
-        Nano = 0x08,
+        Nano = StratosNano,
         CompactNanoDetector = StratosFarPlus,
         HSSDetector = VESDAHSSD2,
         VESDAHSSD2 = 0x0B,
         VESDAVLSD3 = 0x0C,
         VESDAVLSD3Laminar = 0x0D,
-        L_StampME = 0x0E,
+        L_StampME = Stratos,
         AIR = 0x0F,
         OAS = 0x10,
         ABL_Detector = StratosLaminar,
