@@ -26,6 +26,8 @@ namespace DeviceStandIn
         public int Port { get; private set; }
         /// <summary>Set while a Multisense client has a session open.</summary>
         public bool SessionOpen { get; private set; }
+        /// <summary>While set, heartbeats go unanswered, as from a device that hangs with its link still up.</summary>
+        public bool IgnoreHeartbeats { get; set; }
 
         public StandIn(BusKind kind, int accessCode = 0)
         {
@@ -161,6 +163,8 @@ namespace DeviceStandIn
                         Write(PCIProtocol.CreateNackMsg(NACKErrorCode.GeneralInvalidMessage));
                         continue;
                     }
+                    else if (IgnoreHeartbeats)
+                        continue;
                     Write(PCIProtocol.CreateAckMsg());
                 }
             }

@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using DeviceStandIn;
+using PCInterfaceProtocol;
 using RemoteModel.Core;
 using RemoteModel.Exceptions;
 using Xunit;
@@ -94,6 +95,44 @@ namespace RemoteModel.Tests
                 Assert.False(h.Bus.Listening);
                 Assert.Equal(new[] { true, false }, h.ListenChanges);
                 Assert.Equal(MainState.Idle, h.Core.CurrentState);
+            }
+        }
+
+        [Fact]
+        public void LostLinkEndsInDisconnectedWithCommunicationError()
+        {
+            using (var h = new Harness(BusKind.Multisense))
+            {
+                // A short period shows several heartbeats; the program's own period is put back
+                // before the unanswered one runs out, so that no later heartbeat restarts its wait.
+                int period = h.HeartbeatTimer.Interval;
+                h.HeartbeatTimer.Interval = 300;
+                h.ConnectAndWaitIdle();
+                int heartbeats = 0, acks = 0;
+                h.ComManager.PCIMessageSent += (s, e) => { if (PCIProtocol.MsgTypeReceived(e.Message) == PCInterfaceProtocol.Command.Heartbeat) heartbeats++; };
+                h.ComManager.PCIMessageReceived += (s, e) => { if (PCIProtocol.MsgTypeReceived(e.Message) == PCInterfaceProtocol.Command.Acknoledge) acks++; };
+                Assert.True(Harness.WaitFor(() => acks >= 3));
+                Assert.Equal(MainState.Idle, h.Core.CurrentState);
+                Assert.Single(h.ConnectionChanges);
+
+                h.StandIn.IgnoreHeartbeats = true;
+                int answered = heartbeats;
+                Assert.True(Harness.WaitFor(() => heartbeats > answered + 1));
+                h.HeartbeatTimer.Interval = period;
+                var lost = h.WaitFinished(MainState.Disconnected);
+                Assert.NotNull(lost);
+                Assert.IsType<CommunicationRemoteModelException>(lost.Error);
+                Assert.Equal(MainState.Disconnected, h.Core.CurrentState);
+                Assert.True(Harness.WaitFor(() => !h.StandIn.SessionOpen));
+            }
+            using (var h = new Harness(BusKind.Telrovex))
+            {
+                h.ConnectAndWaitIdle();
+                h.StandIn.Stop();
+                var lost = h.WaitFinished(MainState.Disconnected, 2000);
+                Assert.NotNull(lost);
+                Assert.IsType<CommunicationRemoteModelException>(lost.Error);
+                Assert.False(h.ComManager.IsConnected);
             }
         }
 

@@ -28,6 +28,8 @@ namespace RemoteModel.Tests
         public Bus Bus { get { return StandIn.Bus; } }
         public int Port { get { return StandIn.Port; } }
         public ComManager ComManager { get; private set; }
+        /// <summary>The heartbeat timer ComManager was given; a test may shorten its period.</summary>
+        public ThreadTimer HeartbeatTimer { get; private set; }
         public RemoteCore Core { get; private set; }
         public DeviceRepository Repository { get; private set; }
         public List<ConnectionEventArgs> ConnectionChanges { get; private set; }
@@ -40,7 +42,8 @@ namespace RemoteModel.Tests
             ConnectionChanges = new List<ConnectionEventArgs>();
             ListenChanges = new List<bool>();
 
-            ComManager = new ComManager(new ConnectionFactory(), new ThreadTimer(), new ThreadTimer(), new ThreadTimer());
+            HeartbeatTimer = new ThreadTimer();
+            ComManager = new ComManager(new ConnectionFactory(), new ThreadTimer(), new ThreadTimer(), HeartbeatTimer);
             // Recorded before Core subscribes, so an event Core's handler throws on is still seen.
             ComManager.ConnectedChanged += (s, e) => { lock (ConnectionChanges) ConnectionChanges.Add(e); };
             ComManager.ListenSessionChanged += (s, e) => { lock (ListenChanges) ListenChanges.Add(e.StartListen); };

@@ -1285,13 +1285,12 @@ namespace RemoteModel.Core
         /// <param name="isFirstSample">If true, is the first time when the user access to Chart Live Menu.</param>
         public void StartReadChartRecordLive(Device device, bool isFirstSample = false)
         {
-            // Live chart reading is built only for Multisense and Telrovex detectors; for any
-            // other device an Idle core refuses the request below.
             if (CurrentState == MainState.Idle && (device is MultisenseDetector || device is TelrovexDetector))
             {
                 CurrentState = MainState.ReadingChartLive;
                 _commandDevice = device;
 
+                // Live chart reading is built only for Multisense and Telrovex detectors.
                 if (_commandDevice is MultisenseDetector)
                     _currentOperation = new ReadMultisenseChartLiveOperation(_repository, _comManager, _timeoutTimer, device, isFirstSample);
                 else if (_commandDevice is TelrovexDetector)

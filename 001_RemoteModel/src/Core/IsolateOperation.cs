@@ -11,7 +11,11 @@ namespace RemoteModel.Core
     /// </summary>
     public class IsolateOperation : BaseOperation
     {
-        bool _isolate;
+        #region Attributes
+
+        private bool _isolate;
+
+        #endregion
 
         #region Constructor
 

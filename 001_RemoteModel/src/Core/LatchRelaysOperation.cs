@@ -7,7 +7,7 @@ using RemoteModel.Model;
 namespace RemoteModel.Core
 {
     /// <summary>
-    /// Latches the relays of an Telrovex detector as its settings' Relays flags say (a set flag
+    /// Latches the relays of a Telrovex detector as its settings' Relays flags say (a set flag
     /// latches that relay on). The operation completes as soon as the poll has been sent; no
     /// reply is awaited.
     /// </summary>

@@ -58,11 +58,12 @@ namespace RemoteModel.Core
 
         /// <summary>
         /// Used when a step ends with a new address and port to connect to. It always reports
-        /// success, and the error list passed in is not stored.
+        /// success; the error list passed in is kept for Core to pass on.
         /// </summary>
         public OperationFinishedEventArgs(MainState operation, List<int> errorId, IPAddress ip, int tcpPort)
         {
             Operation = operation;
+            this.ErrorId = errorId;
             this.Ip = ip;
             this.TcpPort = tcpPort;
             this.IsFinishedCorrectly = true;

@@ -6,7 +6,6 @@ using RemoteModel.Model;
 using PCInterfaceProtocol;
 using SenseNET;
 using Command = SenseNET.Command;
-using DeviceStatus = RemoteModel.Model.DeviceStatus;
 
 namespace RemoteModel.Core
 {

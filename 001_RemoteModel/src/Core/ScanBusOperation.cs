@@ -1,4 +1,3 @@
-using System;
 using RemoteModel.Business;
 using RemoteModel.Communications;
 using RemoteModel.Helpers;

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Xml;
 using System.Net.Sockets;
 using RemoteModel.Helpers;
+using Connection;
 
 namespace RemoteModel.Model
 {
