@@ -28,7 +28,7 @@ namespace DeviceStandIn
                 .Concat(Ascii(d.SerialNumber, 12)).Concat(Ascii(d.SNProtocolVersion, 8))
                 .Concat(new[] { (byte)(d.NetworkRevision >> 8), (byte)d.NetworkRevision }).Concat(Ascii(d.DeviceText, 16))) };
             Handlers[Command.READ_NETWORK_MAPS] = (d, poll) => d != Head ? null : new[] { Reply(d, Command.READ_NETWORK_MAPS,
-                new byte[] { 0x02 }.Concat(Map(Devices)).Concat(Map(Devices.Where(x => x.InCluster)))) };
+                new[] { (byte)(Devices.Any(x => x.InCluster) ? 0x02 : 0) }.Concat(Map(Devices)).Concat(Map(Devices.Where(x => x.InCluster)))) };
             Handlers[Command.GetProgrammableFunction] = ProgrammableFunction;
         }
 

@@ -25,7 +25,7 @@ namespace DeviceStandIn
                 if (d == null)
                     return null;
                 d.Sample();
-                return new[] { SenseNETFrame.Build(ShortStart, d.Address, null, new[] { (byte)d.Status, (byte)d.Faults, (byte)(d.Level * 255 / 100) }) };
+                return new[] { SenseNETFrame.Build((byte)StartChar.Short, d.Address, null, new[] { (byte)d.Status, (byte)d.Faults, (byte)(d.Level * 255 / 100) }) };
             };
         }
 
@@ -41,8 +41,8 @@ namespace DeviceStandIn
             double mean = d.Recent.Average(), variance = d.Recent.Average(l => (l - mean) * (l - mean));
             bool u3 = d.Type == DeviceType.SN_DEVICE_TYPE_U3;
             DeviceLevels levels = d.Levels;
-            // Day period, no fast learn running.
-            var data = new List<byte> { 0, 0, levels.AlarmFactor, (byte)d.Level, levels.Fire1Level, levels.Fire2Level, levels.PreAlarmLevel, levels.AuxLevel,
+            // Day period; fast learn as started by a command.
+            var data = new List<byte> { 0, (byte)(d.FastLearn ? 1 : 0), levels.AlarmFactor, (byte)d.Level, levels.Fire1Level, levels.Fire2Level, levels.PreAlarmLevel, levels.AuxLevel,
                 (byte)Math.Round(mean * 2.55) };
             data.AddRange(Be16((int)Math.Round(variance * 100)).Concat(Be16(Sensitivity)).Concat(Be16(SimDevice.ClassWidth * 100)));
             data.Add((byte)d.Classes.Length);
@@ -56,12 +56,11 @@ namespace DeviceStandIn
         {
             d.Sample();
             DeviceLevels thresholds = d.Levels;
-            byte[] levels = new[] { d.Level, d.Level, thresholds.Fire1Level, thresholds.Fire2Level, thresholds.PreAlarmLevel, thresholds.AuxLevel, d.Flow, 20, 80 }
+            byte[] levels = new[] { d.Level, d.Level, thresholds.Fire1Level, thresholds.Fire2Level, thresholds.PreAlarmLevel, thresholds.AuxLevel, d.Flow, d.FlowLowLimit, d.FlowHighLimit }
                 .SelectMany(x => Be16(x * 100)).ToArray();
-            // Pipe calibration and fast learn as started by commands (SimDevice.Commands.cs), blower at 50 %, day, filter at 100 %;
-            // 21.5 degrees, no drift.
-            var data = new byte[] { (byte)(d.PipeCalibration ? StatusFlagsCode.PipeCalibration : StatusFlagsCode.None), (byte)(d.Level * 255 / 100), 50, 0,
-                (byte)(d.FastLearn ? StatusLearning.FastLearn : StatusLearning.None), 0, 100 }.Concat(levels).Concat(Be16(215)).Concat(Be16(0));
+            // Pipe calibration and fast learn as started by commands (SimDevice.Commands.cs); day; no drift.
+            var data = new byte[] { (byte)(d.PipeCalibration ? StatusFlagsCode.PipeCalibration : StatusFlagsCode.None), (byte)(d.Level * 255 / 100), d.BlowerSpeed, 0,
+                (byte)(d.FastLearn ? StatusLearning.FastLearn : StatusLearning.None), 0, d.FilterLife }.Concat(levels).Concat(Be16(d.Temperature)).Concat(Be16(0));
             var type = d.Type == DeviceType.SN_DEVICE_TYPE_U3 ? TypeID.SN_STATUS_RESPONSE_U3 : TypeID.SN_STATUS_RESPONSE_U2;
             return SenseNETFrame.Build((byte)type, d.Address, Command.GetStatus, data.ToArray());
         }

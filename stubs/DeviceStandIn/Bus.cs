@@ -30,7 +30,6 @@ namespace DeviceStandIn
             Type = type;
             InitDiscovery();
             InitSettings();
-            InitCommands();
             InitLive();
             InitLogs();
             InitFiles();
@@ -38,7 +37,6 @@ namespace DeviceStandIn
 
         partial void InitDiscovery();
         partial void InitSettings();
-        partial void InitCommands();
         partial void InitLive();
         partial void InitLogs();
         partial void InitFiles();
@@ -50,9 +48,6 @@ namespace DeviceStandIn
     /// </summary>
     public partial class Bus
     {
-        public const byte PollStart = 0x3E;
-        public const byte ShortStart = 0x40;
-
         public BusKind Kind { get; private set; }
         /// <summary>The display's access code (Multisense).</summary>
         public int AccessCode { get; set; }
@@ -117,11 +112,11 @@ namespace DeviceStandIn
         /// </summary>
         public IEnumerable<byte[]> Dispatch(byte[] poll)
         {
-            if (poll.Length < 2 || (poll[0] != PollStart && poll[0] != ShortStart))
+            if (poll.Length < 2 || (poll[0] != (byte)StartChar.Poll && poll[0] != (byte)StartChar.Short))
                 return Enumerable.Empty<byte[]>();
             byte address = (byte)(poll[1] - 0x80);
             Func<SimDevice, byte[], IEnumerable<byte[]>> handler;
-            if (poll[0] == ShortStart)
+            if (poll[0] == (byte)StartChar.Short)
                 handler = ShortPollHandler;
             else if (poll.Length < 3 || !Handlers.TryGetValue((Command)poll[2], out handler))
                 handler = null;

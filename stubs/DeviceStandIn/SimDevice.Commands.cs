@@ -17,10 +17,6 @@ namespace DeviceStandIn
         /// <summary>Resets received, device and command-module resets alike.</summary>
         public int Resets { get; set; }
 
-        partial void InitCommands()
-        {
-        }
-
         /// <summary>Clears the alarms and the latched relays.</summary>
         public void Reset()
         {

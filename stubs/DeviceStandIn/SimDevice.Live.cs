@@ -26,6 +26,13 @@ namespace DeviceStandIn
         public FaultFlags Faults { get; set; }
         /// <summary>Air flow in percent of nominal.</summary>
         public int Flow { get; set; }
+        /// <summary>Aspirator speed and filter life, in percent; flow limits in percent of nominal.</summary>
+        public byte BlowerSpeed { get; set; }
+        public byte FilterLife { get; set; }
+        public byte FlowLowLimit { get; set; }
+        public byte FlowHighLimit { get; set; }
+        /// <summary>Temperature in tenths of a degree.</summary>
+        public int Temperature { get; set; }
         /// <summary>Samples per histogram class since power-up (slow histogram).</summary>
         public int[] Classes { get; private set; }
         /// <summary>The latest samples, oldest first (fast histogram).</summary>
@@ -69,6 +76,11 @@ namespace DeviceStandIn
         {
             Smoke = IsDetector ? 10 + Address : 0;
             Flow = IsDetector ? 50 : 0;
+            BlowerSpeed = 50;
+            FilterLife = 100;
+            FlowLowLimit = 20;
+            FlowHighLimit = 80;
+            Temperature = 215;
             Classes = new int[100 / ClassWidth];
             Recent = new Queue<int>();
             Level = Smoke;

@@ -1,8 +1,6 @@
 // Device stand-in: listens on a loopback TCP port and plays a small bus. Telrovex links carry raw
 // SenseNET frames; Multisense links carry them wrapped in a PCI session.
 using System;
-using System.Collections.Generic;
-using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;

@@ -39,9 +39,23 @@ namespace RemoteSW.ViewModels
         protected BaseViewModel(ITranslator translator)
         {
             _translator = translator;
-            _translator.LanguageChanged += (sender, e) => UpdateStrings();
+            _translator.LanguageChanged += Translator_LanguageChanged;
             OKButtonCommand = new DelegateCommand(DoOK, CanDoOK);
             CancelButtonCommand = new DelegateCommand(DoCancel, CanDoCancel);
+        }
+
+        /// <summary>
+        /// Stops following language changes, so that the long-lived translator lets go of this view
+        /// model (and, through its events, of the closed window). Called when its window closes.
+        /// </summary>
+        public void DetachTranslator()
+        {
+            _translator.LanguageChanged -= Translator_LanguageChanged;
+        }
+
+        private void Translator_LanguageChanged(object sender, EventArgs e)
+        {
+            UpdateStrings();
         }
 
         #region Virtual methods

@@ -78,8 +78,9 @@ namespace RemoteSW.Views
         }
 
         /// <summary>
-        /// Asks the user and sends the answer back. The access code is asked in the window's prompt;
-        /// every other question is a Yes/No box. A core call the answer starts may refuse to start.
+        /// Asks the user and sends the answer back. The access code is asked in the window's prompt,
+        /// which holds back every other request until it is answered; every other question is a
+        /// Yes/No box. A core call the answer starts may refuse to start.
         /// </summary>
         private void ViewModel_UserRequest(object sender, UserRequestEventArgs e)
         {
@@ -89,6 +90,7 @@ namespace RemoteSW.Views
                 passwordMessage.Text = e.Message;
                 passwordBox.Clear();
                 passwordPanel.Visibility = Visibility.Visible;
+                devicePanel.IsEnabled = commandsPanel.IsEnabled = false;
                 return;
             }
             bool answer = MessageBox.Show(this, e.Message, Title, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes;
@@ -111,6 +113,7 @@ namespace RemoteSW.Views
             if (int.TryParse(passwordBox.Password, out password) && password == _expectedPassword)
             {
                 passwordPanel.Visibility = Visibility.Collapsed;
+                devicePanel.IsEnabled = commandsPanel.IsEnabled = true;
                 _viewModel.UserRequestResponse(true, SettingsUserRequest.QueryPassword, password);
             }
             else

@@ -53,8 +53,8 @@ namespace RemoteSW.Views
 
         #region Windows
         /// <summary>
-        /// The window for a request, with its view model; null for a window not written yet, which then
-        /// does not open. A window takes one line here. Its view model, if a BaseViewModel, is its
+        /// The window for a request, with its view model (every RemoteWindowType has one; null would
+        /// open nothing). A window takes one line here. Its view model, if a BaseViewModel, is its
         /// DataContext; ShowWindow then handles its events, and the window disposes its view model
         /// itself when it closes.
         /// </summary>
@@ -117,6 +117,8 @@ namespace RemoteSW.Views
             window.Closed += (sender, e) =>
             {
                 _windows.Remove(type);
+                if (viewModel != null)
+                    viewModel.DetachTranslator();
                 if (type == RemoteWindowType.Relays)
                 {
                     _locator.RelaysWin = null;

@@ -74,7 +74,7 @@ namespace PCInterfaceProtocol
         /// <summary>
         /// Builds a whole frame of the given type around the payload.
         /// </summary>
-        public static byte[] Create(Command type, params byte[] payload)
+        private static byte[] Create(Command type, params byte[] payload)
         {
             byte[] frame = new byte[payload.Length + Overhead];
             frame[0] = STX;

@@ -22,8 +22,6 @@ namespace Microsoft.Practices.Prism.Commands
 
         public DelegateCommand(Action executeMethod, Func<bool> canExecuteMethod)
         {
-            if (executeMethod == null || canExecuteMethod == null)
-                throw new ArgumentNullException(executeMethod == null ? "executeMethod" : "canExecuteMethod");
             _executeMethod = executeMethod;
             _canExecuteMethod = canExecuteMethod;
         }

@@ -1,6 +1,5 @@
 // Stand-in for the SenseNET library: frame building and payload extraction shared by the encoders, the decoders and
 // the device stand-in (wire layout: see SenseNETProtocol.cs).
-using System;
 
 namespace SenseNET
 {

@@ -9,7 +9,7 @@
 // - Programmable parameters reply '<' addr 'F' (the poll carries the id): [parameter id][parameter data...], where each
 //   parameter id has its own data layout; for id 0 (all) the payload is [0] then a sequence of [id][len][data].
 //   DISPLAY_PASSWORDS data: [AccessCode2 4][AccessCode3 4][AccessCode4 4], each four ASCII digits.
-//   Other ids are read by DecodeProgrammableParameter (the settings owner's partial file).
+//   Other ids are read by DecodeProgrammableParameter (SenseNETMessageDecoding.Settings.cs).
 using System.Collections.Generic;
 using System.Text;
 
@@ -19,13 +19,13 @@ namespace SenseNET
     {
         public static DeviceInfo DecodeQueryResponse(byte[] message)
         {
-            byte[] p = QueryPayload(message, Command.QueryV2, 26);
+            byte[] p = ReplyPayload(message, Command.QueryV2, 26);
             return new DeviceInfo { DeviceType = (DeviceType)p[0], FwVersion = QueryText(p, 1, 8), DeviceText = QueryText(p, 9, 16), Parent = p[25] };
         }
 
         public static DeviceInfoMultisense DecodeQueryV3Response(byte[] message)
         {
-            byte[] p = QueryPayload(message, Command.QueryV3, 64);
+            byte[] p = ReplyPayload(message, Command.QueryV3, 64);
             return new DeviceInfoMultisense
             {
                 DeviceType = (DeviceType)p[0],
@@ -42,7 +42,7 @@ namespace SenseNET
 
         public static DeviceBusSetupMultisenseDisplay DecodeReadNetworkMapsResponse(byte[] message, ref bool clusterReportedOnline)
         {
-            byte[] p = QueryPayload(message, Command.READ_NETWORK_MAPS, 33);
+            byte[] p = ReplyPayload(message, Command.READ_NETWORK_MAPS, 33);
             byte[] bus = new byte[16], cluster = new byte[16];
             System.Array.Copy(p, 1, bus, 0, 16);
             System.Array.Copy(p, 17, cluster, 0, 16);
@@ -54,7 +54,7 @@ namespace SenseNET
         /// detector settings (other types); id must be the id the poll asked for.</summary>
         public static DeviceSettings DecodeMultisenseGetProgrammableFunctionsResponse(byte[] message, ProgrammableParameters id, DeviceType type)
         {
-            byte[] p = QueryPayload(message, Command.GetProgrammableFunction, 1);
+            byte[] p = ReplyPayload(message, Command.GetProgrammableFunction, 1);
             if (p[0] != (byte)id)
                 throw new SenseNETProtocolException("Parameter " + p[0] + " received, " + (byte)id + " expected.");
             DeviceSettings settings = IsMultisenseDisplayType(type) ? new MultisenseDisplaySettings() : (DeviceSettings)new MultisenseDetectorSettings();
@@ -87,7 +87,7 @@ namespace SenseNET
             return settings;
         }
 
-        /// <summary>Reads one parameter's data into the settings (written by the settings owner).</summary>
+        /// <summary>Reads one parameter's data into the settings (SenseNETMessageDecoding.Settings.cs).</summary>
         static partial void DecodeProgrammableParameter(ProgrammableParameters id, byte[] data, DeviceSettings settings, DeviceType type);
 
         /// <summary>Display-like Multisense types, whose parameters make MultisenseDisplaySettings.</summary>
@@ -95,17 +95,6 @@ namespace SenseNET
         {
             return type == DeviceType.Display || type == DeviceType.CommandModule || type == DeviceType.APIC || type == DeviceType.MultisenseCommandModule
                 || type == DeviceType.MultisenseDisplay_v3 || type == DeviceType.MultisenseDisplay_v5 || type == DeviceType.SMARTsense_Monitor;
-        }
-
-        /// <summary>Payload of a reply carrying the command, at least minLength bytes long.</summary>
-        private static byte[] QueryPayload(byte[] message, Command command, int minLength)
-        {
-            if (SenseNETDecodingTools.DecodeMessageType(message) != command)
-                throw new SenseNETProtocolException("Not a " + command + " reply.");
-            byte[] payload = SenseNETFrame.Payload(message);
-            if (payload.Length < minLength)
-                throw new SenseNETProtocolException("Short " + command + " reply.");
-            return payload;
         }
 
         private static string QueryText(byte[] data, int index, int length)

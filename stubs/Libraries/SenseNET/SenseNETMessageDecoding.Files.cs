@@ -15,33 +15,23 @@ namespace SenseNET
     {
         public static bool DecodeWriteFileResponse(byte[] message, out FileErrorCode error)
         {
-            error = (FileErrorCode)FilePayload(message, Command.WRITE_FILE, 4)[3];
+            error = (FileErrorCode)ReplyPayload(message, Command.WRITE_FILE, 4)[3];
             return error == FileErrorCode.OK;
         }
 
         public static bool DecodeWaitFileProcessedResponse(byte[] message, out FileErrorCode error)
         {
-            error = (FileErrorCode)FilePayload(message, Command.WAIT_FILE_PROCESSED, 2)[1];
+            error = (FileErrorCode)ReplyPayload(message, Command.WAIT_FILE_PROCESSED, 2)[1];
             return error == FileErrorCode.OK;
         }
 
         /// <summary>Progress is given only while InProgress, and the error only when the device went back to Idle.</summary>
         public static void DecodeUpgradeFileResponse(byte[] message, out UpgradeStatusCode status, out int? progress, out UpgradeErrorCode? error)
         {
-            byte[] p = FilePayload(message, Command.UPGRADE_FILE, 4);
+            byte[] p = ReplyPayload(message, Command.UPGRADE_FILE, 4);
             status = (UpgradeStatusCode)p[1];
             progress = status == UpgradeStatusCode.InProgress ? p[2] : (int?)null;
             error = status == UpgradeStatusCode.Idle ? (UpgradeErrorCode)p[3] : (UpgradeErrorCode?)null;
-        }
-
-        private static byte[] FilePayload(byte[] message, Command command, int minLength)
-        {
-            if (SenseNETDecodingTools.DecodeMessageType(message) != command)
-                throw new SenseNETProtocolException("Not a " + command + " reply.");
-            byte[] payload = SenseNETFrame.Payload(message);
-            if (payload.Length < minLength)
-                throw new SenseNETProtocolException("Short " + command + " reply.");
-            return payload;
         }
     }
 }

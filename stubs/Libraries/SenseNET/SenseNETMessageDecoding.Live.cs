@@ -20,7 +20,7 @@ namespace SenseNET
     {
         public static DeviceHistogram DecodeHistogramResponse(byte[] message, bool isDeviceTypeU3)
         {
-            byte[] p = LivePayload(message, Command.ReqHistogram, 16);
+            byte[] p = ReplyPayload(message, Command.ReqHistogram, 16);
             int classes = p[15], width = isDeviceTypeU3 ? 2 : 1;
             if (p.Length != 16 + 2 * classes * width)
                 throw new SenseNETProtocolException("Histogram reply of " + p.Length + " bytes for " + classes + " classes.");
@@ -56,7 +56,7 @@ namespace SenseNET
         {
             if (message == null || message.Length == 0 || message[0] == 0 || !Enum.IsDefined(typeof(TypeID), message[0]))
                 return null;
-            byte[] p = LivePayload(message, Command.GetStatus, 29);
+            byte[] p = ReplyPayload(message, Command.GetStatus, 29);
             return new DeviceStatus
             {
                 StatusFlags = (StatusFlagsCode)p[0],
@@ -83,28 +83,17 @@ namespace SenseNET
 
         public static DeviceStatusFlags DecodeGetStatusFlagsResponse(byte[] message)
         {
-            return StatusFlags(LivePayload(message, Command.GetStatusFlags, 4));
+            return StatusFlags(ReplyPayload(message, Command.GetStatusFlags, 4));
         }
 
         public static DeviceStatusFlags DecodeGetNetworkStatusFlagsResponse(byte[] message)
         {
-            return StatusFlags(LivePayload(message, Command.GetNetworkStatusFlags, 4));
+            return StatusFlags(ReplyPayload(message, Command.GetNetworkStatusFlags, 4));
         }
 
         private static DeviceStatusFlags StatusFlags(byte[] p)
         {
             return new DeviceStatusFlags { AlarmsFlags = (AlarmFlags)p[0], FaultsFlags = (FaultFlags)p[1], WarningsFlags = (WarningFlags)p[2], SetupFlags = (SetupFlags)p[3] };
-        }
-
-        /// <summary>Payload of a reply carrying the command, at least minLength bytes long.</summary>
-        private static byte[] LivePayload(byte[] message, Command command, int minLength)
-        {
-            if (SenseNETDecodingTools.DecodeMessageType(message) != command)
-                throw new SenseNETProtocolException("Not a " + command + " reply.");
-            byte[] payload = SenseNETFrame.Payload(message);
-            if (payload.Length < minLength)
-                throw new SenseNETProtocolException("Short " + command + " reply.");
-            return payload;
         }
 
         private static int LiveWord(byte[] data, int index)

@@ -35,7 +35,7 @@ namespace SenseNET
 
         public static EventLog DecodeTelrovexEventLogResponse(byte[] message, out int entries)
         {
-            byte[] p = LogPayload(message, Command.ReqEventLog, 2);
+            byte[] p = ReplyPayload(message, Command.ReqEventLog, 2);
             entries = (p[0] << 8) | p[1];
             if (p.Length != 2 + entries * TelrovexEventSize)
                 throw new SenseNETProtocolException("Event log reply of " + p.Length + " bytes for " + entries + " entries.");
@@ -52,7 +52,7 @@ namespace SenseNET
 
         public static TelrovexChartRecord DecodeTelrovexChartRecordResponse(byte[] message, out int index)
         {
-            byte[] p = LogPayload(message, Command.ReqTelrovexChartRecord, 10);
+            byte[] p = ReplyPayload(message, Command.ReqTelrovexChartRecord, 10);
             var type = (TelrovexChartRecord.SampleType)p[0];
             int count = (p[8] << 8) | p[9];
             int width = type == TelrovexChartRecord.SampleType.FlowQuad ? 5 : 2;
@@ -100,7 +100,7 @@ namespace SenseNET
 
         public static bool DecodePrepareChartRecordEventLogResponse(byte[] message, ref OperationResultErrorCode error)
         {
-            error = (OperationResultErrorCode)LogPayload(message, Command.PrepareChartRecord, 1)[0];
+            error = (OperationResultErrorCode)ReplyPayload(message, Command.PrepareChartRecord, 1)[0];
             return error == OperationResultErrorCode.OK;
         }
 
@@ -198,20 +198,9 @@ namespace SenseNET
 
         #region Helpers
 
-        /// <summary>The payload of a reply carrying the command, at least minLength bytes long.</summary>
-        private static byte[] LogPayload(byte[] message, Command command, int minLength)
-        {
-            if (SenseNETDecodingTools.DecodeMessageType(message) != command)
-                throw new SenseNETProtocolException("Not a " + command + " reply.");
-            byte[] payload = SenseNETFrame.Payload(message);
-            if (payload.Length < minLength)
-                throw new SenseNETProtocolException(command + " reply too short.");
-            return payload;
-        }
-
         private static byte[] SegmentPayload(byte[] message, out FileID fileID, out uint segmentID)
         {
-            byte[] p = LogPayload(message, Command.ReadFileSegment, 5);
+            byte[] p = ReplyPayload(message, Command.ReadFileSegment, 5);
             fileID = (FileID)p[0];
             segmentID = (uint)Number(p, 1, 4);
             return p;

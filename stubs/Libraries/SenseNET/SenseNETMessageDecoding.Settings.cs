@@ -10,7 +10,7 @@ namespace SenseNET
         /// StratosNano, by FuncID.Device); functions the reply lacks stay zero.</summary>
         public static DeviceSettings DecodeTelrovexGetFunctionResponse(byte[] message, bool isDetector)
         {
-            byte[] p = SettingsPayload(message, Command.GetFunction, 0);
+            byte[] p = ReplyPayload(message, Command.GetFunction, 0);
             if (p.Length % 2 != 0)
                 throw new SenseNETProtocolException("Odd get-function payload.");
             var values = Enumerable.Range(0, p.Length / 2).ToDictionary(i => p[2 * i], i => p[2 * i + 1]);
@@ -34,7 +34,7 @@ namespace SenseNET
         /// <summary>True when the device took the put; id is the parameter the reply refers to, error its code otherwise.</summary>
         public static bool DecodePutOperationResultResponse(byte[] message, out ProgrammableParameters id, ref PutErrorCode error)
         {
-            byte[] p = SettingsPayload(message, Command.Put, 2);
+            byte[] p = ReplyPayload(message, Command.Put, 2);
             id = (ProgrammableParameters)p[0];
             if (p[1] == (byte)PutErrorCode.OK)
                 return true;
@@ -50,17 +50,8 @@ namespace SenseNET
         /// <summary>Date and time with the full year.</summary>
         public static DeviceTime DecodeGetDateTimeResponse(byte[] message)
         {
-            byte[] p = SettingsPayload(message, Command.GetDateTime, 7);
+            byte[] p = ReplyPayload(message, Command.GetDateTime, 7);
             return new DeviceTime { Year = (ushort)((p[0] << 8) | p[1]), Month = p[2], Day = p[3], Hours = p[4], Minutes = p[5], Seconds = p[6] };
-        }
-
-        /// <summary>Payload of a reply carrying the command, at least minLength bytes long.</summary>
-        private static byte[] SettingsPayload(byte[] message, Command command, int minLength)
-        {
-            byte[] payload = SenseNETFrame.Payload(message);
-            if (SenseNETDecodingTools.DecodeMessageType(message) != command || payload.Length < minLength)
-                throw new SenseNETProtocolException("Not a " + command + " reply of " + minLength + " bytes or more.");
-            return payload;
         }
     }
 }

@@ -1,7 +1,5 @@
 // Stand-in for the SenseNET library's reply decoders, written from the callers in 001_RemoteModel
-// (wire layout: see SenseNETProtocol.cs). Each decoder is moved to its owner's partial-class file when implemented.
-using System;
-using System.Collections.Generic;
+// (wire layout: see SenseNETProtocol.cs); the other decoders are in the SenseNETMessageDecoding.*.cs files.
 
 namespace SenseNET
 {
@@ -30,6 +28,15 @@ namespace SenseNET
             return false;
         }
 
-
+        /// <summary>Payload of a reply carrying the command, at least minLength bytes long.</summary>
+        private static byte[] ReplyPayload(byte[] message, Command command, int minLength)
+        {
+            if (SenseNETDecodingTools.DecodeMessageType(message) != command)
+                throw new SenseNETProtocolException("Not a " + command + " reply.");
+            byte[] payload = SenseNETFrame.Payload(message);
+            if (payload.Length < minLength)
+                throw new SenseNETProtocolException("Short " + command + " reply.");
+            return payload;
+        }
     }
 }

@@ -1,7 +1,5 @@
 // Stand-in for the SenseNET library's poll encoders, written from the callers in 001_RemoteModel
-// (wire layout: see SenseNETProtocol.cs). Each encoder is moved to its owner's partial-class file when implemented.
-using System;
-using System.Collections.Generic;
+// (wire layout: see SenseNETProtocol.cs); the other encoders are in the SenseNETMessageEncoding.*.cs files.
 
 namespace SenseNET
 {
@@ -12,7 +10,5 @@ namespace SenseNET
         {
             return SenseNETFrame.Build((byte)StartChar.Short, address, null, null);
         }
-
-
     }
 }

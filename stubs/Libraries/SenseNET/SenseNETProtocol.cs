@@ -19,7 +19,6 @@
 // - Payload contents: multi-byte numbers big-endian; strings as ASCII bytes, fixed length where a reader needs it,
 //   padded with spaces. SenseNETFrame.Build / SenseNETFrame.Payload make and read frames.
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 
 namespace SenseNET
@@ -62,7 +61,7 @@ namespace SenseNET
         /// <summary>True for a start character or status TypeID byte.</summary>
         internal static bool IsStartByte(byte b)
         {
-            return (b != 0 && Enum.IsDefined(typeof(StartChar), b)) || (b != 0 && Enum.IsDefined(typeof(TypeID), b));
+            return b != 0 && (Enum.IsDefined(typeof(StartChar), b) || Enum.IsDefined(typeof(TypeID), b));
         }
 
         /// <summary>Takes the first frame out of a byte stream: skips to a start byte (or a 0x00 keep-alive) and takes up to
@@ -107,10 +106,6 @@ namespace SenseNET
         public static bool IsValidMsg(byte[] message)
         {
             if (message == null || message.Length < 5 || !IsStartByte(message[0]) || message[1] < 0x80 || message[message.Length - 1] != CR)
-                return false;
-            int head = message[0] == (byte)StartChar.Short ? 2 : 3;
-            int hexChars = message.Length - head - 3;
-            if (hexChars < 0 || hexChars % 2 != 0)
                 return false;
             int sum = 0;
             for (int i = 1; i < message.Length - 3; i++)
