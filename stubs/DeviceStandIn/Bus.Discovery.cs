@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text;
 using SenseNET;
 
 namespace DeviceStandIn
@@ -19,14 +18,14 @@ namespace DeviceStandIn
         {
             ProgrammableParameterData = new Dictionary<ProgrammableParameters, Func<SimDevice, byte[]>>();
             ProgrammableParameterData[ProgrammableParameters.DISPLAY_PASSWORDS] = d => d == Head
-                ? Ascii(d.AccessCode2.ToString("D4"), 4).Concat(Ascii(d.AccessCode3.ToString("D4"), 4)).Concat(Ascii(AccessCode.ToString("D4"), 4)).ToArray()
+                ? SettingsMap.Ascii(d.AccessCode2.ToString("D4"), 4).Concat(SettingsMap.Ascii(d.AccessCode3.ToString("D4"), 4)).Concat(SettingsMap.Ascii(AccessCode.ToString("D4"), 4)).ToArray()
                 : null;
             Handlers[Command.QueryV2] = (d, poll) => d == null ? null : new[] { Reply(d, Command.QueryV2,
-                new[] { (byte)d.Type }.Concat(Ascii(d.FwVersion, 8)).Concat(Ascii(d.DeviceText, 16)).Concat(new[] { d.Parent })) };
+                new[] { (byte)d.Type }.Concat(SettingsMap.Ascii(d.FwVersion, 8)).Concat(SettingsMap.Ascii(d.DeviceText, 16)).Concat(new[] { d.Parent })) };
             Handlers[Command.QueryV3] = (d, poll) => d == null || !d.IsMultisense ? null : new[] { Reply(d, Command.QueryV3,
-                new[] { (byte)d.Type, d.Parent }.Concat(Ascii(d.FwVersion, 8)).Concat(Ascii(d.AuxFwVersion, 8)).Concat(Ascii(d.HwVersion, 8))
-                .Concat(Ascii(d.SerialNumber, 12)).Concat(Ascii(d.SNProtocolVersion, 8))
-                .Concat(new[] { (byte)(d.NetworkRevision >> 8), (byte)d.NetworkRevision }).Concat(Ascii(d.DeviceText, 16))) };
+                new[] { (byte)d.Type, d.Parent }.Concat(SettingsMap.Ascii(d.FwVersion, 8)).Concat(SettingsMap.Ascii(d.AuxFwVersion, 8)).Concat(SettingsMap.Ascii(d.HwVersion, 8))
+                .Concat(SettingsMap.Ascii(d.SerialNumber, 12)).Concat(SettingsMap.Ascii(d.SNProtocolVersion, 8))
+                .Concat(new[] { (byte)(d.NetworkRevision >> 8), (byte)d.NetworkRevision }).Concat(SettingsMap.Ascii(d.DeviceText, 16))) };
             Handlers[Command.READ_NETWORK_MAPS] = (d, poll) => d != Head ? null : new[] { Reply(d, Command.READ_NETWORK_MAPS,
                 new[] { (byte)(Devices.Any(x => x.InCluster) ? 0x02 : 0) }.Concat(Map(Devices)).Concat(Map(Devices.Where(x => x.InCluster)))) };
             Handlers[Command.GetProgrammableFunction] = ProgrammableFunction;
@@ -67,12 +66,6 @@ namespace DeviceStandIn
         public static byte[] Reply(SimDevice device, Command command, IEnumerable<byte> payload)
         {
             return SenseNETFrame.Build((byte)StartChar.Response, device.Address, command, payload.ToArray());
-        }
-
-        /// <summary>ASCII text padded with spaces (or cut) to the length.</summary>
-        public static byte[] Ascii(string text, int length)
-        {
-            return Encoding.ASCII.GetBytes((text ?? string.Empty).PadRight(length).Substring(0, length));
         }
 
         /// <summary>16-byte address map: address i at byte i/8, bit i%8.</summary>

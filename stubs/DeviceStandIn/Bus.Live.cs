@@ -44,10 +44,10 @@ namespace DeviceStandIn
             // Day period; fast learn as started by a command.
             var data = new List<byte> { 0, (byte)(d.FastLearn ? 1 : 0), levels.AlarmFactor, (byte)d.Level, levels.Fire1Level, levels.Fire2Level, levels.PreAlarmLevel, levels.AuxLevel,
                 (byte)Math.Round(mean * 2.55) };
-            data.AddRange(Be16((int)Math.Round(variance * 100)).Concat(Be16(Sensitivity)).Concat(Be16(SimDevice.ClassWidth * 100)));
+            data.AddRange(Number((int)Math.Round(variance * 100), 2).Concat(Number(Sensitivity, 2)).Concat(Number(SimDevice.ClassWidth * 100, 2)));
             data.Add((byte)d.Classes.Length);
             foreach (int share in d.Shares(d.FastClasses()).Concat(d.Shares(d.Classes)))
-                data.AddRange(u3 ? Be16(share) : new[] { (byte)(share / 100) });
+                data.AddRange(u3 ? Number(share, 2) : new[] { (byte)(share / 100) });
             return new[] { Reply(d, Command.ReqHistogram, data) };
         }
 
@@ -57,10 +57,10 @@ namespace DeviceStandIn
             d.Sample();
             DeviceLevels thresholds = d.Levels;
             byte[] levels = new[] { d.Level, d.Level, thresholds.Fire1Level, thresholds.Fire2Level, thresholds.PreAlarmLevel, thresholds.AuxLevel, d.Flow, d.FlowLowLimit, d.FlowHighLimit }
-                .SelectMany(x => Be16(x * 100)).ToArray();
+                .SelectMany(x => Number(x * 100, 2)).ToArray();
             // Pipe calibration and fast learn as started by commands (SimDevice.Commands.cs); day; no drift.
             var data = new byte[] { (byte)(d.PipeCalibration ? StatusFlagsCode.PipeCalibration : StatusFlagsCode.None), (byte)(d.Level * 255 / 100), d.BlowerSpeed, 0,
-                (byte)(d.FastLearn ? StatusLearning.FastLearn : StatusLearning.None), 0, d.FilterLife }.Concat(levels).Concat(Be16(d.Temperature)).Concat(Be16(0));
+                (byte)(d.FastLearn ? StatusLearning.FastLearn : StatusLearning.None), 0, d.FilterLife }.Concat(levels).Concat(Number(d.Temperature, 2)).Concat(Number(0, 2));
             var type = d.Type == DeviceType.SN_DEVICE_TYPE_U3 ? TypeID.SN_STATUS_RESPONSE_U3 : TypeID.SN_STATUS_RESPONSE_U2;
             return SenseNETFrame.Build((byte)type, d.Address, Command.GetStatus, data.ToArray());
         }
@@ -76,11 +76,6 @@ namespace DeviceStandIn
                 faults |= device.Faults;
             }
             return new byte[] { (byte)alarms, (byte)faults, 0, 0 };
-        }
-
-        private static byte[] Be16(int value)
-        {
-            return new[] { (byte)(value >> 8), (byte)value };
         }
     }
 }

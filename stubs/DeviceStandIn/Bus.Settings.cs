@@ -19,7 +19,7 @@ namespace DeviceStandIn
             foreach (MultisenseParameter parameter in SettingsMap.Parameters.Where(p => p.Id > (byte)ProgrammableParameters.DISPLAY_PASSWORDS))
             {
                 byte id = parameter.Id;
-                ProgrammableParameterData[(ProgrammableParameters)id] = d => id == (byte)ProgrammableParameters.DetectorPromptOption ? Ascii(d.DeviceText, SettingsMap.TextLength)
+                ProgrammableParameterData[(ProgrammableParameters)id] = d => id == (byte)ProgrammableParameters.DetectorPromptOption ? SettingsMap.Ascii(d.DeviceText, SettingsMap.TextLength)
                     : d.Parameters.ContainsKey(id) ? d.Parameters[id] : null;
             }
             Func<SimDevice, byte[], IEnumerable<byte[]>> programmable = Handlers[Command.GetProgrammableFunction];
@@ -48,7 +48,7 @@ namespace DeviceStandIn
                 return null;
             d.Functions[(byte)FuncID.PO2MaxErr] = d.Parent;
             d.Functions[(byte)FuncID.Device] = (byte)d.Type;
-            byte[] text = Ascii(d.DeviceText, SettingsMap.TextLength);
+            byte[] text = SettingsMap.Ascii(d.DeviceText, SettingsMap.TextLength);
             for (int i = 0; i < text.Length; i++)
                 d.Functions[(byte)((byte)FuncID.Device + 1 + i)] = text[i];
             return new[] { Reply(d, Command.GetFunction, d.Functions.Where(f => f.Key >= p[0] && f.Key <= p[1]).OrderBy(f => f.Key).SelectMany(f => new[] { f.Key, f.Value })) };

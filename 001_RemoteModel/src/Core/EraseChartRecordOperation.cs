@@ -1,7 +1,5 @@
 using RemoteModel.Business;
 using RemoteModel.Communications;
-using RemoteModel.Exceptions;
-using RemoteModel.Helpers;
 using RemoteModel.Model;
 using SenseNET;
 
@@ -11,80 +9,32 @@ namespace RemoteModel.Core
     /// Erases the detector's chart record with one poll. Once the device acknowledges, the samples
     /// of the chart kept for the detector are cleared too.
     /// </summary>
-    public class EraseChartRecordOperation : BaseOperation
+    public class EraseChartRecordOperation : EraseRecordOperation
     {
         #region Constructor
 
         public EraseChartRecordOperation(IDeviceRepository repository, IComManager comManager, ITimer timeoutTimer, Device device)
+            : base(MainState.ErasingChartRecord, repository, comManager, timeoutTimer, device)
         {
-            Operation = MainState.ErasingChartRecord;
-            _repository = repository;
-            _comManager = comManager;
-            _timeoutTimer = timeoutTimer;
-            _commandDevice = device;
-            _commandAddress = device.Address;
         }
 
         #endregion
 
-        public override void Start()
+        protected override Command EraseCommand
         {
-            _commandState = CommandState.SendingCommand;
-            _timeoutTimer.Start(ResponseTimeout);
-            _comManager.SendSenseNETMessage(_commandSent = SenseNETMessageEncoding.CreateEraseChartRecordPoll(_commandAddress));
+            get { return Command.EraseChartRecord; }
         }
 
-        public override void HandleMessageSent(byte[] message)
+        protected override byte[] CreateErasePoll()
         {
-            if (_commandState == CommandState.SendingCommand)
-            {
-                _commandState = CommandState.WaitingForResponse;
-                _timeoutTimer.Stop();
-                _timeoutTimer.Start(ResponseTimeout);
-            }
-            else
-                DebugTrace.WriteLine(DebugTrace.TraceType.Error, ToString(), "HandleMessageSent", "Unexpected message sent in erase chart record operation.");
+            return SenseNETMessageEncoding.CreateEraseChartRecordPoll(_commandAddress);
         }
 
-        /// <summary>
-        /// Only an acknowledgement of the erase poll from the device counts as success; a NACK or
-        /// any other reply ends the operation with an error.
-        /// </summary>
-        public override void HandleMessageReceived(byte[] message, PCInterfaceProtocol.NACKErrorCode? nack)
+        protected override void ClearRecord()
         {
-            if (_commandState == CommandState.Idle)
-            {
-                DebugTrace.WriteLine(DebugTrace.TraceType.Error, ToString(), "HandleMessageReceived", "Unexpected message received in erase chart record operation.");
-                return;
-            }
-            _commandState = CommandState.Idle;
-            if (nack == PCInterfaceProtocol.NACKErrorCode.SenseNETTimeout)
-                OnOperationFinished(Operation, new TimeoutRemoteModelException());
-            else if (nack == null && SenseNETProtocol.IsValidMsg(message) && SenseNETDecodingTools.DecodeStartChar(message) == StartChar.BasicResponse
-                     && SenseNETProtocol.IsExpectedMsg(Command.EraseChartRecord, _commandAddress, message))
-            {
-                Detector detector = _commandDevice as Detector;
-                if (detector != null && detector.Chart != null)
-                    detector.Chart.ClearChartSamples();
-                OnOperationFinished(Operation, null);
-            }
-            else
-            {
-                DebugTrace.WriteLine(DebugTrace.TraceType.Error, ToString(), "HandleMessageReceived", "Erase chart record not acknowledged.");
-                OnOperationFinished(Operation, new ResponseProcessingRemoteModelException());
-            }
-        }
-
-        public override void HandleTimeoutExpired()
-        {
-            if (_commandState != CommandState.Idle)
-            {
-                _commandState = CommandState.Idle;
-                DebugTrace.WriteLine(DebugTrace.TraceType.Error, ToString(), "HandleTimeoutExpired", "Timeout expired while waiting the erase chart record ACK. [Timeout: " + ResponseTimeout + " ms]");
-                OnOperationFinished(Operation, new TimeoutRemoteModelException());
-            }
-            else
-                DebugTrace.WriteLine(DebugTrace.TraceType.Error, ToString(), "HandleTimeoutExpired", "Unexpected timeout in erase chart record operation.");
+            Detector detector = _commandDevice as Detector;
+            if (detector != null && detector.Chart != null)
+                detector.Chart.ClearChartSamples();
         }
     }
 }

@@ -316,7 +316,8 @@ namespace SenseNET
             return new MultisenseParameter { Id = id, Display = display, Get = get, Set = set, PartType = partType };
         }
 
-        private static byte[] Ascii(string text, int length)
+        /// <summary>ASCII text padded with spaces (or cut) to the length.</summary>
+        internal static byte[] Ascii(string text, int length)
         {
             return Encoding.ASCII.GetBytes((text ?? string.Empty).PadRight(length).Substring(0, length));
         }
