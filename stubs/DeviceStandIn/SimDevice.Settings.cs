@@ -45,6 +45,12 @@ namespace DeviceStandIn
                         ((DeviceInputOutput)part).InputsList.AddRange(Enumerable.Range(0, 2).Select(i => new Input()));
                         ((DeviceInputOutput)part).OutputsList.AddRange(Enumerable.Range(0, 3).Select(i => new Output()));
                     }
+                    else if (part is DeviceInputOutputDisplay)
+                    {
+                        ((DeviceInputOutputDisplay)part).InputsList.AddRange(Enumerable.Range(0, 2).Select(i => new Input()));
+                        ((DeviceInputOutputDisplay)part).OutputsList.AddRange(Enumerable.Range(0, 3).Select(i => new Output()));
+                        ((DeviceInputOutputDisplay)part).ApicsList.Add(ApicFunction.None);
+                    }
                     else if (part is DeviceEmail)
                     {
                         ((DeviceEmail)part).Account = new Collection<DeviceEmailAccount>(Enumerable.Range(0, 4).Select(i => new DeviceEmailAccount { DestinationAddress = "" }).ToList());

@@ -586,7 +586,7 @@ namespace RemoteSW.ViewModels
                     if (_modifiedSettings != null)
                     {
                         if (_currentDevice is TelrovexCommandModule)
-                            return (DeviceBusSetupTelrovex)((MultisenseDisplaySettings)_modifiedSettings).DevBusSetup;
+                            return (DeviceBusSetupTelrovex)((TelrovexCommandModuleSettings)_modifiedSettings).DevBusSetup;
                     }
                 }
                 catch (Exception)

@@ -80,7 +80,8 @@ namespace RemoteSW.Views
         /// <summary>
         /// Asks the user and sends the answer back. The access code is asked in the window's prompt,
         /// which holds back every other request until it is answered; every other question is a
-        /// Yes/No box. A core call the answer starts may refuse to start.
+        /// Yes/No box. A core call the answer starts may refuse to start. No to a change of device puts
+        /// the combo back on the view model's device once the combo's own selection change is over.
         /// </summary>
         private void ViewModel_UserRequest(object sender, UserRequestEventArgs e)
         {
@@ -94,6 +95,8 @@ namespace RemoteSW.Views
                 return;
             }
             bool answer = MessageBox.Show(this, e.Message, Title, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes;
+            if (!answer && e.Request == SettingsUserRequest.ChangeDevice)
+                _ = Dispatcher.BeginInvoke(new Action(() => devicesCombo.GetBindingExpression(Selector.SelectedIndexProperty).UpdateTarget()));
             try
             {
                 _viewModel.UserRequestResponse(answer, e.Request, e.ExtraData);

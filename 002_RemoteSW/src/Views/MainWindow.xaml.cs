@@ -79,11 +79,15 @@ namespace RemoteSW.Views
         }
 
         /// <summary>
-        /// Opens or closes a window. Opening a window that is already open brings it to the front.
+        /// Opens or closes a window. Opening a window that is already open brings it to the front; one
+        /// open for another device (its Tag keeps the address it was opened for) is closed and opened
+        /// again for the device asked for.
         /// </summary>
         private void ViewModel_WindowActionRequested(object sender, WindowActionEventArgs e)
         {
             Window window;
+            if (e.Action == WindowAction.Open && _windows.TryGetValue(e.Window, out window) && !Equals(window.Tag, e.DeviceAddress))
+                window.Close();
             if (_windows.TryGetValue(e.Window, out window))
             {
                 if (e.Action == WindowAction.Close)
@@ -95,7 +99,10 @@ namespace RemoteSW.Views
             {
                 window = CreateWindow(e.Window, e.DeviceAddress);
                 if (window != null)
+                {
+                    window.Tag = e.DeviceAddress;
                     ShowWindow(e.Window, window, e.IsModal);
+                }
             }
         }
 
