@@ -24,7 +24,8 @@ namespace DeviceStandIn
 
         partial void InitDiscovery()
         {
-            FwVersion = "2.1." + Address;
+            // The display starts at the one firmware the program upgrades (1.1.13); an upgrade sets the image's version.
+            FwVersion = Type == DeviceType.Display ? "1.1.13" : "2.1." + Address;
             AuxFwVersion = "1.0";
             HwVersion = "B";
             SerialNumber = "SN" + ((int)Type).ToString("X2") + Address.ToString("D6");

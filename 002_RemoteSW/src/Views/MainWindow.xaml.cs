@@ -216,7 +216,8 @@ namespace RemoteSW.Views
 
         /// <summary>
         /// Upgrades through the display (the one device the menu was enabled for) from the folder of
-        /// the release file chosen.
+        /// the release file chosen. The progress bar and Cancel are on before the start, since an upgrade
+        /// that fails at once has finished (and switched them off) before the start returns.
         /// </summary>
         private void UpgradeFirmware_Click(object sender, RoutedEventArgs e)
         {
@@ -224,14 +225,16 @@ namespace RemoteSW.Views
             dlg.Filter = "Firmware release (Release.xml)|Release.xml";
             if (dlg.ShowDialog(this) == true)
             {
+                _viewModel.ProgressBarVisibility = true;
+                cancelUpgradeItem.IsEnabled = true;
                 try
                 {
                     _core.StartFirmwareUpgrade(_repository.DeviceCollection.First(device => device is MultisenseDisplay), Path.GetDirectoryName(dlg.FileName), true, UpgradeMode.All);
-                    _viewModel.ProgressBarVisibility = true;
-                    cancelUpgradeItem.IsEnabled = true;
                 }
                 catch (InvalidOperationException ex)
                 {
+                    _viewModel.ProgressBarVisibility = false;
+                    cancelUpgradeItem.IsEnabled = false;
                     MessageBox.Show(this, _translator[ex.Message], Title, MessageBoxButton.OK, MessageBoxImage.Error);
                 }
             }
