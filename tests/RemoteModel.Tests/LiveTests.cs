@@ -31,7 +31,7 @@ namespace RemoteModel.Tests
         /// Runs the test thread's dispatcher (where Core's pending-operation timer lives) until the
         /// condition holds or the time is up.
         /// </summary>
-        private static bool PumpUntil(Func<bool> condition, int timeoutMs = Harness.Wait)
+        internal static bool PumpUntil(Func<bool> condition, int timeoutMs = Harness.Wait)
         {
             DateTime end = DateTime.UtcNow.AddMilliseconds(timeoutMs);
             var frame = new DispatcherFrame();

@@ -191,6 +191,32 @@ namespace RemoteModel.Tests
         }
 
         [Fact]
+        public void ChartRecordEraseEmptiesEveryLineTheDetectorKeeps()
+        {
+            // The lines are made here, not read on a ThreadTimer's thread, so the erase's clears reach them through
+            // this thread's dispatcher, as on the program's one dispatcher thread.
+            var time = new List<DateTime> { DateTime.Today };
+            using (var h = Telrovex(2))
+            {
+                // A Stratos chart record has a detector level and a flow line, no fire 1 line.
+                var device = (Detector)h.Repository.GetDevice(2);
+                device.Chart = new TelrovexChartRecord(TelrovexChartRecord.SampleType.Flow1, new ChartLine(ChartLineType.DetectorLevel, new List<double> { 5 }, time),
+                                                       new ChartLine(ChartLineType.Flow1, new List<double> { 50 }, time));
+                h.Core.StartEraseChartRecord(device);
+                Done(h, MainState.ErasingChartRecord);
+                Assert.True(LiveTests.PumpUntil(() => device.Chart.DetectorLevel.Count == 0 && device.Chart.Flow.Count == 0));
+            }
+            using (var h = Multisense())
+            {
+                var device = (MultisenseDetector)h.Repository.GetDevice(2);
+                device.OfflineChart.DetectorLevel = new ChartLine(ChartLineType.DetectorLevel, new List<double> { 5 }, time);
+                h.Core.StartEraseChartRecord(device);
+                Done(h, MainState.ErasingChartRecord);
+                Assert.True(LiveTests.PumpUntil(() => device.OfflineChart.DetectorLevel.Count == 0));
+            }
+        }
+
+        [Fact]
         public void CancelledEventLogReadSendsCancelMarkerAndEndsAborted()
         {
             using (var h = Multisense())

@@ -7,7 +7,7 @@ namespace RemoteModel.Core
 {
     /// <summary>
     /// Erases the detector's chart record with one poll. Once the device acknowledges, the samples
-    /// of the chart kept for the detector are cleared too.
+    /// of the chart kept for the detector (and of a Multisense detector's OfflineChart) are cleared too.
     /// </summary>
     public class EraseChartRecordOperation : EraseRecordOperation
     {
@@ -35,6 +35,9 @@ namespace RemoteModel.Core
             Detector detector = _commandDevice as Detector;
             if (detector != null && detector.Chart != null)
                 detector.Chart.ClearChartSamples();
+            MultisenseDetector multisense = _commandDevice as MultisenseDetector;
+            if (multisense != null && multisense.OfflineChart != null)
+                multisense.OfflineChart.ClearChartSamples();
         }
     }
 }

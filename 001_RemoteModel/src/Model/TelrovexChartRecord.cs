@@ -136,10 +136,10 @@ namespace RemoteModel.Model
             try
             {
                 // Only the lines are emptied; AreSamples, NumberOfSamples and the sample times
-                // keep their last values. A null line stops the clearing there.
-                this._detectorLevel.Clear();
-                this._fire1.Clear();
-                this._flow.Clear();
+                // keep their last values. A line the record does not have is skipped.
+                foreach (ChartLine line in new[] { this._detectorLevel, this._fire1, this._flow })
+                    if (line != null)
+                        line.Clear();
             }
             catch (Exception ex)
             {
