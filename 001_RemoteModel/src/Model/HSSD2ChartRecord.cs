@@ -169,14 +169,11 @@ namespace RemoteModel.Model
         {
             try
             {
-                // A null line stops the clearing there. AreSamples, NumberOfSamples and the sample
-                // times keep their values.
-                this._detectorLevel.Clear();
-                this._fire1.Clear();
-                this._flow.Clear();
-                this._flow2.Clear();
-                this._flow3.Clear();
-                this._flow4.Clear();
+                // A line the record does not have is skipped. AreSamples, NumberOfSamples and the
+                // sample times keep their values.
+                foreach (ChartLine line in new[] { this._detectorLevel, this._fire1, this._flow, this._flow2, this._flow3, this._flow4 })
+                    if (line != null)
+                        line.Clear();
             }
             catch (Exception ex)
             {
