@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading;
 using DeviceStandIn;
 using PCInterfaceProtocol;
 using RemoteModel.Core;
@@ -65,7 +64,7 @@ namespace RemoteModel.Tests
                 Assert.NotNull(failed);
                 Assert.IsType<ResponseProcessingRemoteModelException>(failed.Error);
                 Assert.True(Harness.WaitFor(() => h.ConnectionChanges.Count >= 2));
-                Thread.Sleep(500);
+                Harness.WaitFor(() => false, 500);
 
                 // The close ACK arrives with no operation and no error; Core takes it quietly.
                 Assert.Equal(2, h.ConnectionChanges.Count);

@@ -106,7 +106,7 @@ namespace RemoteModel.Tests
                 h.Core.PauseScanBus();
                 Assert.True(Harness.WaitFor(() => h.Core.UserRequest == AsyncUserRequest.Paused));
                 byte paused = h.Core.CurrentAddressInProgress;
-                System.Threading.Thread.Sleep(700);
+                Harness.WaitFor(() => false, 700);
                 Assert.Equal(paused, h.Core.CurrentAddressInProgress);
                 Assert.Equal(MainState.BusScanning, h.Core.CurrentState);
                 h.Core.ResumeScanBus();

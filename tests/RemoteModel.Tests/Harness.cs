@@ -2,19 +2,21 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
-using System.Threading;
+using System.Windows.Threading;
 using Connection;
 using DeviceStandIn;
 using RemoteModel.Business;
 using RemoteModel.Communications;
 using RemoteModel.Core;
+using DispatcherTimer = RemoteModel.Core.DispatcherTimer;
 using RemoteCore = RemoteModel.Core.Core;
 
 namespace RemoteModel.Tests
 {
     /// <summary>
     /// Starts the device stand-in in-process on a free loopback port and joins the library as the
-    /// program does: ConnectionFactory, ComManager with ThreadTimers, Core and DeviceRepository.
+    /// program does: ConnectionFactory, ComManager with DispatcherTimers, Core and DeviceRepository.
+    /// The timers tick, and the events come, on the creating thread while a wait pumps its dispatcher.
     /// Finished operations, connection changes and listen changes are recorded for bounded waits.
     /// </summary>
     public sealed class Harness : IDisposable
@@ -29,7 +31,7 @@ namespace RemoteModel.Tests
         public int Port { get { return StandIn.Port; } }
         public ComManager ComManager { get; private set; }
         /// <summary>The heartbeat timer ComManager was given; a test may shorten its period.</summary>
-        public ThreadTimer HeartbeatTimer { get; private set; }
+        public DispatcherTimer HeartbeatTimer { get; private set; }
         public RemoteCore Core { get; private set; }
         public DeviceRepository Repository { get; private set; }
         public List<ConnectionEventArgs> ConnectionChanges { get; private set; }
@@ -42,14 +44,14 @@ namespace RemoteModel.Tests
             ConnectionChanges = new List<ConnectionEventArgs>();
             ListenChanges = new List<bool>();
 
-            HeartbeatTimer = new ThreadTimer();
-            ComManager = new ComManager(new ConnectionFactory(), new ThreadTimer(), new ThreadTimer(), HeartbeatTimer);
+            HeartbeatTimer = new DispatcherTimer();
+            ComManager = new ComManager(new ConnectionFactory(), new DispatcherTimer(), new DispatcherTimer(), HeartbeatTimer);
             // Recorded before Core subscribes, so an event Core's handler throws on is still seen.
-            ComManager.ConnectedChanged += (s, e) => { lock (ConnectionChanges) ConnectionChanges.Add(e); };
-            ComManager.ListenSessionChanged += (s, e) => { lock (ListenChanges) ListenChanges.Add(e.StartListen); };
+            ComManager.ConnectedChanged += (s, e) => ConnectionChanges.Add(e);
+            ComManager.ListenSessionChanged += (s, e) => ListenChanges.Add(e.StartListen);
             Repository = new DeviceRepository();
-            Core = new RemoteCore(ComManager, new ThreadTimer(), Repository);
-            Core.OperationFinished += (s, e) => { lock (_finished) _finished.Add(e); };
+            Core = new RemoteCore(ComManager, new DispatcherTimer(), Repository);
+            Core.OperationFinished += (s, e) => _finished.Add(e);
         }
 
         /// <summary>Telrovex over the Ethernet converter.</summary>
@@ -64,16 +66,29 @@ namespace RemoteModel.Tests
             Core.ConnectEthernet(IPAddress.Loopback, Port, accessCode);
         }
 
+        /// <summary>
+        /// Pumps the calling thread's dispatcher, where the harness's timers tick, until the condition
+        /// holds or the time is up.
+        /// </summary>
         public static bool WaitFor(Func<bool> condition, int timeoutMs = Wait)
         {
             DateTime end = DateTime.UtcNow.AddMilliseconds(timeoutMs);
-            while (!condition())
+            bool met = condition();
+            if (met)
+                return true;
+            var frame = new DispatcherFrame();
+            var check = new System.Windows.Threading.DispatcherTimer(TimeSpan.FromMilliseconds(20), DispatcherPriority.Normal,
+                (s, e) => { if ((met = condition()) || DateTime.UtcNow > end) frame.Continue = false; }, Dispatcher.CurrentDispatcher);
+            try
             {
-                if (DateTime.UtcNow > end)
-                    return false;
-                Thread.Sleep(20);
+                check.Start();
+                Dispatcher.PushFrame(frame);
             }
-            return true;
+            finally
+            {
+                check.Stop();
+            }
+            return met;
         }
 
         public bool WaitState(MainState state, int timeoutMs = Wait)
@@ -90,12 +105,9 @@ namespace RemoteModel.Tests
             OperationFinishedEventArgs found = null;
             WaitFor(() =>
             {
-                lock (_finished)
-                {
-                    found = _finished.FirstOrDefault(e => e.Operation == operation);
-                    _finished.Remove(found);
-                    return found != null;
-                }
+                found = _finished.FirstOrDefault(e => e.Operation == operation);
+                _finished.Remove(found);
+                return found != null;
             }, timeoutMs);
             return found;
         }

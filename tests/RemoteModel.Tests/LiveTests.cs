@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Windows.Threading;
 using DeviceStandIn;
 using RemoteModel.Core;
 using RemoteModel.Model;
@@ -25,22 +24,6 @@ namespace RemoteModel.Tests
             var done = h.WaitFinished(operation);
             Assert.NotNull(done);
             Assert.Null(done.Error);
-        }
-
-        /// <summary>
-        /// Runs the test thread's dispatcher (where Core's pending-operation timer lives) until the
-        /// condition holds or the time is up.
-        /// </summary>
-        private static bool PumpUntil(Func<bool> condition, int timeoutMs = Harness.Wait)
-        {
-            DateTime end = DateTime.UtcNow.AddMilliseconds(timeoutMs);
-            var frame = new DispatcherFrame();
-            var check = new System.Windows.Threading.DispatcherTimer(TimeSpan.FromMilliseconds(20), DispatcherPriority.Normal,
-                (s, e) => { if (condition() || DateTime.UtcNow > end) frame.Continue = false; }, Dispatcher.CurrentDispatcher);
-            check.Start();
-            Dispatcher.PushFrame(frame);
-            check.Stop();
-            return condition();
         }
 
         [Fact]
@@ -171,14 +154,12 @@ namespace RemoteModel.Tests
                 SimDevice sim = h.Bus.Find(2);
                 h.Core.StartReadChartRecordLive(detector, true);
                 AssertDone(h, MainState.ReadingChartLive);
-                // The chart lines were made on this thread, so the samples reach them through its
-                // dispatcher, as on the program's one dispatcher thread.
                 var chart = (MultisenseChartRecord)detector.Chart;
-                Assert.True(PumpUntil(() => chart.Temperature.Count == 1));
+                Assert.Single(chart.Temperature);
                 int first = sim.Level;
                 h.Core.StartReadChartRecordLive(detector);
                 AssertDone(h, MainState.ReadingChartLive);
-                Assert.True(PumpUntil(() => chart.Temperature.Count == 2));
+                Assert.Equal(2, chart.Temperature.Count);
                 Assert.Equal(new double[] { first, sim.Level }, chart.DetectorLevel.Select(s => s.Y));
                 Assert.Equal(sim.Levels.Fire1Level, chart.Fire1[1].Y);
                 Assert.Equal(21.5, chart.Temperature[0].Y);
@@ -213,9 +194,9 @@ namespace RemoteModel.Tests
                 }
                 AssertDone(h, MainState.ReadingChartLive);
                 Assert.False(detector.DevStatus.StatusReceived);
-                Assert.True(PumpUntil(() => detector.DevStatus.StatusReceived && h.Core.CurrentState == MainState.Idle));
+                Assert.True(Harness.WaitFor(() => detector.DevStatus.StatusReceived && h.Core.CurrentState == MainState.Idle));
                 AssertDone(h, MainState.ReadingStatus);
-                PumpUntil(() => false, 400);
+                Harness.WaitFor(() => false, 400);
                 Assert.Null(h.WaitFinished(MainState.ReadingNetworkStatus, 0));
             }
         }

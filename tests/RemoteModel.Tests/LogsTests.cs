@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using DeviceStandIn;
 using RemoteModel.Core;
 using RemoteModel.Model;
@@ -140,7 +139,6 @@ namespace RemoteModel.Tests
                 var device = (MultisenseDetector)h.Repository.GetDevice(2);
                 SimDevice sim = h.Bus.Find(2);
                 List<SimSample> samples = sim.Samples;
-                OneSegmentCharts(h);
 
                 h.Core.StartReadChartRecord(device);
                 Done(h, MainState.ReadingChartRecord);
@@ -201,7 +199,7 @@ namespace RemoteModel.Tests
                 h.Bus.LogSegmentSize = 4;
 
                 h.Core.StartReadEventLog(device);
-                Assert.True(SpinWait.SpinUntil(() => sim.SegmentsServed > 0, Harness.Wait));
+                Assert.True(Harness.WaitFor(() => sim.SegmentsServed > 0));
                 lock (h.Bus)
                     h.Core.CancelEventLogTransmision(device);
                 Done(h, MainState.ReadingEventLog);
@@ -251,7 +249,6 @@ namespace RemoteModel.Tests
                 using (var h = Multisense())
                 {
                     var device = (MultisenseDetector)h.Repository.GetDevice(2);
-                    OneSegmentCharts(h);
                     h.Core.StartReadEventLog(device);
                     Done(h, MainState.ReadingEventLog);
                     h.Core.StartReadChartRecord(device);
@@ -350,17 +347,6 @@ namespace RemoteModel.Tests
             var h = new Harness(BusKind.Multisense);
             h.ConnectAndWaitIdle();
             return h;
-        }
-
-        /// <summary>
-        /// Chart line samples appended from another thread than the one that made the line are queued to that thread's
-        /// dispatcher (BulkObservableCollection); the program runs on one dispatcher thread, the harness's timers on pool
-        /// threads. One data segment per chart keeps every sample of a read on the thread that makes the chart.
-        /// </summary>
-        private static void OneSegmentCharts(Harness h)
-        {
-            lock (h.Bus)
-                h.Bus.LogSegmentSize = 1000;
         }
 
         private static void Done(Harness h, MainState operation)
