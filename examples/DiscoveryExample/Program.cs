@@ -1,5 +1,5 @@
-// Library example: joins ComManager, Core and DeviceRepository as the program does, connects over Ethernet, scans the
-// bus and prints the devices found.
+// Library example: joins ComManager, Core and DeviceRepository with ThreadTimers (a console program has no dispatcher,
+// so the timers tick on pool threads), connects over Ethernet, scans the bus and prints the devices found.
 // Usage: DiscoveryExample.exe <port> [Telrovex|Multisense] [accessCode] [host]   (defaults: Telrovex, 0, 127.0.0.1)
 using System;
 using System.Net;
