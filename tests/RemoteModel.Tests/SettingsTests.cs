@@ -163,22 +163,32 @@ namespace RemoteModel.Tests
         [Fact]
         public void FactoryDefaultOfDisplayResetsItAndReconnects()
         {
+            IPAddress address = ApplyFactoryDefaultOperation.DefaultIpAddress;
+            int port = ApplyFactoryDefaultOperation.DefaultTcpPort;
             using (var h = new Harness(BusKind.Multisense))
             {
-                ApplyFactoryDefaultOperation.DefaultIpAddress = IPAddress.Loopback;
-                ApplyFactoryDefaultOperation.DefaultTcpPort = h.Port;
-                h.ConnectAndWaitIdle();
-                byte[] localization = h.Bus.Head.Parameters[0x0D];
-                h.Bus.Head.Parameters[0x0D] = localization.Select(b => (byte)1).ToArray();
+                try
+                {
+                    ApplyFactoryDefaultOperation.DefaultIpAddress = IPAddress.Loopback;
+                    ApplyFactoryDefaultOperation.DefaultTcpPort = h.Port;
+                    h.ConnectAndWaitIdle();
+                    byte[] localization = h.Bus.Head.Parameters[0x0D];
+                    h.Bus.Head.Parameters[0x0D] = localization.Select(b => (byte)1).ToArray();
 
-                h.Core.StartFactoryDefault(h.Repository.GetDevice(h.Bus.Head.Address), false);
-                Assert.NotNull(h.WaitFinished(MainState.StartingFactoryDefault));
-                Assert.True(h.WaitState(MainState.Connecting));
-                Assert.True(h.WaitState(MainState.Idle));
+                    h.Core.StartFactoryDefault(h.Repository.GetDevice(h.Bus.Head.Address), false);
+                    Assert.NotNull(h.WaitFinished(MainState.StartingFactoryDefault));
+                    Assert.True(h.WaitState(MainState.Connecting));
+                    Assert.True(h.WaitState(MainState.Idle));
 
-                Assert.Equal(localization, h.Bus.Head.Parameters[0x0D]);
-                Assert.True(h.StandIn.SessionOpen);
-                Assert.Equal(2, h.ConnectionChanges.Count(e => e.DisplayAddress.HasValue));
+                    Assert.Equal(localization, h.Bus.Head.Parameters[0x0D]);
+                    Assert.True(h.StandIn.SessionOpen);
+                    Assert.Equal(2, h.ConnectionChanges.Count(e => e.DisplayAddress.HasValue));
+                }
+                finally
+                {
+                    ApplyFactoryDefaultOperation.DefaultIpAddress = address;
+                    ApplyFactoryDefaultOperation.DefaultTcpPort = port;
+                }
             }
         }
 
