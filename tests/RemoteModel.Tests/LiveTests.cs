@@ -167,17 +167,6 @@ namespace RemoteModel.Tests
         }
 
         [Fact]
-        public void LiveChartOfDisplayIsRefused()
-        {
-            using (var h = new Harness(BusKind.Multisense))
-            {
-                h.ConnectAndWaitIdle();
-                Assert.Throws<InvalidOperationException>(() => h.Core.StartReadChartRecordLive(h.Repository.GetDevice(1), true));
-                Assert.Equal(MainState.Idle, h.Core.CurrentState);
-            }
-        }
-
-        [Fact]
         public void RequestDuringLiveReadRunsAfterIt()
         {
             using (var h = new Harness(BusKind.Multisense))

@@ -1285,7 +1285,7 @@ namespace RemoteModel.Core
         /// <param name="isFirstSample">If true, is the first time when the user access to Chart Live Menu.</param>
         public void StartReadChartRecordLive(Device device, bool isFirstSample = false)
         {
-            if (CurrentState == MainState.Idle && (device is MultisenseDetector || device is TelrovexDetector))
+            if (CurrentState == MainState.Idle)
             {
                 CurrentState = MainState.ReadingChartLive;
                 _commandDevice = device;
