@@ -1,24 +1,20 @@
 using System;
-using System.Collections.Generic;
-using System.ComponentModel;
-using System.Linq.Expressions;
-using System.Runtime.CompilerServices;
 using Microsoft.Practices.Prism.Commands;
 using RemoteModel.Communications;
+using RemoteModel.Helpers;
 using RemoteSW.Languages;
 
 namespace RemoteSW.ViewModels
 {
     /// <summary>
-    /// Base of the view models: change notification, the OK and Cancel commands, and the events its
-    /// window handles. A language change of the translator makes it run UpdateStrings.
+    /// Base of the view models: the OK and Cancel commands, and the events its window handles. A
+    /// language change of the translator makes it run UpdateStrings.
     /// </summary>
-    public abstract class BaseViewModel : INotifyPropertyChanged
+    public abstract class BaseViewModel : BindableBase
     {
         protected ITranslator _translator;
 
         #region Events
-        public event PropertyChangedEventHandler PropertyChanged;
         /// <summary>
         /// A window to open or close. Not named WindowAction: that name would hide the enum in the
         /// derived classes.
@@ -97,32 +93,6 @@ namespace RemoteSW.ViewModels
         #endregion
 
         #region Notification
-        /// <summary>
-        /// Sets the field and raises PropertyChanged when the value changes.
-        /// </summary>
-        /// <returns>True when the value changed.</returns>
-        protected bool SetProperty<T>(ref T storage, T value, [CallerMemberName] string propertyName = null)
-        {
-            if (EqualityComparer<T>.Default.Equals(storage, value))
-                return false;
-            storage = value;
-            OnPropertyChanged(propertyName);
-            return true;
-        }
-
-        protected void OnPropertyChanged(string propertyName)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-        }
-
-        /// <summary>
-        /// Raises PropertyChanged for the property the expression names, as in OnPropertyChanged(() => Name).
-        /// </summary>
-        protected void OnPropertyChanged<T>(Expression<Func<T>> property)
-        {
-            OnPropertyChanged(((MemberExpression)property.Body).Member.Name);
-        }
-
         protected void OnWindowAction(WindowActionEventArgs e)
         {
             WindowActionRequested?.Invoke(this, e);

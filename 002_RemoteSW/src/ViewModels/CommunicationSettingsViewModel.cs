@@ -1,11 +1,9 @@
 using System;
-using System.ComponentModel;
 using System.IO.Ports;
 using System.Net;
 using Microsoft.Practices.Prism.Commands;
 using RemoteModel.Communications;
 using RemoteModel.Core;
-using RemoteModel.ServiceFaultConfiguration;
 using RemoteSW.Languages;
 
 namespace RemoteSW.ViewModels
@@ -15,9 +13,8 @@ namespace RemoteSW.ViewModels
     /// through the core. The fields start from the core's last connection. A connect that succeeds
     /// closes the window; one that fails reports its error and leaves the window open.
     /// </summary>
-    public class CommunicationSettingsViewModel : BaseViewModel
+    public class CommunicationSettingsViewModel : CoreJobViewModel
     {
-        private ICore _core;
         private ConnectionType _connectionType;
         private string _comPort;
         private string _ipAddress;
@@ -73,21 +70,12 @@ namespace RemoteSW.ViewModels
             set { SetProperty(ref _password, value); }
         }
 
-        public string State
-        {
-            get { return _core.CurrentState.ToString(); }
-        }
-
         public DelegateCommand ConnectCommand { get; private set; }
         public DelegateCommand DisconnectCommand { get; private set; }
 
         public CommunicationSettingsViewModel(ICore core, ITranslator translator)
-            : base(translator)
+            : base(core, translator)
         {
-            _core = core;
-            _core.PropertyChanged += Core_PropertyChanged;
-            _core.OperationFinished += Core_OperationFinished;
-
             _connectionType = _core.ConnectionInfo.Type;
             _comPort = _core.ConnectionInfo.COMPortName;
             _ipAddress = (_core.ConnectionInfo.IPAddress ?? IPAddress.Loopback).ToString();
@@ -97,80 +85,54 @@ namespace RemoteSW.ViewModels
             DisconnectCommand = new DelegateCommand(Disconnect, () => _core.CurrentState != MainState.Disconnected);
         }
 
-        /// <summary>
-        /// Called when the window closes.
-        /// </summary>
-        public void OnDispose()
-        {
-            _core.PropertyChanged -= Core_PropertyChanged;
-            _core.OperationFinished -= Core_OperationFinished;
-        }
-
         private void Connect()
         {
             try
             {
-                switch (ConnectionType)
+                TryStart(() =>
                 {
-                    case ConnectionType.USB:
-                        _core.ConnectUSB(ComPort, Password);
-                        break;
-                    case ConnectionType.Serial:
-                        _core.ConnectSerial(ComPort);
-                        break;
-                    case ConnectionType.Ethernet:
-                        _core.ConnectEthernet(IPAddress.Parse(IpAddress), TcpPort, Password);
-                        break;
-                    case ConnectionType.EthernetConverter:
-                        _core.ConnectEthernetConverter(IPAddress.Parse(IpAddress), TcpPort);
-                        break;
-                    case ConnectionType.Bluetooth:
-                        _core.ConnectBluetooth(ComPort);
-                        break;
-                }
+                    switch (ConnectionType)
+                    {
+                        case ConnectionType.USB:
+                            _core.ConnectUSB(ComPort, Password);
+                            break;
+                        case ConnectionType.Serial:
+                            _core.ConnectSerial(ComPort);
+                            break;
+                        case ConnectionType.Ethernet:
+                            _core.ConnectEthernet(IPAddress.Parse(IpAddress), TcpPort, Password);
+                            break;
+                        case ConnectionType.EthernetConverter:
+                            _core.ConnectEthernetConverter(IPAddress.Parse(IpAddress), TcpPort);
+                            break;
+                        case ConnectionType.Bluetooth:
+                            _core.ConnectBluetooth(ComPort);
+                            break;
+                    }
+                });
             }
             catch (FormatException ex)
             {
                 OnError(new ErrorMessageEventArgs(ex.Message));
             }
-            catch (InvalidOperationException ex)
-            {
-                OnError(new ErrorMessageEventArgs(_translator[ex.Message]));
-            }
         }
 
         private void Disconnect()
         {
-            try
-            {
-                _core.Disconnect();
+            if (TryStart(_core.Disconnect))
                 DoOK();
-            }
-            catch (InvalidOperationException ex)
-            {
-                OnError(new ErrorMessageEventArgs(_translator[ex.Message]));
-            }
         }
 
-        private void Core_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        protected override void OnCoreStateChanged()
         {
-            if (e.PropertyName == "CurrentState")
-            {
-                OnPropertyChanged(() => State);
-                ConnectCommand.RaiseCanExecuteChanged();
-                DisconnectCommand.RaiseCanExecuteChanged();
-            }
+            ConnectCommand.RaiseCanExecuteChanged();
+            DisconnectCommand.RaiseCanExecuteChanged();
         }
 
-        private void Core_OperationFinished(object sender, OperationFinishedEventArgs e)
+        protected override void OnOperationFinished(OperationFinishedEventArgs e)
         {
-            if (e.Operation == MainState.Connecting)
-            {
-                if (e.Error == null)
-                    DoOK();
-                else
-                    OnError(new ErrorMessageEventArgs(_translator[RemoteModelExceptionToDescriptionConverter.GetDescription(e.Error)]));
-            }
+            if (e.Operation == MainState.Connecting && CheckFinished(e))
+                DoOK();
         }
     }
 }
