@@ -20,19 +20,6 @@ namespace RemoteSW.Views
             _viewModel = viewModel;
         }
 
-        private void Apply_Click(object sender, RoutedEventArgs e)
-        {
-            if (_viewModel.CanApplyFilters())
-            {
-                _viewModel.ApplyFilters();
-            }
-        }
-
-        private void Close_Click(object sender, RoutedEventArgs e)
-        {
-            Close();
-        }
-
         /// <summary>
         /// Preview events tunnel, so Enter and Escape arrive here before the focused control; the
         /// key is not marked handled and still reaches it.
