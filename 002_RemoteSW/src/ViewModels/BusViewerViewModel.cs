@@ -13,11 +13,6 @@ namespace RemoteSW.ViewModels
     /// </summary>
     public class BusViewerViewModel : CoreJobViewModel
     {
-        /// <summary>
-        /// The list keeps this many messages; older ones are dropped.
-        /// </summary>
-        private const int MaxMessages = 1000;
-
         private IComManager _comManager;
         private bool _isListening;
 
@@ -25,7 +20,6 @@ namespace RemoteSW.ViewModels
 
         public DelegateCommand StartListenCommand { get; private set; }
         public DelegateCommand StopListenCommand { get; private set; }
-        public DelegateCommand ClearCommand { get; private set; }
 
         public BusViewerViewModel(ICore core, IComManager comManager, ITranslator translator)
             : base(core, translator)
@@ -39,7 +33,6 @@ namespace RemoteSW.ViewModels
 
             StartListenCommand = new DelegateCommand(() => TryStart(_core.StartListenSenseNETBus), () => !_isListening && _core.CurrentState == MainState.Idle);
             StopListenCommand = new DelegateCommand(() => TryStart(_core.StopListenSenseNETBus), () => _isListening && _core.CurrentState == MainState.Idle);
-            ClearCommand = new DelegateCommand(Messages.Clear, () => true);
         }
 
         /// <summary>
@@ -74,8 +67,6 @@ namespace RemoteSW.ViewModels
         #region Message events
         private void AddMessage(string kind, MessageExchangedEventArgs e)
         {
-            if (Messages.Count >= MaxMessages)
-                Messages.RemoveAt(0);
             Messages.Add(DateTime.Now.ToString("HH:mm:ss.fff") + " " + kind + " " + BitConverter.ToString(e.Message ?? new byte[0]) + (e.Nack == null ? "" : " NACK " + e.Nack));
         }
 
