@@ -1,6 +1,8 @@
 // Device stand-in: listens on a loopback TCP port and plays a small bus. Telrovex links carry raw
 // SenseNET frames; Multisense links carry them wrapped in a PCI session.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -56,7 +58,7 @@ namespace DeviceStandIn
         /// </summary>
         public void Push(byte[] frame)
         {
-            Write(Bus.Kind == BusKind.Multisense ? PCIProtocol.CreateSNMsgReceived(frame) : frame);
+            Write(Bus.Kind == BusKind.Multisense ? CreateSNMsgReceived(frame) : frame);
         }
 
         private void AcceptLoop()
@@ -132,23 +134,23 @@ namespace DeviceStandIn
                 if (type == PCInterfaceProtocol.Command.OpenSession)
                 {
                     SessionOpen = true;
-                    Write(PCIProtocol.CreateAcceptedMsg(Bus.Head.Address, (byte)Bus.Head.Type, PCIProtocol.CurrentPCIVersion));
+                    Write(CreateAcceptedMsg(Bus.Head.Address, (byte)Bus.Head.Type, PCIProtocol.CurrentPCIVersion));
                 }
                 else if (!SessionOpen)
                 {
-                    Write(PCIProtocol.CreateNackMsg(NACKErrorCode.SessionNotOpen));
+                    Write(CreateNackMsg(NACKErrorCode.SessionNotOpen));
                 }
                 else if (type == PCInterfaceProtocol.Command.SendCommand)
                 {
                     byte[] poll = PCIProtocol.DecodeSNMsgReceived(message);
                     if (!SenseNETProtocol.IsValidMsg(poll))
                     {
-                        Write(PCIProtocol.CreateNackMsg(NACKErrorCode.InvalidPacketValueOrChecksum));
+                        Write(CreateNackMsg(NACKErrorCode.InvalidPacketValueOrChecksum));
                         continue;
                     }
-                    Write(PCIProtocol.CreateAckMsg());
+                    Write(CreateAckMsg());
                     foreach (byte[] reply in Bus.Dispatch(poll))
-                        Write(PCIProtocol.CreateSNMsgReceived(reply));
+                        Write(CreateSNMsgReceived(reply));
                 }
                 else
                 {
@@ -158,12 +160,12 @@ namespace DeviceStandIn
                         SessionOpen = false;
                     else if (type != PCInterfaceProtocol.Command.Heartbeat)
                     {
-                        Write(PCIProtocol.CreateNackMsg(NACKErrorCode.GeneralInvalidMessage));
+                        Write(CreateNackMsg(NACKErrorCode.GeneralInvalidMessage));
                         continue;
                     }
                     else if (IgnoreHeartbeats)
                         continue;
-                    Write(PCIProtocol.CreateAckMsg());
+                    Write(CreateAckMsg());
                 }
             }
             return buffer;
@@ -178,6 +180,21 @@ namespace DeviceStandIn
                     client.Send(data);
             }
         }
+
+        /// <summary>A PCI frame the device sends, laid out as at the top of PCIProtocol.cs.</summary>
+        private static byte[] CreatePCIFrame(PCInterfaceProtocol.Command type, params byte[] payload)
+        {
+            var frame = new List<byte> { 0x02, (byte)type, (byte)(payload.Length >> 8), (byte)payload.Length };
+            frame.AddRange(payload);
+            frame.Add((byte)frame.Skip(1).Sum(b => b));
+            frame.Add(0x03);
+            return frame.ToArray();
+        }
+
+        private static byte[] CreateAcceptedMsg(byte displayAddress, byte displayType, byte protocolVersion) { return CreatePCIFrame(PCInterfaceProtocol.Command.CommunicationSessionStarted, displayAddress, displayType, protocolVersion); }
+        private static byte[] CreateAckMsg() { return CreatePCIFrame(PCInterfaceProtocol.Command.Acknoledge); }
+        private static byte[] CreateNackMsg(NACKErrorCode code) { return CreatePCIFrame(PCInterfaceProtocol.Command.Nack, (byte)code); }
+        private static byte[] CreateSNMsgReceived(byte[] senseNETMsg) { return CreatePCIFrame(PCInterfaceProtocol.Command.SendMsgBetweenCompatibleDevices, senseNETMsg); }
 
         private static byte[] Skip(byte[] source, int count)
         {

@@ -94,12 +94,6 @@ namespace PCInterfaceProtocol
         public static byte[] CreateStopListenMsg() { return Create(Command.StopListen); }
         public static byte[] CreateSendCommandMsg(byte[] senseNETMsg) { return Create(Command.SendCommand, senseNETMsg); }
 
-        // Device side
-        public static byte[] CreateAcceptedMsg(byte displayAddress, byte displayType, byte protocolVersion) { return Create(Command.CommunicationSessionStarted, displayAddress, displayType, protocolVersion); }
-        public static byte[] CreateAckMsg() { return Create(Command.Acknoledge); }
-        public static byte[] CreateNackMsg(NACKErrorCode code) { return Create(Command.Nack, (byte)code); }
-        public static byte[] CreateSNMsgReceived(byte[] senseNETMsg) { return Create(Command.SendMsgBetweenCompatibleDevices, senseNETMsg); }
-
         #endregion
 
         #region Decoders
