@@ -21,7 +21,7 @@ namespace RemoteModel.Core
 
         #endregion
 
-        #region Constructor
+        #region Constructors
 
         public ReadStatusOperation(IDeviceRepository repository, IComManager comManager, ITimer timeoutTimer, MultisenseDetector detector)
         {

@@ -16,10 +16,14 @@ namespace RemoteModel.Core
     /// </summary>
     public class SetLanguageTextOperation : BaseOperation
     {
-        string _filePath;
-        WriteFileOperation _writeFile;
+        #region Attributes
 
-        #region Constructor
+        private string _filePath;
+        private WriteFileOperation _writeFile;
+
+        #endregion
+
+        #region Constructors
 
         public SetLanguageTextOperation(IDeviceRepository repository, IComManager comManager, ITimer timeoutTimer, string filePath)
         {
@@ -31,6 +35,8 @@ namespace RemoteModel.Core
         }
 
         #endregion
+
+        #region Overrides
 
         public override void Start()
         {
@@ -81,7 +87,9 @@ namespace RemoteModel.Core
             _writeFile?.HandleTimeoutExpired();
         }
 
-        #region Private Methods
+        #endregion
+
+        #region Private methods
 
         private void WriteFile_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {

@@ -23,22 +23,26 @@ namespace RemoteModel.Core
     /// </summary>
     public class UpgradeFirmwareOperation : BaseOperation
     {
-        const string ReleaseFileName = "Release.xml";
+        #region Attributes
 
-        MultisenseDisplay _display;
-        string _folderPath;
-        Release _release;
-        bool _autoReboot;
-        UpgradeMode _mode;
-        UpgradeState _upgradeState;
-        List<Step> _steps;
-        int _stepIndex;
-        int _retries;
-        double _doneWeight;
-        double _totalWeight;
-        BaseOperation _current;
+        private const string ReleaseFileName = "Release.xml";
 
-        #region Constructor
+        private MultisenseDisplay _display;
+        private string _folderPath;
+        private Release _release;
+        private bool _autoReboot;
+        private UpgradeMode _mode;
+        private UpgradeState _upgradeState;
+        private List<Step> _steps;
+        private int _stepIndex;
+        private int _retries;
+        private double _doneWeight;
+        private double _totalWeight;
+        private BaseOperation _current;
+
+        #endregion
+
+        #region Constructors
 
         public UpgradeFirmwareOperation(IDeviceRepository repository, IComManager comManager, ITimer timeoutTimer, MultisenseDisplay display, string folderPath, bool autoReboot, UpgradeMode mode)
             : this(repository, comManager, timeoutTimer, display, folderPath, null, autoReboot, mode)
@@ -60,6 +64,8 @@ namespace RemoteModel.Core
         }
 
         #endregion
+
+        #region Overrides
 
         public override void Start()
         {
@@ -109,7 +115,9 @@ namespace RemoteModel.Core
             _current?.HandleTimeoutExpired();
         }
 
-        #region Private Methods
+        #endregion
+
+        #region Private methods
 
         /// <summary>
         /// Display binaries are the DCU and language ones, the others are the detectors'. None
