@@ -25,6 +25,7 @@ namespace RemoteModel.Tests
         public const int Wait = 10000;
 
         private readonly List<OperationFinishedEventArgs> _finished = new List<OperationFinishedEventArgs>();
+        private readonly DispatcherTimer[] _timers = { new DispatcherTimer(), new DispatcherTimer(), new DispatcherTimer(), new DispatcherTimer() };
 
         public StandIn StandIn { get; private set; }
         public Bus Bus { get { return StandIn.Bus; } }
@@ -44,13 +45,13 @@ namespace RemoteModel.Tests
             ConnectionChanges = new List<ConnectionEventArgs>();
             ListenChanges = new List<bool>();
 
-            HeartbeatTimer = new DispatcherTimer();
-            ComManager = new ComManager(new ConnectionFactory(), new DispatcherTimer(), new DispatcherTimer(), HeartbeatTimer);
+            HeartbeatTimer = _timers[2];
+            ComManager = new ComManager(new ConnectionFactory(), _timers[0], _timers[1], HeartbeatTimer);
             // Recorded before Core subscribes, so an event Core's handler throws on is still seen.
             ComManager.ConnectedChanged += (s, e) => ConnectionChanges.Add(e);
             ComManager.ListenSessionChanged += (s, e) => ListenChanges.Add(e.StartListen);
             Repository = new DeviceRepository();
-            Core = new RemoteCore(ComManager, new DispatcherTimer(), Repository);
+            Core = new RemoteCore(ComManager, _timers[3], Repository);
             Core.OperationFinished += (s, e) => _finished.Add(e);
         }
 
@@ -133,6 +134,9 @@ namespace RemoteModel.Tests
                 WaitState(MainState.Disconnected, 5000);
             }
             StandIn.Stop();
+            // A timer the library left on would otherwise tick in a later test on this thread.
+            foreach (DispatcherTimer timer in _timers)
+                timer.Stop();
         }
     }
 }
