@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using DeviceStandIn;
 using RemoteModel.Core;
 using RemoteModel.Model;
@@ -94,7 +93,7 @@ namespace RemoteModel.Tests
         }
 
         [Fact]
-        public void TelrovexChartRecordReadsWhole()
+        public void TelrovexChartRecordReadsWholeThenEraseEmptiesIt()
         {
             using (var h = Telrovex(2))
             {
@@ -105,6 +104,12 @@ namespace RemoteModel.Tests
                 Assert.Equal(sim.ChartRate, chart.ChartRate);
                 AssertLine(sim.Samples, 0, chart.DetectorLevel);
                 AssertLine(sim.Samples, 3, chart.Flow);
+
+                // A Stratos record has no fire 1 line; the erase empties the lines it has.
+                h.Core.StartEraseChartRecord(h.Repository.GetDevice(2));
+                Done(h, MainState.ErasingChartRecord);
+                Assert.Empty(chart.DetectorLevel);
+                Assert.Empty(chart.Flow);
             }
         }
 
@@ -140,7 +145,6 @@ namespace RemoteModel.Tests
                 var device = (MultisenseDetector)h.Repository.GetDevice(2);
                 SimDevice sim = h.Bus.Find(2);
                 List<SimSample> samples = sim.Samples;
-                OneSegmentCharts(h);
 
                 h.Core.StartReadChartRecord(device);
                 Done(h, MainState.ReadingChartRecord);
@@ -174,10 +178,13 @@ namespace RemoteModel.Tests
             {
                 var device = (MultisenseDetector)h.Repository.GetDevice(4);
                 var states = new List<MainState>();
+                h.Core.StartReadChartRecord(device);
+                Done(h, MainState.ReadingChartRecord);
                 h.Core.PropertyChanged += (s, e) => { if (e.PropertyName == "CurrentState") lock (states) states.Add(h.Core.CurrentState); };
 
                 h.Core.StartEraseChartRecord(device);
                 Done(h, MainState.ErasingChartRecord);
+                Assert.Empty(device.OfflineChart.DetectorLevel);
                 lock (states)
                     Assert.Equal("ErasingChartRecord Idle", string.Join(" ", states));
                 lock (h.Bus)
@@ -187,32 +194,6 @@ namespace RemoteModel.Tests
                 Done(h, MainState.ReadingChartRecord);
                 Assert.Empty(device.Chart.DetectorLevel);
                 Assert.False(device.Chart.AreSamples);
-            }
-        }
-
-        [Fact]
-        public void ChartRecordEraseEmptiesEveryLineTheDetectorKeeps()
-        {
-            // The lines are made here, not read on a ThreadTimer's thread, so the erase's clears reach them through
-            // this thread's dispatcher, as on the program's one dispatcher thread.
-            var time = new List<DateTime> { DateTime.Today };
-            using (var h = Telrovex(2))
-            {
-                // A Stratos chart record has a detector level and a flow line, no fire 1 line.
-                var device = (Detector)h.Repository.GetDevice(2);
-                device.Chart = new TelrovexChartRecord(TelrovexChartRecord.SampleType.Flow1, new ChartLine(ChartLineType.DetectorLevel, new List<double> { 5 }, time),
-                                                       new ChartLine(ChartLineType.Flow1, new List<double> { 50 }, time));
-                h.Core.StartEraseChartRecord(device);
-                Done(h, MainState.ErasingChartRecord);
-                Assert.True(LiveTests.PumpUntil(() => device.Chart.DetectorLevel.Count == 0 && device.Chart.Flow.Count == 0));
-            }
-            using (var h = Multisense())
-            {
-                var device = (MultisenseDetector)h.Repository.GetDevice(2);
-                device.OfflineChart.DetectorLevel = new ChartLine(ChartLineType.DetectorLevel, new List<double> { 5 }, time);
-                h.Core.StartEraseChartRecord(device);
-                Done(h, MainState.ErasingChartRecord);
-                Assert.True(LiveTests.PumpUntil(() => device.OfflineChart.DetectorLevel.Count == 0));
             }
         }
 
@@ -227,7 +208,7 @@ namespace RemoteModel.Tests
                 h.Bus.LogSegmentSize = 4;
 
                 h.Core.StartReadEventLog(device);
-                Assert.True(SpinWait.SpinUntil(() => sim.SegmentsServed > 0, Harness.Wait));
+                Assert.True(Harness.WaitFor(() => sim.SegmentsServed > 0));
                 lock (h.Bus)
                     h.Core.CancelEventLogTransmision(device);
                 Done(h, MainState.ReadingEventLog);
@@ -277,7 +258,6 @@ namespace RemoteModel.Tests
                 using (var h = Multisense())
                 {
                     var device = (MultisenseDetector)h.Repository.GetDevice(2);
-                    OneSegmentCharts(h);
                     h.Core.StartReadEventLog(device);
                     Done(h, MainState.ReadingEventLog);
                     h.Core.StartReadChartRecord(device);
@@ -376,17 +356,6 @@ namespace RemoteModel.Tests
             var h = new Harness(BusKind.Multisense);
             h.ConnectAndWaitIdle();
             return h;
-        }
-
-        /// <summary>
-        /// Chart line samples appended from another thread than the one that made the line are queued to that thread's
-        /// dispatcher (BulkObservableCollection); the program runs on one dispatcher thread, the harness's timers on pool
-        /// threads. One data segment per chart keeps every sample of a read on the thread that makes the chart.
-        /// </summary>
-        private static void OneSegmentCharts(Harness h)
-        {
-            lock (h.Bus)
-                h.Bus.LogSegmentSize = 1000;
         }
 
         private static void Done(Harness h, MainState operation)
