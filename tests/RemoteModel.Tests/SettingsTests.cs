@@ -98,22 +98,67 @@ namespace RemoteModel.Tests
             using (var h = new Harness(BusKind.Telrovex))
             {
                 Device device = QueryTelrovex(h, 2);
+                QueryTelrovex(h, 1);
+                QueryTelrovex(h, 5);   // a StratosNano: it has no access code
+                // Every setting, the clock, matrix and access codes the file does not hold included,
+                // away from what an empty one gives.
+                lock (h.Bus)
+                    foreach (SimDevice d in h.Bus.Devices)
+                        foreach (byte id in d.Functions.Keys.Where(k => k < (byte)SN.FuncID.PO2MaxErr || k > (byte)SN.FuncID.Configured).ToList())
+                            d.Functions[id]++;
                 string path = Path.GetTempFileName();
                 try
                 {
                     h.Core.StartSaveFunctionSettings(path);
                     Assert.Null(h.WaitFinished(MainState.SavingFunctionSettings).Error);
-                    DeviceSettings saved = device.Settings;
-                    var changed = (DeviceSettings)saved.Clone();
+                    string[] saved = new byte[] { 1, 2, 5 }.Select(a => State(h, a)).ToArray();
+                    DeviceSettings old = device.Settings;
+                    var changed = (DeviceSettings)old.Clone();
                     ((DetectorSettings)changed).DevLevels.Fire2Level = 99;
-                    h.Core.StartWriteDeviceSettings(device, changed, saved, false);
+                    h.Core.StartWriteDeviceSettings(device, changed, old, false);
                     h.WaitFinished(MainState.WritingSettings);
                     Assert.Equal(99, ((DetectorSettings)Read(h, device)).DevLevels.Fire2Level);
 
                     h.Core.StartRestoreFunctionSettings(path, null);
-                    var restored = h.WaitFinished(MainState.RestoringFunctionSettings);
-                    Assert.Null(restored.Error);
-                    Assert.Equal(80, ((DetectorSettings)Read(h, device)).DevLevels.Fire2Level);
+                    Assert.Null(h.WaitFinished(MainState.RestoringFunctionSettings, 30000).Error);
+                    Assert.Equal(saved, new byte[] { 1, 2, 5 }.Select(a => State(h, a)).ToArray());
+
+                    h.Core.StartRestoreFunctionSettings(path, 4321);
+                    Assert.Null(h.WaitFinished(MainState.RestoringFunctionSettings, 30000).Error);
+                    Assert.Equal(4321, ((DeviceMiscellaneousTelrovex)((DetectorSettings)Read(h, device)).DevMiscellaneous).AccessCode);
+                    Assert.Equal(new[] { saved[0], saved[2] }, new byte[] { 1, 5 }.Select(a => State(h, a)).ToArray());
+                }
+                finally
+                {
+                    File.Delete(path);
+                }
+            }
+        }
+
+        [Fact]
+        public void SavedMultisenseBusIsRestoredOntoChangedDevice()
+        {
+            using (var h = new Harness(BusKind.Multisense))
+            {
+                h.ConnectAndWaitIdle();
+                string path = Path.GetTempFileName();
+                try
+                {
+                    h.Core.StartSaveFunctionSettings(path);
+                    Assert.Null(h.WaitFinished(MainState.SavingFunctionSettings).Error);
+                    string[] saved = h.Bus.Devices.Select(d => State(h, d.Address)).ToArray();
+                    Device device = h.Repository.GetDevice(2);
+                    DeviceSettings old = Read(h, device);
+                    var changed = (DeviceSettings)old.Clone();
+                    ((DetectorSettings)changed).DevLevels.Fire1Level = 60;
+                    h.Core.StartWriteDeviceSettings(device, changed, old, null);
+                    Assert.Null(h.WaitFinished(MainState.WritingSettings).Error);
+
+                    // The display's TCP/IP, e-mail and passwords are not in the file.
+                    h.Core.StartRestoreFunctionSettings(path, 4321);
+                    Assert.Null(h.WaitFinished(MainState.RestoringFunctionSettings, 30000).Error);
+                    Assert.Equal(saved, h.Bus.Devices.Select(d => State(h, d.Address)).ToArray());
+                    Assert.Equal(Harness.AccessCode, h.Bus.AccessCode);
                 }
                 finally
                 {
@@ -223,6 +268,15 @@ namespace RemoteModel.Tests
             var read = h.WaitFinished(MainState.ReadingSettings);
             Assert.Null(read.Error);
             return h.Repository.GetDevice(device.Address).Settings;
+        }
+
+        /// <summary>The settings the stand-in holds for a device: Telrovex functions, Multisense parameters and codes.</summary>
+        private static string State(Harness h, byte address)
+        {
+            SimDevice d = h.Bus.Find(address);
+            lock (h.Bus)
+                return string.Join(";", d.Functions.Select(f => f.Key + "=" + f.Value)) + "|" + d.AccessCode2 + "," + d.AccessCode3 + "|" +
+                    string.Join(";", d.Parameters.Select(p => p.Key + "=" + System.BitConverter.ToString(p.Value)));
         }
 
         /// <summary>The Telrovex function that carries what the change sets.</summary>

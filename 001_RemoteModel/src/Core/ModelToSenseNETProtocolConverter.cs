@@ -638,13 +638,11 @@ namespace RemoteModel.Core
 
                     depEmail.Account = new Collection<DeviceEmailAccount>();
 
-                    // Exactly four accounts are sent. ElementAt throws ArgumentOutOfRangeException
-                    // when the model holds fewer than four, and accounts past the fourth are
-                    // dropped.
-                    for (int i = 0; i < 4; i++)
+                    // The accounts the model holds are sent, at most four: a model read from a
+                    // settings file holds none. Accounts past the fourth are dropped.
+                    foreach (Model.DeviceEmailAccount devAccount in devEmail.Account.Take(4))
                     {
                         DeviceEmailAccount depAccount = new DeviceEmailAccount();
-                        Model.DeviceEmailAccount devAccount = devEmail.Account.ElementAt(i);
 
                         depAccount.DestinationAddress = devAccount.DestinationAddress;
                         depAccount.Alarm = devAccount.Alarm;
@@ -658,9 +656,9 @@ namespace RemoteModel.Core
                     DeviceEmailServer depEmailServer = new DeviceEmailServer();
 
                     // Rebuilding from the address bytes gives the protocol object its own
-                    // IPAddress instance of the same address family. A null Server or IpServer
-                    // throws NullReferenceException here.
-                    depEmailServer.IpServer = new IPAddress(devEmail.Server.IpServer.GetAddressBytes());
+                    // IPAddress instance of the same address family. A null Server throws
+                    // NullReferenceException here; a server without an address is sent without.
+                    depEmailServer.IpServer = devEmail.Server.IpServer == null ? null : new IPAddress(devEmail.Server.IpServer.GetAddressBytes());
                     depEmailServer.SMTPPort = devEmail.Server.SMTPPort;
                     depEmailServer.SourceAddress = devEmail.Server.SourceAddress;
                     depEmailServer.Password = devEmail.Server.Password;

@@ -135,9 +135,9 @@ namespace RemoteModel.Core
             switch (_restoringState)
             {
                 case RestoringState.RestoringTelrovex:
-                    // HandleMessageReceived does not handle Telrovex replies, so this 3 s timer
-                    // expiring is what moves on to the next device. With the 200 ms sleep in
-                    // HandleTimeoutExpired, each Telrovex device takes about 3.2 s.
+                    // HandleMessageReceived handles only the reply to the read, so after the put
+                    // this 3 s timer expiring is what moves on to the next device. With the 200 ms
+                    // sleep in HandleTimeoutExpired, each Telrovex device takes about 3.2 s.
                     _timeoutTimer.Start(3000);
                     _commandState = CommandState.WaitingForResponse;
                     break;
@@ -176,6 +176,14 @@ namespace RemoteModel.Core
             // Blocks the calling thread for 200 ms before the timeout is handled.
             Thread.Sleep(200);
 
+            // A Telrovex device whose settings did not come back is left as it is.
+            if (_restoringState == RestoringState.RestoringTelrovex && _writeSettingsState == SettingsState.ReadingSettings)
+            {
+                LastError = new TimeoutRemoteModelException();
+                --_asSettings;
+                ++_currentIndexAddress;
+            }
+
             switch (base._commandState)
             {
                 case CommandState.SendingCommand:
@@ -205,7 +213,7 @@ namespace RemoteModel.Core
                     switch (_restoringState)
                     {
                         // Usual end of an Telrovex write. The device was already counted and
-                        // indexed in StartTelrovex, so only the next state is chosen here.
+                        // indexed in PutTelrovex, so only the next state is chosen here.
                         case RestoringState.RestoringTelrovex:
                             CalculateReceptionProgressPercentage(_currentIndexAddress, _devicesAddressList.Count);
                             GetNextRestoreState();
@@ -244,6 +252,27 @@ namespace RemoteModel.Core
         {
             switch (_restoringState)
             {
+                // Only the reply to the read is handled; the put has none.
+                case RestoringState.RestoringTelrovex:
+                    if (_writeSettingsState != SettingsState.ReadingSettings)
+                        break;
+                    try
+                    {
+                        if (SenseNETProtocol.IsValidMsg(message) && SenseNETProtocol.IsExpectedMsg(Command.GetFunction, _commandDevice.Address, message))
+                        {
+                            PutTelrovex(message);
+                            break;
+                        }
+                    }
+                    catch (SenseNETProtocolException ex)
+                    {
+                        DebugTrace.WriteLine(DebugTrace.TraceType.Exception, ToString(), "HandleMessageReceived", "SenseNETProtocolException catched in Telrovex settings response processing. Exception: " + ex.Message);
+                    }
+                    // Core stopped the timer on this reply; any other reply ends the read as its
+                    // timeout does, leaving the device as it is.
+                    HandleTimeoutExpired();
+                    break;
+
                 case RestoringState.RestoringMultisenseDetector:
                     HandleMessageReceivedMultisense(message, nack, ModuLaserType.Detector);
                     break;
@@ -305,23 +334,38 @@ namespace RemoteModel.Core
         }
 
         /// <summary>
-        /// Method for start the WriteTelrovex part of the operation.
+        /// Method for start the WriteTelrovex part of the operation. The device's settings are read
+        /// first; PutTelrovex writes the file's settings when they come back.
         /// </summary>
         private void StartTelrovex()
         {
-            // The timer is started before the poll is built. If no poll is produced, the expiry in
-            // SendingCommand state still moves on to the next device.
+            // Without a reply, the expiry in ReadingSettings state moves on to the next device.
             _timeoutTimer.Start(3000);
 
             _commandDevice = _repository.GetDevice(_devicesAddressList[_currentIndexAddress]);
+            _commandState = CommandState.SendingCommand;
+            _writeSettingsState = SettingsState.ReadingSettings;
+            _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateTelrovexGetFunctionPoll(_commandDevice.Address, FuncID.FIRST_VALID_FUNCTION, FuncID.LAST_VALID_FUNCTION));
+        }
 
-            _newSenseNETSettings = ModelToSenseNETProtocolConverter.ConvertTelrovexSettings(_settingsList[_currentIndexAddress]);
-            // -1 means no access code. The code is set only on Telrovex detector settings, never
-            // on command module settings.
-            if (_password != -1 && _newSenseNETSettings is SenseNET.TelrovexDetectorSettings)
-                ((SenseNET.DeviceMiscellaneousTelrovex)((SenseNET.TelrovexDetectorSettings)_newSenseNETSettings).DevMiscellaneous).AccessCode = _password;
+        /// <summary>
+        /// Writes to the current Telrovex device the functions where the file's settings differ
+        /// from the ones it has now.
+        /// </summary>
+        /// <param name="message">The device's get function response.</param>
+        private void PutTelrovex(byte[] message)
+        {
+            // The timer is started before the poll is built. If no poll is produced, the expiry in
+            // SendingCommand state still moves on to the next device.
+            _timeoutTimer.Stop();
+            _timeoutTimer.Start(3000);
 
-            List<FuncID> idList = SenseNETProtocol.AllSettingsFuncIds(_newSenseNETSettings);
+            SenseNET.DeviceSettings deviceSettings;
+            RemoteModel.Model.DeviceSettings device = SenseNETProtocolToModelConverter.ConvertTelrovexSettings(SenseNETMessageDecoding.DecodeTelrovexGetFunctionResponse(message, _commandDevice is Detector), _commandDevice.Settings.DevInfo.DeviceType);
+            _newSenseNETSettings = MergeWithDevice(device, ModelToSenseNETProtocolConverter.ConvertTelrovexSettings, out deviceSettings);
+
+            List<FuncID> idList = new List<FuncID>();
+            SenseNETProtocol.AreSettingChanges(_newSenseNETSettings, deviceSettings, idList);
 
             _commandState = CommandState.SendingCommand;
             _writeSettingsState = SettingsState.WritingSettings;
@@ -336,6 +380,53 @@ namespace RemoteModel.Core
             {
                 _comManager.SendSenseNETMessage(putFunctionCommand);
             }
+        }
+
+        /// <summary>
+        /// The file's settings for the current device in protocol form, with what the file does not
+        /// hold (XmlIgnore in the model) taken from the settings the device has now: the clock, the
+        /// programmed isolate, the access code, and a command module's or display's matrix, bus
+        /// map, passwords, TCP/IP, e-mail and BMS link (its protocol stays the file's). A password
+        /// (-1: none) is set as access code on the detectors that have one, never on command
+        /// modules.
+        /// </summary>
+        /// <param name="device">Settings read from the device.</param>
+        /// <param name="convert">Model to protocol converter of the bus.</param>
+        /// <param name="deviceSettings">The device's settings in protocol form.</param>
+        private SenseNET.DeviceSettings MergeWithDevice(RemoteModel.Model.DeviceSettings device, Func<RemoteModel.Model.DeviceSettings, SenseNET.DeviceSettings> convert, out SenseNET.DeviceSettings deviceSettings)
+        {
+            deviceSettings = convert(device);
+            RemoteModel.Model.DeviceSettings file = _settingsList[_currentIndexAddress];
+            file.DevTime = device.DevTime;
+            if (file.DevActions is RemoteModel.Model.DeviceActionsTelrovex && device.DevActions is RemoteModel.Model.DeviceActionsTelrovex)
+                ((RemoteModel.Model.DeviceActionsTelrovex)file.DevActions).ProgrammedIsolate = ((RemoteModel.Model.DeviceActionsTelrovex)device.DevActions).ProgrammedIsolate;
+            if (file.DevActions is RemoteModel.Model.DeviceActionsMultisenseDisplay && device.DevActions is RemoteModel.Model.DeviceActionsMultisenseDisplay)
+                ((RemoteModel.Model.DeviceActionsMultisenseDisplay)file.DevActions).ProgrammedIsolate = ((RemoteModel.Model.DeviceActionsMultisenseDisplay)device.DevActions).ProgrammedIsolate;
+
+            var fileMiscellaneous = (file as RemoteModel.Model.DetectorSettings)?.DevMiscellaneous as RemoteModel.Model.DeviceMiscellaneousTelrovex;
+            var deviceMiscellaneous = (device as RemoteModel.Model.DetectorSettings)?.DevMiscellaneous as RemoteModel.Model.DeviceMiscellaneousTelrovex;
+            if (fileMiscellaneous != null && deviceMiscellaneous != null)
+                fileMiscellaneous.AccessCode = _password != -1 ? _password : deviceMiscellaneous.AccessCode;
+
+            var fileModule = file as RemoteModel.Model.CommandModuleSettings;
+            var deviceModule = device as RemoteModel.Model.CommandModuleSettings;
+            if (fileModule != null && deviceModule != null)
+            {
+                fileModule.DevMatrixScan = deviceModule.DevMatrixScan;
+                fileModule.DevPasswords = deviceModule.DevPasswords;
+                fileModule.DevBusSetup.BusDevices = deviceModule.DevBusSetup.BusDevices;
+                fileModule.DevBusSetup.ScanProgress = deviceModule.DevBusSetup.ScanProgress;
+            }
+
+            var fileDisplay = file as RemoteModel.Model.MultisenseDisplaySettings;
+            var deviceDisplay = device as RemoteModel.Model.MultisenseDisplaySettings;
+            if (fileDisplay == null || deviceDisplay == null)
+                return convert(file);
+            fileDisplay.DevTCPIP = deviceDisplay.DevTCPIP;
+            fileDisplay.DevEmail = deviceDisplay.DevEmail;
+            deviceDisplay.DevBMS.Protocol = fileDisplay.DevBMS.Protocol;
+            fileDisplay.DevBMS = deviceDisplay.DevBMS;
+            return convert(file);
         }
 
         /// <summary>
@@ -389,6 +480,7 @@ namespace RemoteModel.Core
             switch (_writeSettingsState)
             {
                 case SettingsState.EstablishingSession:
+                case SettingsState.ReadingSettings:
                 case SettingsState.WritingSettings:
                     _commandState = CommandState.WaitingForResponse;
                     _timeoutTimer.Stop();
@@ -455,9 +547,6 @@ namespace RemoteModel.Core
                     }
                     break;
 
-                case SettingsState.ReadingSettings:
-                    break;
-
                 case SettingsState.Querying:
                     _commandState = CommandState.WaitingForResponse;
                     _timeoutTimer.Stop();
@@ -474,6 +563,7 @@ namespace RemoteModel.Core
             switch (_writeSettingsState)
             {
                 case SettingsState.EstablishingSession:
+                case SettingsState.ReadingSettings:
                 case SettingsState.WritingSettings:
                     _commandState = CommandState.WaitingForResponse;
                     _timeoutTimer.Stop();
@@ -533,9 +623,6 @@ namespace RemoteModel.Core
                     }
                     break;
 
-                case SettingsState.ReadingSettings:
-                    break;
-
                 case SettingsState.Querying:
                     _commandState = CommandState.WaitingForResponse;
                     _timeoutTimer.Stop();
@@ -552,6 +639,7 @@ namespace RemoteModel.Core
             switch (_writeSettingsState)
             {
                 case SettingsState.EstablishingSession:
+                case SettingsState.ReadingSettings:
                 case SettingsState.WritingSettings:
                     _commandState = CommandState.WaitingForResponse;
                     _timeoutTimer.Stop();
@@ -660,9 +748,6 @@ namespace RemoteModel.Core
                         StartWriteManager();
                     }
                     break;
-                    
-                case SettingsState.ReadingSettings:
-                    break;
             }
         }
 
@@ -716,16 +801,40 @@ namespace RemoteModel.Core
                             return;
                         }
 
-                        // The settings are converted only after the session is open, from the
-                        // entry at the current index.
-                        _newSenseNETSettings = ModelToSenseNETProtocolConverter.ConvertMultisenseSettings(_settingsList[_currentIndexAddress]);
-                        _changedId = SenseNETProtocol.AllSettingsIds(_newSenseNETSettings);
+                        // Once the session is open, the device's settings are read.
+                        _commandState = CommandState.SendingCommand;
+                        _writeSettingsState = SettingsState.ReadingSettings;
+                        _timeoutTimer.Start(15000);
+                        _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateMultisenseProgrammableFunctionPoll(_commandDevice.Address, ProgrammableParameters.ALL_PARAMETERS));
+                        break;
+
+                    case SettingsState.ReadingSettings:
+                        if (!SenseNETProtocol.IsValidMsg(message) || !SenseNETProtocol.IsExpectedMsg(Command.MULTISENSE_PROGRAMMABLE_FUNCTION_GET, _commandDevice.Address, message))
+                        {
+                            // Nothing is written to a device whose settings did not come back.
+                            LastError = new ResponseProcessingRemoteModelException();
+                            CloseSession();
+                            break;
+                        }
+
+                        // The settings are converted from the entry at the current index, merged
+                        // with the device's.
+                        SenseNET.DeviceSettings deviceSettings;
+                        DeviceType deviceType = _commandDevice.Settings.DevInfo.DeviceType;
+                        RemoteModel.Model.DeviceSettings device = SenseNETProtocolToModelConverter.ConvertMultisenseSettings(SenseNETMessageDecoding.DecodeMultisenseGetProgrammableFunctionsResponse(message, ProgrammableParameters.ALL_PARAMETERS, deviceType), deviceType);
+                        _newSenseNETSettings = MergeWithDevice(device, ModelToSenseNETProtocolConverter.ConvertMultisenseSettings, out deviceSettings);
                         _indexId = 0;
 
+                        // Settings ids that differ from the device's are written one per poll, in
+                        // the order AreSettingChanges returns them. Each reply moves _indexId on
+                        // in the WritingSettings case. With none, the session is closed.
+                        if (!SenseNETProtocol.AreSettingChanges(_newSenseNETSettings, deviceSettings, _changedId))
+                        {
+                            CloseSession();
+                            break;
+                        }
                         _commandState = CommandState.SendingCommand;
                         _writeSettingsState = SettingsState.WritingSettings;
-                        // Settings ids are written one per poll, in the order AllSettingsIds
-                        // returns them. Each reply moves _indexId on in the WritingSettings case.
                         _timeoutTimer.Start(15000);
                         _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateMultisensePutFunctionPoll(_commandDevice.Address, (byte)(_changedId[_indexId]), _newSenseNETSettings, _commandDevice.Settings.DevInfo.DeviceType));
                         break;
@@ -912,8 +1021,23 @@ namespace RemoteModel.Core
                     break;
 
                 case SettingsState.ReadingSettings:
+                    // The device's settings did not come back: nothing is written to it.
+                    LastError = new TimeoutRemoteModelException();
+                    CloseSession();
                     break;
             }
+        }
+
+        /// <summary>
+        /// Closes the configuration session of the current Multisense device; HandleMessageSent
+        /// then applies the changes, if any.
+        /// </summary>
+        private void CloseSession()
+        {
+            _writeSettingsState = SettingsState.ClosingSession;
+            _commandState = CommandState.SendingCommand;
+            _timeoutTimer.Start(15000);
+            _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateConfigurationSessionPoll(_commandDevice.Address, ConfigurationSessionOperation.Close));
         }
 
         /// <summary>
