@@ -364,24 +364,25 @@ namespace SenseNET
         Done = 2,
     }
 
-    // Enums only used as property types: a 0 member, plus the members RemoteSW's combo boxes offer (Enum.GetValues).
+    // Enums only used as property types: a 0 member, plus a few plain members where RemoteSW offers the names (combo boxes,
+    // settings tabs typed by name).
     public enum ApicFunction : byte { None = 0 }
-    public enum BMSChannel : byte { None = 0 }
-    public enum BMSProtocol : byte { None = 0 }
+    public enum BMSChannel : byte { None = 0, Ethernet = 1, RS485 = 2 }
+    public enum BMSProtocol : byte { None = 0, Modbus = 1, Bacnet = 2 }
     public enum BacklightMode : byte { Off = 0, On = 1, Auto = 2 }
-    public enum CMMode : byte { Standalone = 0 }
+    public enum CMMode : byte { Standalone = 0, Master = 1, Slave = 2 }
     public enum DateFormat : byte { DDMMYYYY = 0, MMDDYYYY = 1, YYYYMMDD = 2 }
     public enum Influence : byte { None = 0 }
     public enum InputFunction : byte { None = 0 }
     public enum InputInfluence : byte { None = 0 }
     public enum Languages : byte { English = 0, French = 1, German = 2, Spanish = 3, Italian = 4 }
-    public enum MultisenseChartRate : byte { Seconds1 = 0 }
-    public enum NanoChartRate : byte { Seconds1 = 0 }
+    public enum MultisenseChartRate : byte { Seconds1 = 0, Seconds10 = 1, Minutes1 = 2 }
+    public enum NanoChartRate : byte { Seconds1 = 0, Seconds10 = 1, Minutes1 = 2 }
     public enum OutputFunction : byte { None = 0 }
     public enum SavingDayLight : byte { None = 0, Europe = 1, USA = 2 }
     public enum SoftKey : byte { None = 0, Reset = 1, Isolate = 2, Silence = 3 }
     public enum StatusLearning : byte { None = 0, FastLearn = 1 }
-    public enum TelrovexChartRate : byte { Seconds1 = 0 }
+    public enum TelrovexChartRate : byte { Seconds1 = 0, Seconds10 = 1, Minutes1 = 2 }
     public enum TimeFormat : byte { H24 = 0, H12 = 1 }
     public enum Units : byte { Metric = 0, Imperial = 1 }
 }
