@@ -1,5 +1,6 @@
 // Device stand-in: answers the live-reading polls (histogram, status, status flags, network status flags, short poll)
-// from each detector's live state (SimDevice.Live.cs). Each histogram, status or short poll takes a new sample first.
+// from each detector's live state (SimDevice.Live.cs), and the traffic a listening PC interface hears. Each histogram,
+// status, short poll or short response heard takes a new sample first.
 // Payload layouts: stubs/Libraries/SenseNET/SenseNETMessageDecoding.Live.cs.
 using System;
 using System.Collections.Generic;
@@ -20,13 +21,23 @@ namespace DeviceStandIn
             Handlers[Command.GetStatusFlags] = (d, poll) => d == null ? null : new[] { Reply(d, Command.GetStatusFlags, Flags(new[] { d })) };
             Handlers[Command.GetNetworkStatusFlags] = (d, poll) => d != Head || Kind != BusKind.Multisense ? null
                 : new[] { Reply(d, Command.GetNetworkStatusFlags, Flags(Devices.Where(x => x == Head || x.InCluster))) };
-            ShortPollHandler = (d, poll) =>
+            ShortPollHandler = (d, poll) => d == null ? null : new[] { ShortResponse(d) };
+        }
+
+        /// <summary>The bus's traffic a listening PC interface hears each second: the short response of each detector.</summary>
+        public List<byte[]> Traffic()
+        {
+            lock (this)
             {
-                if (d == null)
-                    return null;
-                d.Sample();
-                return new[] { SenseNETFrame.Build((byte)StartChar.Short, d.Address, null, new[] { (byte)d.Status, (byte)d.Faults, (byte)(d.Level * 255 / 100) }) };
-            };
+                return Devices.Where(d => d.IsDetector).Select(ShortResponse).ToList();
+            }
+        }
+
+        /// <summary>'@' addr: status, faults and bargraph of a new sample.</summary>
+        private static byte[] ShortResponse(SimDevice d)
+        {
+            d.Sample();
+            return SenseNETFrame.Build((byte)StartChar.Short, d.Address, null, new[] { (byte)d.Status, (byte)d.Faults, (byte)(d.Level * 255 / 100) });
         }
 
         /// <summary>

@@ -18,6 +18,7 @@ namespace DeviceStandIn
         private TcpListener _listener;
         private Thread _thread;
         private volatile Socket _client;
+        private Timer _traffic;
         private readonly object _writeLock = new object();
 
         public Bus Bus { get; private set; }
@@ -39,12 +40,14 @@ namespace DeviceStandIn
             Port = ((IPEndPoint)_listener.LocalEndpoint).Port;
             _thread = new Thread(AcceptLoop) { IsBackground = true, Name = "DeviceStandIn" };
             _thread.Start();
+            _traffic = new Timer(PlayBus, null, 1000, 1000);
             return Port;
         }
 
         public void Stop()
         {
             _listener.Stop();
+            _traffic.Dispose();
             Socket client = _client;
             if (client != null)
                 client.Close();
@@ -57,6 +60,23 @@ namespace DeviceStandIn
         public void Push(byte[] frame)
         {
             Write(Bus.Kind == BusKind.Multisense ? PCIProtocol.CreateSNMsgReceived(frame) : frame);
+        }
+
+        /// <summary>
+        /// While a listen session is open, puts the bus's traffic on the link each second.
+        /// </summary>
+        private void PlayBus(object state)
+        {
+            try
+            {
+                if (Bus.Listening)
+                    foreach (byte[] frame in Bus.Traffic())
+                        Push(frame);
+            }
+            catch (Exception)
+            {
+                // the client went away
+            }
         }
 
         private void AcceptLoop()

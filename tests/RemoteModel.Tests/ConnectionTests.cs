@@ -9,6 +9,7 @@ using DeviceStandIn;
 using PCInterfaceProtocol;
 using RemoteModel.Core;
 using RemoteModel.Exceptions;
+using SenseNET;
 using Xunit;
 
 namespace RemoteModel.Tests
@@ -87,6 +88,10 @@ namespace RemoteModel.Tests
                 Assert.NotNull(started);
                 Assert.Null(started.Error);
                 Assert.True(h.Bus.Listening);
+                // The detector's short responses heard on the bus follow its state.
+                lock (h.Bus)
+                    h.Bus.Find(4).Faults = FaultFlags.FilterExpired;
+                Assert.True(Harness.WaitFor(() => h.Repository.GetDevice(4).ExtendedStatus.FaultStatus == FaultFlags.FilterExpired));
 
                 h.Core.StopListenSenseNETBus();
                 var stopped = h.WaitFinished(MainState.StoppingListen);
