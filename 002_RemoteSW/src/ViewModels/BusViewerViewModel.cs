@@ -37,7 +37,7 @@ namespace RemoteSW.ViewModels
             _comManager.PCIMessageSent += PCIMessageSent;
             _comManager.PCIMessageReceived += PCIMessageReceived;
 
-            StartListenCommand = new DelegateCommand(() => TryStart(_core.StartListenSenseNETBus), () => !_isListening && _core.CurrentState == MainState.Idle);
+            StartListenCommand = new DelegateCommand(() => TryStart(_core.StartListenSenseNETBus), () => !_isListening && _core.CurrentState == MainState.Idle && _comManager.DeviceConnectionType == DeviceConnection.Multisense);
             StopListenCommand = new DelegateCommand(() => TryStart(_core.StopListenSenseNETBus), () => _isListening && _core.CurrentState == MainState.Idle);
             ClearCommand = new DelegateCommand(Messages.Clear, () => true);
         }
