@@ -160,7 +160,7 @@ namespace RemoteModel.Tests
         }
 
         [Fact]
-        public void TelrovexSerialConnectsOverPty()
+        public void TelrovexSerialConnectsOverPtyAndLosesItWithTheBridge()
         {
             using (var h = new Harness(BusKind.Telrovex))
             {
@@ -176,13 +176,17 @@ namespace RemoteModel.Tests
                     Assert.Null(connected.Error);
                     Assert.Equal(MainState.Idle, h.Core.CurrentState);
 
-                    h.Core.Disconnect();
-                    Assert.NotNull(h.WaitFinished(MainState.Disconnecting));
-                    Assert.Equal(MainState.Disconnected, h.Core.CurrentState);
+                    // The end of the pty bridge is a lost link.
+                    socat.Kill();
+                    var lost = h.WaitFinished(MainState.Disconnected);
+                    Assert.NotNull(lost);
+                    Assert.IsType<CommunicationRemoteModelException>(lost.Error);
+                    Assert.False(h.ComManager.IsConnected);
                 }
                 finally
                 {
-                    socat.Kill();
+                    if (!socat.HasExited)
+                        socat.Kill();
                     socat.WaitForExit(2000);
                 }
             }

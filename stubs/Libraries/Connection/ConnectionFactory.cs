@@ -80,7 +80,7 @@ namespace Connection
     /// A serial port. Mono's SerialPort cannot open a pseudo-terminal on newer Linux kernels (its
     /// DTR ioctl fails with ENOTTY), so on Unix a port that SerialPort cannot open but that exists
     /// (such as a pty made by socat) is opened as a raw tty file, with a reader thread collecting
-    /// the bytes so that ReadData never blocks.
+    /// the bytes so that ReadData never blocks; the end of that reader is the end of the link.
     /// </summary>
     internal class SerialConnection : IConnection
     {
@@ -88,6 +88,7 @@ namespace Connection
         private readonly bool _isUSB;
         private FileStream _tty;
         private MemoryStream _received;
+        private volatile bool _lost;
 
         public SerialConnection(string portName, bool isUSB)
         {
@@ -129,6 +130,7 @@ namespace Connection
                 {
                     // closed
                 }
+                _lost = true;
             }) { IsBackground = true };
             _tty = tty;
             _received = received;
@@ -139,13 +141,21 @@ namespace Connection
         {
             if (_port.IsOpen)
                 _port.Close();
-            if (_tty != null)
-                _tty.Dispose();
+            try
+            {
+                if (_tty != null)
+                    _tty.Dispose();
+            }
+            catch (IOException)
+            {
+                // the link was lost; the handle is released all the same
+            }
             _tty = null;
         }
 
         /// <summary>
-        /// SerialPort throws InvalidOperationException itself when the port is closed.
+        /// SerialPort throws InvalidOperationException itself when the port is closed; a tty throws it
+        /// once its reader has ended and every byte it read has been taken.
         /// </summary>
         public byte[] ReadData()
         {
@@ -154,6 +164,8 @@ namespace Connection
                 lock (_received)
                 {
                     byte[] bytes = _received.ToArray();
+                    if (bytes.Length == 0 && _lost)
+                        throw new InvalidOperationException("The connection was lost.");
                     _received.SetLength(0);
                     return bytes;
                 }
