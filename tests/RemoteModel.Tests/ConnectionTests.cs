@@ -160,6 +160,22 @@ namespace RemoteModel.Tests
         }
 
         [Fact]
+        public void FailedMultisenseConnectLetsGoOfItsLink()
+        {
+            using (var h = new Harness(BusKind.Telrovex))
+            {
+                // A Telrovex bus opens no session: the connect fails after its wait, and the converter then gets the bus.
+                h.ConnectEthernet();
+                Assert.IsType<ConnectingRemoteModelException>(h.WaitFinished(MainState.Connecting).Error);
+                Assert.True(Harness.WaitFor(() => h.ConnectionChanges.Count == 1));
+                h.ConnectConverter();
+                Assert.Null(h.WaitFinished(MainState.Connecting).Error);
+                h.Core.StartQuickQuery(2);
+                Assert.Null(h.WaitFinished(MainState.ReadingQuickQuery).Error);
+            }
+        }
+
+        [Fact]
         public void TelrovexSerialConnectsOverPtyAndLosesItWithTheBridge()
         {
             using (var h = new Harness(BusKind.Telrovex))

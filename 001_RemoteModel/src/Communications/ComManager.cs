@@ -463,9 +463,13 @@ namespace RemoteModel.Communications
             {
                 case PCIState.Idle:
                     break;
-                // The session never started, so the connection is reported as failed.
+                // The session never started, so the connection is closed and reported as failed.
                 case PCIState.WaitingForConnectionAccepted:
                     LastError = new ConnectingRemoteModelException(ConnectingRemoteModelException.ErrorType.OtherPhysicalException, "The communication between the PC and the device can not be established.");
+                    _connection.Close();
+                    _pollingTimer.Stop();
+                    _heartbeatTimer.Stop();
+                    _connection = null;
                     _isMSConnecting = false;
                     IsConnected = false;
 
