@@ -8,6 +8,7 @@ using DeviceStandIn;
 using PCInterfaceProtocol;
 using RemoteModel.Core;
 using RemoteModel.Exceptions;
+using SenseNET;
 using Xunit;
 
 namespace RemoteModel.Tests
@@ -86,6 +87,10 @@ namespace RemoteModel.Tests
                 Assert.NotNull(started);
                 Assert.Null(started.Error);
                 Assert.True(h.Bus.Listening);
+                // The detector's short responses heard on the bus follow its state.
+                lock (h.Bus)
+                    h.Bus.Find(4).Faults = FaultFlags.FilterExpired;
+                Assert.True(Harness.WaitFor(() => h.Repository.GetDevice(4).ExtendedStatus.FaultStatus == FaultFlags.FilterExpired));
 
                 h.Core.StopListenSenseNETBus();
                 var stopped = h.WaitFinished(MainState.StoppingListen);
@@ -154,7 +159,23 @@ namespace RemoteModel.Tests
         }
 
         [Fact]
-        public void TelrovexSerialConnectsOverPty()
+        public void FailedMultisenseConnectLetsGoOfItsLink()
+        {
+            using (var h = new Harness(BusKind.Telrovex))
+            {
+                // A Telrovex bus opens no session: the connect fails after its wait, and the converter then gets the bus.
+                h.ConnectEthernet();
+                Assert.IsType<ConnectingRemoteModelException>(h.WaitFinished(MainState.Connecting).Error);
+                Assert.True(Harness.WaitFor(() => h.ConnectionChanges.Count == 1));
+                h.ConnectConverter();
+                Assert.Null(h.WaitFinished(MainState.Connecting).Error);
+                h.Core.StartQuickQuery(2);
+                Assert.Null(h.WaitFinished(MainState.ReadingQuickQuery).Error);
+            }
+        }
+
+        [Fact]
+        public void TelrovexSerialConnectsOverPtyAndLosesItWithTheBridge()
         {
             using (var h = new Harness(BusKind.Telrovex))
             {
@@ -170,13 +191,17 @@ namespace RemoteModel.Tests
                     Assert.Null(connected.Error);
                     Assert.Equal(MainState.Idle, h.Core.CurrentState);
 
-                    h.Core.Disconnect();
-                    Assert.NotNull(h.WaitFinished(MainState.Disconnecting));
-                    Assert.Equal(MainState.Disconnected, h.Core.CurrentState);
+                    // The end of the pty bridge is a lost link.
+                    socat.Kill();
+                    var lost = h.WaitFinished(MainState.Disconnected);
+                    Assert.NotNull(lost);
+                    Assert.IsType<CommunicationRemoteModelException>(lost.Error);
+                    Assert.False(h.ComManager.IsConnected);
                 }
                 finally
                 {
-                    socat.Kill();
+                    if (!socat.HasExited)
+                        socat.Kill();
                     socat.WaitForExit(2000);
                 }
             }
