@@ -114,7 +114,7 @@ namespace RemoteModel.Tests
         }
 
         [Fact]
-        public void Hssd2ChartRecordReadsFourFlowsThenFlowSettings()
+        public void Hssd2ChartRecordReadsFourFlowsThenFlowSettingsThenEraseEmptiesIt()
         {
             using (var h = new Harness(BusKind.Telrovex))
             {
@@ -134,6 +134,11 @@ namespace RemoteModel.Tests
                 AssertLine(sim.Samples, 3, chart.Flow);
                 AssertLine(sim.Samples, 9, chart.Flow4);
                 Assert.NotSame(before, h.Repository.GetDevice(3).Settings);
+
+                // An HSSD2 record has no fire 1 line either; the erase empties the four flows.
+                h.Core.StartEraseChartRecord(device);
+                Done(h, MainState.ErasingChartRecord);
+                Assert.Empty(chart.Flow4);
             }
         }
 
