@@ -883,10 +883,7 @@ namespace RemoteModel.Core
                         }
                         else
                         {
-                            _timeoutTimer.Start(15000);
-                            _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateConfigurationSessionPoll(_commandDevice.Address, ConfigurationSessionOperation.Close));
-                            _writeSettingsState = SettingsState.ClosingSession;
-                            _commandState = CommandState.SendingCommand;
+                            CloseSession();
                         }
                         break;
 
@@ -966,10 +963,7 @@ namespace RemoteModel.Core
                     }
                     else
                     {
-                        _timeoutTimer.Start(15000);
-                        _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateConfigurationSessionPoll(_commandDevice.Address, ConfigurationSessionOperation.Close));
-                        _writeSettingsState = SettingsState.ClosingSession;
-                        _commandState = CommandState.SendingCommand;
+                        CloseSession();
                     }
                     break;
 
