@@ -29,6 +29,8 @@ namespace DeviceStandIn
         public bool SessionOpen { get; private set; }
         /// <summary>While set, heartbeats go unanswered, as from a device that hangs with its link still up.</summary>
         public bool IgnoreHeartbeats { get; set; }
+        /// <summary>While set, a session open is answered with an inconclusive-session NACK and no session starts.</summary>
+        public bool RefuseSessions { get; set; }
 
         public StandIn(BusKind kind, int accessCode = 0)
         {
@@ -151,7 +153,11 @@ namespace DeviceStandIn
             while (PCIProtocol.IsCompleteMessage(buffer, out message, out buffer))
             {
                 PCInterfaceProtocol.Command type = PCIProtocol.MsgTypeReceived(message);
-                if (type == PCInterfaceProtocol.Command.OpenSession)
+                if (type == PCInterfaceProtocol.Command.OpenSession && RefuseSessions)
+                {
+                    Write(CreateNackMsg(NACKErrorCode.CommunicationSessionInconclusive));
+                }
+                else if (type == PCInterfaceProtocol.Command.OpenSession)
                 {
                     SessionOpen = true;
                     Write(CreateAcceptedMsg(Bus.Head.Address, (byte)Bus.Head.Type, PCIProtocol.CurrentPCIVersion));

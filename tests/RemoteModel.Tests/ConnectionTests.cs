@@ -175,6 +175,26 @@ namespace RemoteModel.Tests
         }
 
         [Fact]
+        public void RefusedMultisenseSessionEndsConnectAndSendsNoHeartbeat()
+        {
+            using (var h = new Harness(BusKind.Multisense))
+            {
+                // A short period lets a heartbeat left running show at once.
+                h.HeartbeatTimer.Interval = 300;
+                h.StandIn.RefuseSessions = true;
+                h.ConnectEthernet();
+                var failed = h.WaitFinished(MainState.Connecting);
+                Assert.NotNull(failed);
+                Assert.IsType<ConnectingRemoteModelException>(failed.Error);
+                Harness.WaitFor(() => false, 1000);
+
+                // The refusal is the only connection change: nothing is written on the dropped link.
+                Assert.IsType<ConnectingRemoteModelException>(h.ConnectionChanges.Single().Error);
+                Assert.Equal(MainState.Disconnected, h.Core.CurrentState);
+            }
+        }
+
+        [Fact]
         public void TelrovexSerialConnectsOverPtyAndLosesItWithTheBridge()
         {
             using (var h = new Harness(BusKind.Telrovex))

@@ -755,6 +755,7 @@ namespace RemoteModel.Communications
                             LastError = new ConnectingRemoteModelException(ConnectingRemoteModelException.ErrorType.SessionException, "The communication between the PC and the device can not be established.");
                             _connection.Close();
                             _pollingTimer.Stop();
+                            _heartbeatTimer.Stop();
                             _connection = null;
                             _isMSConnecting = false;
                             IsConnected = false;
