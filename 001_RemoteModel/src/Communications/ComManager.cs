@@ -593,8 +593,8 @@ namespace RemoteModel.Communications
         }
 
         /// <summary>
-        /// Frames SenseNET messages. Only InvalidOperationException disconnects, and every other
-        /// error is swallowed.
+        /// Frames SenseNET messages. Only InvalidOperationException and IOException disconnect, and
+        /// every other error is swallowed.
         /// </summary>
         private void CheckIncomingTelrovexMessages()
         {
@@ -634,6 +634,10 @@ namespace RemoteModel.Communications
             }
             //Catch this exception to avoid delete unused bytes, which will crash afterwards SenseNetMessageReceived
             catch (InvalidOperationException ex)
+            {
+                ManageUnexpectedDisconnection(ex.Message, ex.StackTrace);
+            }
+            catch (System.IO.IOException ex)
             {
                 ManageUnexpectedDisconnection(ex.Message, ex.StackTrace);
             }
