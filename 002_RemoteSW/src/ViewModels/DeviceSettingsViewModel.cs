@@ -1489,7 +1489,7 @@ namespace RemoteSW.ViewModels
                             var id = "";
                             foreach (var item in e.ErrorId)
                             {
-                                id = " ["+ ((ProgrammableParameters)item).ToString() + "] : ";
+                                id += " ["+ ((ProgrammableParameters)item).ToString() + "] : ";
                             }
                             OnError(new ErrorMessageEventArgs(_translator["DS_PARAM_ID"] + id + _translator["DS_NOT_APPLY"]));
                         }
@@ -1860,7 +1860,7 @@ namespace RemoteSW.ViewModels
 
         /// <summary>
         /// An outside switch that blocks device operations independently of core state. Setting it
-        /// re-evaluates fast learn, pipe calibration, factory reset and network scan.
+        /// re-evaluates fast learn, pipe calibration, factory reset, network scan and restore.
         /// </summary>
         public bool CanDoOperation
         {
@@ -1875,6 +1875,7 @@ namespace RemoteSW.ViewModels
                 PipeCalibrationCommand.RaiseCanExecuteChanged();
                 FactoryDefaultCommand.RaiseCanExecuteChanged();
                 NetworkScanCommand.RaiseCanExecuteChanged();
+                RestoreButtonCommand.RaiseCanExecuteChanged();
             }
         }
 
@@ -2041,10 +2042,13 @@ namespace RemoteSW.ViewModels
         /// Decides whether cluster scan is available on the bus setup tab. A command module always
         /// allows it, any non-display non-command-module never does. A Multisense display allows it
         /// unless the com manager's DisplayType is 22 and the device is ModuLaserSTD or
-        /// ModuLaserMIN.
+        /// ModuLaserMIN. With no bus setup (a detector, or no settings read yet) nothing is set.
         /// </summary>
         private void UpdateClusterScan()
         {
+            if (DeviceBusSetup == null)
+                return;
+
             try
             {
                 if (_currentDevice is MultisenseDisplay)
