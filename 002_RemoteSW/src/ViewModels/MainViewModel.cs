@@ -196,7 +196,7 @@ namespace RemoteSW.ViewModels
             :base(translator)
         {
             _core = core;
-            // OnDispose removes the core and repository subscriptions made here.
+            // OnDispose removes the core, repository and com manager subscriptions made here.
             _core.PropertyChanged += Core_PropertyChanged;
             _core.OperationFinished += _core_OperationFinished;
 
@@ -228,9 +228,8 @@ namespace RemoteSW.ViewModels
                 }
                 catch (InvalidOperationException)
                 {
-                    // If Disconnect throws InvalidOperationException, the method returns before
-                    // the handlers below are removed.
-                    return;
+                    // If Disconnect throws InvalidOperationException, the handlers below are
+                    // removed all the same.
                 }
                 // No handling: Already disconnected
             }
@@ -238,6 +237,7 @@ namespace RemoteSW.ViewModels
             _core.OperationFinished -= _core_OperationFinished;
 
             _repository.DeviceCollection.CollectionChanged -= DeviceCollection_CollectionChanged;
+            _commanager.ConnectedChanged -= Commanager_ConnectedChanged;
         }
         #endregion
 
@@ -681,8 +681,10 @@ namespace RemoteSW.ViewModels
                 OnError(new ErrorMessageEventArgs(_translator["E_COMMSFAULT"], true));
             }
             }
-            catch (InvalidOperationException)
+            catch (InvalidOperationException ex)
             {
+                MainInformation = "";
+                OnError(new ErrorMessageEventArgs(_translator[ex.Message], true));
             }
         }
         #endregion
@@ -703,12 +705,14 @@ namespace RemoteSW.ViewModels
                 {
                     case MainState.Disconnected:
                     case MainState.Disconnecting:
-                        FoundDevices.Clear();
+                        _allDevices.Clear();
+                        OnPropertyChanged(() => FoundDevices);
                         break;
                     case MainState.Connecting:
                         if (_commanager.DeviceConnectionType == DeviceConnection.Telrovex)
                         {
-                            FoundDevices.Clear();
+                            _allDevices.Clear();
+                            OnPropertyChanged(() => FoundDevices);
                         }
                         break;
                     case MainState.Idle:
