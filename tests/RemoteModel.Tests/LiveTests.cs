@@ -167,6 +167,24 @@ namespace RemoteModel.Tests
         }
 
         [Fact]
+        public void LiveSampleOfDetectorRemovedMeanwhileFinishes()
+        {
+            using (var h = new Harness(BusKind.Multisense))
+            {
+                h.ConnectAndWaitIdle();
+                var detector = (MultisenseDetector)h.Repository.GetDevice(2);
+                // The stand-in answers no poll while the test holds the bus.
+                lock (h.Bus)
+                {
+                    h.Core.StartReadChartRecordLive(detector, true);
+                    h.Repository.RemoveDevice(2);
+                }
+                AssertDone(h, MainState.ReadingChartLive);
+                Assert.Single(((MultisenseChartRecord)detector.Chart).DetectorLevel);
+            }
+        }
+
+        [Fact]
         public void RequestDuringLiveReadRunsAfterIt()
         {
             using (var h = new Harness(BusKind.Multisense))

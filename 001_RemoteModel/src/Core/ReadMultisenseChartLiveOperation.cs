@@ -96,6 +96,8 @@ namespace RemoteModel.Core
                         // with an error.
                         if(!CanProcessStatusResponse(message))
                         {
+                            _commandState = CommandState.Idle;
+                            _chartLiveState = ChartLiveState.Idle;
                             base.OnOperationFinished(Operation, new ResponseProcessingRemoteModelException());
                             return;
                         }
@@ -113,6 +115,8 @@ namespace RemoteModel.Core
             {
                 DebugTrace.WriteLine(DebugTrace.TraceType.Exception, this.ToString(), "HandleMessageReceived", 
                     "SenseNETProtocolException catched in ModuLaser Chart Live response processing. Exception: " + snpEx.Message);
+                _commandState = CommandState.Idle;
+                _chartLiveState = ChartLiveState.Idle;
                 base.OnOperationFinished(Operation, new ResponseProcessingRemoteModelException());
             }
         }
@@ -124,9 +128,9 @@ namespace RemoteModel.Core
             {
                 var snDeviceStatus = SenseNETMessageDecoding.DecodeStatusResponse(message);
                 var modelStatus = SenseNETProtocolToModelConverter.ConvertStatus(snDeviceStatus);
-                // The chart is taken from the repository device and must already be a
+                // The chart is taken from the polled device and must already be a
                 // MultisenseChartRecord, which needs an earlier run with isFirstSample.
-                var chartRepository = (MultisenseChartRecord)(_repository.GetDevice(_commandDevice.Address) as Detector).Chart;
+                var chartRepository = (MultisenseChartRecord)((Detector)_commandDevice).Chart;
                 AddNewSample(chartRepository, modelStatus);
 
                 // The sample is already added in place, so success is reported whether or not the

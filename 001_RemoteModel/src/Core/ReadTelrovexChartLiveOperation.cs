@@ -133,10 +133,12 @@ namespace RemoteModel.Core
                         //reading Histogram
                         case ChartLiveState.WaitingHistogram:
                             {
-                                // A bad histogram reply ends the operation, and the state is left
-                                // as it was.
+                                // A bad histogram reply ends the operation, and the state goes
+                                // back to Idle.
                                 if (!CanProcessHistogramResponse(message))
                                 {
+                                    _commandState = CommandState.Idle;
+                                    _chartLiveState = ChartLiveState.Idle;
                                     OnOperationFinished(Operation, new ResponseProcessingRemoteModelException());
                                     return;
                                 }
@@ -155,6 +157,8 @@ namespace RemoteModel.Core
                             {
                                 if (!CanProcessGetFunctionResponse(message))
                                 {
+                                    _commandState = CommandState.Idle;
+                                    _chartLiveState = ChartLiveState.Idle;
                                     OnOperationFinished(Operation, new ResponseProcessingRemoteModelException());
                                     return;
                                 }
@@ -171,6 +175,8 @@ namespace RemoteModel.Core
             catch (SenseNETProtocolException ex)
             {
                 DebugTrace.WriteLine(DebugTrace.TraceType.Exception, ToString(), "HandleMessageReceived", "SenseNETProtocolException catched in Telrovex Chart Live response processing. Exception: " + ex.Message);
+                _commandState = CommandState.Idle;
+                _chartLiveState = ChartLiveState.Idle;
                 OnOperationFinished(Operation, new ResponseProcessingRemoteModelException());
             }
         }
