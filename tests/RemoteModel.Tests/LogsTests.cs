@@ -190,6 +190,9 @@ namespace RemoteModel.Tests
                 h.Core.StartEraseChartRecord(device);
                 Done(h, MainState.ErasingChartRecord);
                 Assert.Empty(device.OfflineChart.DetectorLevel);
+                Assert.False(device.Chart.AreSamples);
+                Assert.Equal(0, device.Chart.NumberOfSamples);
+                Assert.Equal(default(DateTime), device.Chart.NewestSample);
                 lock (states)
                     Assert.Equal("ErasingChartRecord Idle", string.Join(" ", states));
                 lock (h.Bus)
@@ -328,7 +331,10 @@ namespace RemoteModel.Tests
                     foreach (short value in new short[] { 20, 40, 22, 44, 24, 46 })
                         writer.Write(value);
                 }
-                SerializableChartRecord chart = new ChartRecordSerializer().Deserialize(chartPath);
+                SerializableChartRecord chart;
+                // Another program holding the file open for reading does not stop the read.
+                using (File.OpenRead(chartPath))
+                    chart = new ChartRecordSerializer().Deserialize(chartPath);
                 Assert.Equal("3.1", chart.AssemblyVersion);
                 Assert.Equal(5, chart.DeviceAddress);
                 var record = Assert.IsType<TelrovexChartRecord>(chart.Chart);

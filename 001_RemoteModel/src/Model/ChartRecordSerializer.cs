@@ -63,7 +63,7 @@ namespace RemoteModel.Model
 
             try
             {
-                using (binReader = new BinaryReader(File.Open(filePath, FileMode.Open)))
+                using (binReader = new BinaryReader(File.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
                 {
                     binReader.ReadBytes(4);
                     string sFirmwareVersion = string.Join(".", binReader.ReadBytes(2));

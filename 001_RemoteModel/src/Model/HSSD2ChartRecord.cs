@@ -140,14 +140,18 @@ namespace RemoteModel.Model
             {
                 // AreSamples is set first, so it stays true even if an add fails.
                 AreSamples = true;
-                // Lines are added in this order. A null line stops it there: earlier lines keep
-                // the new sample, later ones do not, and the counts stay unchanged.
+                // Lines are added in this order; a line the record does not have is skipped.
                 this._detectorLevel.Add(new ChartSample(time, detectorLevel));
-                this._fire1.Add(new ChartSample(time, fire));
-                this._flow.Add(new ChartSample(time, flow));
-                this._flow2.Add(new ChartSample(time, flow2));
-                this._flow3.Add(new ChartSample(time, flow3));
-                this._flow4.Add(new ChartSample(time, flow4));
+                if (this._fire1 != null)
+                    this._fire1.Add(new ChartSample(time, fire));
+                if (this._flow != null)
+                    this._flow.Add(new ChartSample(time, flow));
+                if (this._flow2 != null)
+                    this._flow2.Add(new ChartSample(time, flow2));
+                if (this._flow3 != null)
+                    this._flow3.Add(new ChartSample(time, flow3));
+                if (this._flow4 != null)
+                    this._flow4.Add(new ChartSample(time, flow4));
                 // Counts and times come from the detector level line only and bypass the property
                 // setters.
                 _oldestSample = _detectorLevel[0].X;
@@ -170,10 +174,14 @@ namespace RemoteModel.Model
             try
             {
                 // A line the record does not have is skipped. AreSamples, NumberOfSamples and the
-                // sample times keep their values.
+                // sample times are then reset as for a record built empty.
                 foreach (ChartLine line in new[] { this._detectorLevel, this._fire1, this._flow, this._flow2, this._flow3, this._flow4 })
                     if (line != null)
                         line.Clear();
+                AreSamples = false;
+                _oldestSample = default(DateTime);
+                _newestSample = default(DateTime);
+                _numberOfSamples = 0;
             }
             catch (Exception ex)
             {
@@ -198,12 +206,18 @@ namespace RemoteModel.Model
             this._chartRecordPercentageList.Add(detectorLevel);
             // The list and the fields share the same ChartLine instances.
             _detectorLevel = detectorLevel;
-            // Fire keeps the detector and fire lines and ignores flow2 to flow4. Flow1 and Live
-            // keep only the detector line; the second line is dropped.
+            // Fire keeps the detector and fire lines and Flow1 the detector and flow1 lines; both
+            // ignore flow2 to flow4. Live keeps only the detector line; the second line is dropped.
             if (_tracesType == TelrovexChartRecord.SampleType.Fire)
             {
                 this._chartRecordPercentageList.Add(fireOrFlow);
                 _fire1 = fireOrFlow;
+
+            }
+            else if (_tracesType == TelrovexChartRecord.SampleType.Flow1)
+            {
+                this._chartRecordPercentageList.Add(fireOrFlow);
+                _flow = fireOrFlow;
 
             }
             else if (_tracesType == HSSD2ChartRecord.SampleType.Flow4)

@@ -220,8 +220,8 @@ namespace RemoteModel.Model
         {
             try
             {
-                // A null line stops the clearing there. AreSamples, NumberOfSamples and the sample
-                // times keep their values.
+                // A null line stops the clearing there. Once all lines are empty, AreSamples,
+                // NumberOfSamples and the sample times are reset as for a record built empty.
                 this._detectorLevel.Clear();
                 this._fire1.Clear();
                 this._fire2.Clear();
@@ -229,6 +229,10 @@ namespace RemoteModel.Model
                 this._preAlarm.Clear();
                 this._aux.Clear();
                 this._temperature.Clear();
+                AreSamples = false;
+                _oldestSample = default(DateTime);
+                _newestSample = default(DateTime);
+                _numberOfSamples = 0;
             }
             catch (Exception ex)
             {

@@ -80,13 +80,13 @@ namespace RemoteModel.Model
         /// Initialize a new instance of the TelrovexChartRecord
         /// </summary>
         /// <param name="detectorLevel">Dector level values</param>
-        /// <param name="flow">Second line values</param>
-        /// <param name="fire">Third line values</param>
-        public TelrovexChartRecord(ChartLine detectorLevel, ChartLine flow, ChartLine fire)
+        /// <param name="fire">Second line values</param>
+        /// <param name="flow">Third line values</param>
+        public TelrovexChartRecord(ChartLine detectorLevel, ChartLine fire, ChartLine flow)
         {
             // Live records always carry all three lines.
             this._tracesType = SampleType.Live;
-            this.CreatesChartLinesLists(detectorLevel, flow, fire);
+            this.CreatesChartLinesLists(detectorLevel, fire, flow);
             if (detectorLevel.Count > 0)
             {
                 AreSamples = true;
@@ -111,11 +111,12 @@ namespace RemoteModel.Model
             {
                 // AreSamples is set before the adds, so it stays true even if one of them fails.
                 AreSamples = true;
-                // If a line is null, the lines before it keep the new sample, later ones do not,
-                // and the counts stay unchanged.
+                // A line the record does not have is skipped.
                 this._detectorLevel.Add(new ChartSample(time, detectorLevel));
-                this._fire1.Add(new ChartSample(time, fire));
-                this._flow.Add(new ChartSample(time, flow));
+                if (this._fire1 != null)
+                    this._fire1.Add(new ChartSample(time, fire));
+                if (this._flow != null)
+                    this._flow.Add(new ChartSample(time, flow));
                 _oldestSample = _detectorLevel[0].X;
                 _newestSample = _detectorLevel[(_detectorLevel.Count) - 1].X;
                 _numberOfSamples = _detectorLevel.Count;
@@ -135,11 +136,15 @@ namespace RemoteModel.Model
         {
             try
             {
-                // Only the lines are emptied; AreSamples, NumberOfSamples and the sample times
-                // keep their last values. A line the record does not have is skipped.
+                // A line the record does not have is skipped. AreSamples, NumberOfSamples and the
+                // sample times are then reset as for a record built empty.
                 foreach (ChartLine line in new[] { this._detectorLevel, this._fire1, this._flow })
                     if (line != null)
                         line.Clear();
+                AreSamples = false;
+                _oldestSample = default(DateTime);
+                _newestSample = default(DateTime);
+                _numberOfSamples = 0;
             }
             catch (Exception ex)
             {
