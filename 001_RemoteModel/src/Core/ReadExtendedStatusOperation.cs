@@ -83,6 +83,7 @@ namespace RemoteModel.Core
                 // their own errors, and all others become a processing error.
                 if (nack != null)
                 {
+                    this._commandState = CommandState.Idle;
                     switch (nack)
                     {
                         case NACKErrorCode.ConnectionPending:
@@ -115,6 +116,7 @@ namespace RemoteModel.Core
                         // operation with an error.
                         if (!this.CanProcessStatusResponse(message))
                         {
+                            this._commandState = CommandState.Idle;
                             this.OnOperationFinished(this.Operation, new ResponseProcessingRemoteModelException());
                         }
                         else
@@ -129,6 +131,7 @@ namespace RemoteModel.Core
             {
                 // Protocol decoding errors are reported as a processing error.
                 DebugTrace.WriteLine(DebugTrace.TraceType.Exception, this.ToString(), "HandleMessageReceived", "SenseNETProtocolException catched in status response processing. Exception: " + e.Message);
+                this._commandState = CommandState.Idle;
                 this.OnOperationFinished(this.Operation, new ResponseProcessingRemoteModelException());
             }
         }

@@ -118,6 +118,7 @@ namespace RemoteModel.Core
                         // devices, no message is skipped.
                         if (!CanProcessHistogramResponse(message))
                         {
+                            _histogramState = HistogramState.Idle;
                             base.OnOperationFinished(Operation, new ResponseProcessingRemoteModelException());
                             _blocking = false;
                             return;
@@ -155,6 +156,7 @@ namespace RemoteModel.Core
                             
                             if (!CanProcessHistogramGetFunctionResponse(message))
                             {
+                                _histogramState = HistogramState.Idle;
                                 base.OnOperationFinished(Operation, new ResponseProcessingRemoteModelException());
                                 _blocking = false;
                                 return;
@@ -169,6 +171,7 @@ namespace RemoteModel.Core
                         {
                             if (!CanProcessHistogramStatusResponse(message))
                             {
+                                _histogramState = HistogramState.Idle;
                                 base.OnOperationFinished(Operation, new ResponseProcessingRemoteModelException());
                                 _blocking = false;
                                 return;
@@ -183,6 +186,7 @@ namespace RemoteModel.Core
                     case HistogramState.WaitingStatus2:
                         if (!CanProcessHistogramProgrammableFunctionResponse(message))
                         {
+                            _histogramState = HistogramState.Idle;
                             base.OnOperationFinished(Operation, new ResponseProcessingRemoteModelException());
                             _blocking = false;
                             return;
@@ -202,6 +206,7 @@ namespace RemoteModel.Core
                 // Decoding errors end the operation as a processing failure and are not rethrown.
                 DebugTrace.WriteLine(DebugTrace.TraceType.Exception, this.ToString(), "HandleMessageReceived",
                     "SenseNETProtocolException catched in histogram response processing. Exception: " + snpEx.Message);
+                _histogramState = HistogramState.Idle;
                 base.OnOperationFinished(Operation, new ResponseProcessingRemoteModelException());
             }
             // Cleared on every path that falls through the switch.

@@ -435,6 +435,7 @@ namespace RemoteModel.Core
             {
                 //An error ocurred during the processing of the response.
                 DebugTrace.WriteLine(DebugTrace.TraceType.Exception, this.ToString(), "HandleMessageReceived", "SenseNETProtocolException catched in reading multisense Event Log response processing. Exception: " + sNETprotocolException.Message);
+                _commandState = CommandState.Idle;
                 OnOperationFinished(this.Operation, new ResponseProcessingRemoteModelException());
             }
             catch (CancelOfTransmissionFileException)
@@ -443,6 +444,7 @@ namespace RemoteModel.Core
                 // device side. This is reported as CancelOfTransmissionFileException, not as
                 // success.
                 DebugTrace.WriteLine(DebugTrace.TraceType.Error, this.ToString(), "HandleMessageReceived", "Transmission Canceled.");
+                _commandState = CommandState.Idle;
                 OnOperationFinished(this.Operation, new CancelOfTransmissionFileException());
             }
         }

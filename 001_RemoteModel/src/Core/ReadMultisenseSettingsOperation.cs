@@ -128,6 +128,7 @@ namespace RemoteModel.Core
                     // Any NACK ends the operation. SessionNotOpen becomes a connecting error, a
                     // SenseNET timeout becomes TimeoutRemoteModelException, and every other code
                     // becomes ResponseProcessingRemoteModelException.
+                    _commandState = CommandState.Idle;
                     switch (nack)
                     {
                         case NACKErrorCode.SessionNotOpen:
@@ -148,6 +149,7 @@ namespace RemoteModel.Core
                         case SettingsState.ReadingSettings:
                             if (!(CanProcessGetProgrammableFunctionResponse(message)))
                             {
+                                _commandState = CommandState.Idle;
                                 OnOperationFinished(this.Operation, new ResponseProcessingRemoteModelException());
                             }
                             else
@@ -175,6 +177,7 @@ namespace RemoteModel.Core
 
                             if (!(CanProcessDateTimeResponse(message)))
                             {
+                                _commandState = CommandState.Idle;
                                 OnOperationFinished(this.Operation, new ResponseProcessingRemoteModelException());
                             }
                             else
@@ -190,6 +193,7 @@ namespace RemoteModel.Core
             catch (SenseNETProtocolException Ex)
             {
                 DebugTrace.WriteLine(DebugTrace.TraceType.Exception, this.ToString(), "HandleMessageReceived", "SenseNETProtocolException catched in Multisense settings response processing. Exception: " + Ex.Message);
+                _commandState = CommandState.Idle;
                 OnOperationFinished(this.Operation, new ResponseProcessingRemoteModelException());
             }
         }

@@ -76,6 +76,7 @@ namespace RemoteModel.Core
                 // their own error types; every other code becomes a processing error.
                 if (nack != null)
                 {
+                    _commandState = CommandState.Idle;
                     switch (nack)
                     {
                         case NACKErrorCode.ConnectionPending:
@@ -95,6 +96,7 @@ namespace RemoteModel.Core
                     // this address, ends the operation with a processing error.
                     if (!CanProcessNetworkStatusResponse(message))
                     {
+                        _commandState = CommandState.Idle;
                         OnOperationFinished(Operation, new ResponseProcessingRemoteModelException());
                     }
                     else
@@ -109,6 +111,7 @@ namespace RemoteModel.Core
                 // Decoding errors from the protocol layer are reported as a processing error
                 // instead of escaping to the caller.
                 DebugTrace.WriteLine(DebugTrace.TraceType.Exception, ToString(), "HandleMessageReceived", "SenseNETProtocolException catched in network status response processing. Exception: " + e.Message);
+                _commandState = CommandState.Idle;
                 OnOperationFinished(Operation, new ResponseProcessingRemoteModelException());
             }
         }

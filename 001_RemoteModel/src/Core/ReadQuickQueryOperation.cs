@@ -152,12 +152,16 @@ namespace RemoteModel.Core
                 }
                 else
                 {
+                    _commandState = CommandState.Idle;
                     OnOperationFinished(this.Operation, new TimeoutRemoteModelException());
                     _blocking = false;
                 }
             }
             else
             {
+                // Each reply ends the wait; only the V3 follow-up of a multisense device waits
+                // again.
+                _commandState = CommandState.Idle;
                 switch (_queryState)
                 {
                     case ScanState.QueryingV2:

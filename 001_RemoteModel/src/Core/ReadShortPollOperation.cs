@@ -94,6 +94,7 @@ namespace RemoteModel.Core
             {
                 if (nack != null)
                 {
+                    _commandState = CommandState.Idle;
                     switch (nack)
                     {
                         case NACKErrorCode.ConnectionPending:
@@ -127,6 +128,7 @@ namespace RemoteModel.Core
                             // ends the operation with an error.
                             if (!CanProcessShortResponse(message))
                             {
+                                _commandState = CommandState.Idle;
                                 OnOperationFinished(Operation, new ResponseProcessingRemoteModelException());
                                  _blocking = false;
                                 return;
@@ -145,6 +147,7 @@ namespace RemoteModel.Core
             {
                 // Protocol decoding errors are reported as a processing error.
                 DebugTrace.WriteLine(DebugTrace.TraceType.Exception, ToString(), "HandleMessageReceived", "SenseNETProtocolException catched in status response processing. Exception: " + e.Message);
+                _commandState = CommandState.Idle;
                 OnOperationFinished(Operation, new ResponseProcessingRemoteModelException());
             }
            

@@ -81,6 +81,7 @@ namespace RemoteModel.Core
             {
                 if (nack != null)
                 {
+                    _commandState = CommandState.Idle;
                     switch (nack)
                     {
                         case NACKErrorCode.ConnectionPending:
@@ -110,6 +111,7 @@ namespace RemoteModel.Core
                             // operation with an error.
                             if (!CanProcessStatusResponse(message))
                             {
+                                _commandState = CommandState.Idle;
                                 OnOperationFinished(Operation, new ResponseProcessingRemoteModelException());
                                 return;
                             }
@@ -127,6 +129,7 @@ namespace RemoteModel.Core
             catch (SenseNETProtocolException e)
             {
                 DebugTrace.WriteLine(DebugTrace.TraceType.Exception, ToString(), "HandleMessageReceived", "SenseNETProtocolException catched in status response processing. Exception: " + e.Message);
+                _commandState = CommandState.Idle;
                 OnOperationFinished(Operation, new ResponseProcessingRemoteModelException());
             }
         }

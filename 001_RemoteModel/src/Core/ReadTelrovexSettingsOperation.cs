@@ -34,8 +34,7 @@ namespace RemoteModel.Core
         public override void Start()
         {
             _counter = 0;
-            // Start does not set _commandState. HandleMessageSent only restarts the timer while
-            // the state is SendingCommand, which the constructor and each retry set.
+            _commandState = CommandState.SendingCommand;
             _timeoutTimer.Start(15000);
             _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateTelrovexGetFunctionPoll(_commandDevice.Address, FuncID.DetectorFlowParameters, FuncID.LastDetectorCialibrationTime));
         }

@@ -22,6 +22,7 @@ namespace RemoteModel.Core
         {
             // Cleared on every start so a repeated reset sends the device reset first again.
             IsTelrovexCMGlobalReset = false;
+            _commandState = CommandState.SendingCommand;
             _timeoutTimer.Start(15000);
             _comManager.SendSenseNETMessage(_commandSent = SenseNETMessageEncoding.CreateResetPoll(_commandAddress));
         }

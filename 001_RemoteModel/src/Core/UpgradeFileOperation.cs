@@ -83,6 +83,7 @@ namespace RemoteModel.Core
                 // exception types; every other code is a generic response error.
                 if (nack != null)
                 {
+                    _commandState = CommandState.Idle;
                     switch (nack)
                     {
                         case PCInterfaceProtocol.NACKErrorCode.SessionException:
@@ -157,6 +158,7 @@ namespace RemoteModel.Core
                 // Decoding errors are reported as a finished operation instead of escaping to the
                 // communications layer.
                 DebugTrace.WriteLine(DebugTrace.TraceType.Exception, ToString(), nameof(HandleMessageReceived), "SenseNETProtocolException catched in upgrade file response processing. Exception: " + snpex.Message);
+                _commandState = CommandState.Idle;
                 OnOperationFinished(Operation, new ResponseProcessingRemoteModelException("Upgrading file " + _currentFileID.ToString()));
             }
         }
