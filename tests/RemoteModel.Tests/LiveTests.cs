@@ -124,13 +124,19 @@ namespace RemoteModel.Tests
         }
 
         [Fact]
-        public void MultisenseExtendedAndNetworkStatusShowFault()
+        public void MultisenseExtendedAndNetworkStatusShowFaultWhileListening()
         {
             using (var h = new Harness(BusKind.Multisense))
             {
                 h.ConnectAndWaitIdle();
                 lock (h.Bus)
                     h.Bus.Find(4).Faults = FaultFlags.CommunicationBetweenBoards;
+                // While the bus is listened to, another detector's short response comes before the reply.
+                h.Core.StartListenSenseNETBus();
+                AssertDone(h, MainState.Listening);
+                var statusFlags = h.Bus.Handlers[Command.GetStatusFlags];
+                h.Bus.Handlers[Command.GetStatusFlags] = (d, poll) =>
+                    new[] { SenseNETFrame.Build((byte)StartChar.Short, 2, null, new byte[] { 0, 0, 0 }) }.Concat(statusFlags(d, poll));
                 h.Core.StartReadExtendedStatus(h.Repository.GetDevice(4));
                 AssertDone(h, MainState.ReadingStatus);
                 Assert.Equal(FaultFlags.CommunicationBetweenBoards, h.Repository.GetDevice(4).ExtendedStatus.FaultStatus);

@@ -112,6 +112,13 @@ namespace RemoteModel.Core
                     }
                     else
                     {
+                        // Core passes every message on in this state, so short frames that
+                        // other devices send are skipped and the wait goes on.
+                        if (SenseNETMessageDecoding.IsShortPollOrShortResponse(message))
+                        {
+                            return;
+                        }
+
                         // Unlike the short poll path, a non-matching status reply ends the
                         // operation with an error.
                         if (!this.CanProcessStatusResponse(message))
