@@ -106,7 +106,7 @@ namespace RemoteModel.Tests
         }
 
         [Fact]
-        public void TelrovexExtendedStatusShowsFaultAndOutput()
+        public void TelrovexExtendedStatusShowsHighestAlarmFaultAndOutput()
         {
             using (var h = new Harness(BusKind.Telrovex))
             {
@@ -114,10 +114,15 @@ namespace RemoteModel.Tests
                 var detector = (TelrovexDetector)QueryTelrovex(h, 3);
                 SimDevice sim = h.Bus.Find(3);
                 lock (h.Bus)
+                {
                     sim.Faults = FaultFlags.FilterExpired;
+                    sim.LatchedAlarms = BasicStatusFlags.FireAlarm1 | BasicStatusFlags.FireAlarm2;
+                }
                 h.Core.StartReadExtendedStatus(detector);
                 AssertDone(h, MainState.ReadingStatus);
                 Assert.Equal(FaultFlags.FilterExpired, h.Repository.GetDevice(3).ExtendedStatus.FaultStatus);
+                // Fire 2 comes with fire 1 set too; the higher alarm is the one shown.
+                Assert.Equal(AlarmFlags.Fire2, h.Repository.GetDevice(3).ExtendedStatus.AlarmStatus);
                 // The output comes from the bargraph, not from the fault byte.
                 Assert.Equal(sim.Level, detector.DevHistogram.DetectorOutput, 0);
             }

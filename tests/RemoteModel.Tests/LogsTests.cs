@@ -155,6 +155,8 @@ namespace RemoteModel.Tests
                 Done(h, MainState.ReadingChartRecord);
                 AssertChart(samples, device.Chart);
                 AssertChart(samples, device.OfflineChart);
+                // A view still bound to the read's flag reads it with no operation running.
+                Assert.False(h.Core.DynamicFileDownload);
 
                 h.Core.StartReadChartRecord(device, samples[10].Time, samples[19].Time);
                 Done(h, MainState.ReadingChartRecord);

@@ -167,7 +167,10 @@ namespace RemoteModel.Core
         { 
             get 
             {
-                return _currentOperation.DynamicFileDownload;
+                if (_currentOperation != null)
+                    return _currentOperation.DynamicFileDownload;
+                else
+                    return false;
             } 
         }
 

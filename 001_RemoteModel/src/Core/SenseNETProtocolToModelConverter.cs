@@ -1279,17 +1279,16 @@ namespace RemoteModel.Core
             AlarmFlags alarms = AlarmFlags.NONE;
             FaultFlags senseNETFaalts = FaultFlags.NONE;
 
-            // Only one alarm flag is reported. The checks run in this order, so if FireAlarm1 and
-            // any other alarm bit are both set, the result is Fire1. Fire2 is chosen only when no
-            // other alarm bit is set.
-            if (senseNETBasicStatus.HasFlag(BasicStatusFlags.FireAlarm1))
+            // Only one alarm flag is reported. The checks run in this order, so the highest alarm
+            // set wins: Fire2 (which comes with Fire1) over Fire1, Aux and PreAlarm.
+            if (senseNETBasicStatus.HasFlag(BasicStatusFlags.FireAlarm2))
+                alarms = AlarmFlags.Fire2;
+            else if (senseNETBasicStatus.HasFlag(BasicStatusFlags.FireAlarm1))
                 alarms = AlarmFlags.Fire1;
             else if (senseNETBasicStatus.HasFlag(BasicStatusFlags.AuxAlarm))
                 alarms = AlarmFlags.Aux;
             else if (senseNETBasicStatus.HasFlag(BasicStatusFlags.PreAlarm))
                 alarms = AlarmFlags.PreAlarm;
-            else if (senseNETBasicStatus.HasFlag(BasicStatusFlags.FireAlarm2))
-                alarms = AlarmFlags.Fire2;
 
             // A basic fault bit is mapped to a single fault flag. The caller's faults are used
             // when they are given; otherwise CommunicationBetweenBoards is reported. Fault takes
