@@ -106,7 +106,7 @@ namespace RemoteModel.Tests
         }
 
         [Fact]
-        public void TelrovexExtendedStatusShowsFaultAndOutput()
+        public void TelrovexExtendedStatusShowsHighestAlarmFaultAndOutput()
         {
             using (var h = new Harness(BusKind.Telrovex))
             {
@@ -114,23 +114,34 @@ namespace RemoteModel.Tests
                 var detector = (TelrovexDetector)QueryTelrovex(h, 3);
                 SimDevice sim = h.Bus.Find(3);
                 lock (h.Bus)
+                {
                     sim.Faults = FaultFlags.FilterExpired;
+                    sim.LatchedAlarms = BasicStatusFlags.FireAlarm1 | BasicStatusFlags.FireAlarm2;
+                }
                 h.Core.StartReadExtendedStatus(detector);
                 AssertDone(h, MainState.ReadingStatus);
                 Assert.Equal(FaultFlags.FilterExpired, h.Repository.GetDevice(3).ExtendedStatus.FaultStatus);
+                // Fire 2 comes with fire 1 set too; the higher alarm is the one shown.
+                Assert.Equal(AlarmFlags.Fire2, h.Repository.GetDevice(3).ExtendedStatus.AlarmStatus);
                 // The output comes from the bargraph, not from the fault byte.
                 Assert.Equal(sim.Level, detector.DevHistogram.DetectorOutput, 0);
             }
         }
 
         [Fact]
-        public void MultisenseExtendedAndNetworkStatusShowFault()
+        public void MultisenseExtendedAndNetworkStatusShowFaultWhileListening()
         {
             using (var h = new Harness(BusKind.Multisense))
             {
                 h.ConnectAndWaitIdle();
                 lock (h.Bus)
                     h.Bus.Find(4).Faults = FaultFlags.CommunicationBetweenBoards;
+                // While the bus is listened to, another detector's short response comes before the reply.
+                h.Core.StartListenSenseNETBus();
+                AssertDone(h, MainState.Listening);
+                var statusFlags = h.Bus.Handlers[Command.GetStatusFlags];
+                h.Bus.Handlers[Command.GetStatusFlags] = (d, poll) =>
+                    new[] { SenseNETFrame.Build((byte)StartChar.Short, 2, null, new byte[] { 0, 0, 0 }) }.Concat(statusFlags(d, poll));
                 h.Core.StartReadExtendedStatus(h.Repository.GetDevice(4));
                 AssertDone(h, MainState.ReadingStatus);
                 Assert.Equal(FaultFlags.CommunicationBetweenBoards, h.Repository.GetDevice(4).ExtendedStatus.FaultStatus);
