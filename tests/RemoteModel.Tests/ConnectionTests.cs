@@ -76,6 +76,31 @@ namespace RemoteModel.Tests
         }
 
         [Fact]
+        public void DisplaySilentInInitialSequenceEndsConnectWithTimeoutAndLetsGoOfItsSession()
+        {
+            foreach (SenseNET.Command silent in new[] { SenseNET.Command.GetProgrammableFunction, SenseNET.Command.READ_NETWORK_MAPS })
+            {
+                using (var h = new Harness(BusKind.Multisense))
+                {
+                    var answer = h.Bus.Handlers[silent];
+                    h.Bus.Handlers[silent] = (d, poll) => null;
+                    h.ConnectEthernet();
+                    var failed = h.WaitFinished(MainState.Connecting, 20000);
+                    Assert.NotNull(failed);
+                    Assert.IsType<TimeoutRemoteModelException>(failed.Error);
+                    Assert.Equal(MainState.Disconnected, h.Core.CurrentState);
+                    Assert.True(Harness.WaitFor(() => !h.ComManager.IsConnected));
+                    Assert.False(h.StandIn.SessionOpen);
+
+                    // The display answers again: a new connect gets it.
+                    h.Bus.Handlers[silent] = answer;
+                    h.ConnectAndWaitIdle();
+                    Assert.NotNull(h.Repository.GetDevice(h.Bus.Head.Address));
+                }
+            }
+        }
+
+        [Fact]
         public void MultisenseListenStartsAndStops()
         {
             using (var h = new Harness(BusKind.Multisense))

@@ -95,9 +95,9 @@ namespace RemoteModel.Core
 
         /// <summary>
         /// A device that stays silent while the cluster is queried is skipped, and the next address
-        /// is polled, so one missing device does not abort discovery. A silent cluster-map read
-        /// ends the operation without an error. A timeout while reading the access code ends it
-        /// with a timeout error.
+        /// is polled, so one missing device does not abort discovery. A timeout while reading the
+        /// access code or the cluster map ends it with a timeout error, and the interface is then
+        /// disconnected.
         /// </summary>
         public override void HandleTimeoutExpired()
         {
@@ -105,7 +105,8 @@ namespace RemoteModel.Core
             switch (_connState)
             {
                 case ConnectionState.ReadingClusterMap:
-                    OnOperationFinished(Operation);
+                    OnOperationFinished(Operation, new TimeoutRemoteModelException());
+                    _comManager.Disconnect();
                     break;
                 case ConnectionState.QueryingCluster:
                     // _clusterAddress is only filled once the cluster map has been processed,
@@ -131,6 +132,7 @@ namespace RemoteModel.Core
                     break;
                 case ConnectionState.ReadingAccessCode:
                     OnOperationFinished(Operation, new TimeoutRemoteModelException());
+                    _comManager.Disconnect();
                     break;
                 default:
                     DebugTrace.WriteLine(DebugTrace.TraceType.Error, this.ToString(), "HandleTimeoutExpired", "Unexpected timeout in connection operation.");
