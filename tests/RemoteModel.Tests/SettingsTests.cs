@@ -206,6 +206,27 @@ namespace RemoteModel.Tests
         }
 
         [Fact]
+        public void SaveBeforeAnyDeviceIsFoundWritesAnEmptyBus()
+        {
+            using (var h = new Harness(BusKind.Telrovex))
+            {
+                h.ConnectAndWaitIdle();
+                string path = Path.GetTempFileName();
+                try
+                {
+                    h.Core.StartSaveFunctionSettings(path);
+                    Assert.Null(h.WaitFinished(MainState.SavingFunctionSettings).Error);
+                    Assert.Equal(MainState.Idle, h.Core.CurrentState);
+                    Assert.Empty(new DeviceSettingsSerializer().Deserialize(path).Settings);
+                }
+                finally
+                {
+                    File.Delete(path);
+                }
+            }
+        }
+
+        [Fact]
         public void FactoryDefaultOfDisplayResetsItAndReconnects()
         {
             IPAddress address = ApplyFactoryDefaultOperation.DefaultIpAddress;

@@ -60,9 +60,9 @@ namespace RemoteModel.Core
                 _repositoryAddressList.Add(device.Address);
             }
             // The first device is taken here, and the index then points at the next one. An empty
-            // repository makes this indexing throw, so the operation cannot be built without
-            // devices.
-            _commandDevice = _repository.GetDevice(_repositoryAddressList[_currentIndexAddress++]);
+            // repository leaves no device to take.
+            if (_repositoryAddressList.Count > 0)
+                _commandDevice = _repository.GetDevice(_repositoryAddressList[_currentIndexAddress++]);
         }
         #endregion
 
@@ -71,6 +71,13 @@ namespace RemoteModel.Core
         // Original thread
         public override void Start()
         {
+            // With no device to poll, the file is written at once, as after the last device.
+            if (_commandDevice == null)
+            {
+                HandleTimeoutExpired();
+                return;
+            }
+
             _timeoutTimer.Start(ResponseTimeout);
 
             // Call depending on device type (Telrovex or Multisense)
@@ -167,6 +174,7 @@ namespace RemoteModel.Core
                     // the file.
                     if (!CanProcessGetProgrammableFunctionResponse(message))
                     {
+                        _commandState = CommandState.Idle;
                         OnOperationFinished(this.Operation, new ResponseProcessingRemoteModelException());
                         return;
                     }
@@ -217,6 +225,7 @@ namespace RemoteModel.Core
             catch (SenseNETProtocolException ex)
             {
                 DebugTrace.WriteLine(DebugTrace.TraceType.Exception, this.ToString(), "HandleMessageReceived", "SenseNETProtocolException catched in settings response processing. Exception: " + ex.Message);
+                _commandState = CommandState.Idle;
                 OnOperationFinished(this.Operation, new ResponseProcessingRemoteModelException());
             }
         }
@@ -244,8 +253,8 @@ namespace RemoteModel.Core
             {
                 // For address 0, the reply is accepted by its message type alone. Every other
                 // address must match the expected sender.
-                if ((_commandDevice.Address == 0 && SenseNETDecodingTools.DecodeMessageType(message) == Command.MULTISENSE_PROGRAMMABLE_FUNCTION_GET) ||
-                     SenseNETProtocol.IsExpectedMsg(Command.MULTISENSE_PROGRAMMABLE_FUNCTION_GET, _commandDevice.Address, message))
+                if ((_commandDevice.Address == 0 && SenseNETDecodingTools.DecodeMessageType(message) == Command.GetFunction) ||
+                     SenseNETProtocol.IsExpectedMsg(Command.GetFunction, _commandDevice.Address, message))
                 {
                     // The decoder is told whether the device is a Detector.
                     DeviceSettings newSettings = SenseNETProtocolToModelConverter.ConvertTelrovexSettings(SenseNETMessageDecoding.DecodeTelrovexGetFunctionResponse(message, _commandDevice is Detector), _commandDevice.Settings.DevInfo.DeviceType);
