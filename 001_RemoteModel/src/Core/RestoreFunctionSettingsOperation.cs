@@ -923,6 +923,7 @@ namespace RemoteModel.Core
                 // A protocol exception in any other step ends the whole operation, and the
                 // remaining devices are not restored.
                 DebugTrace.WriteLine(DebugTrace.TraceType.Exception, ToString(), "HandleMessageReceivedMultisense", "SenseNETProtocolException catched in restore multisense settings response processing. Exception: " + ex.Message);
+                _commandState = CommandState.Idle;
                 OnOperationFinished(this.Operation, new ResponseProcessingRemoteModelException());
             }
         }

@@ -282,13 +282,22 @@ namespace RemoteModel.Core
                         case SettingsState.ClosingSession:
                             OnOperationFinished(Operation, new ConfigurationSessionRemoteModelException("Error closing configuration session.", ConfigurationSessionRemoteModelException.OperationType.Close));
                             break;
-                        // Timeouts while setting the time or waiting for the QueryV3 reply finish
-                        // the operation without an error.
+                        // A timeout while setting the time goes on as if the time had been sent,
+                        // so the changes are still applied. One while waiting for the QueryV3
+                        // reply finishes the operation. Neither is an error; failed IDs are still
+                        // reported.
                         case SettingsState.WritingTime:
-                            OnOperationFinished(Operation);
+                            HandleMessageSent(null);
                             break;
                         case SettingsState.Querying:
-                            OnOperationFinished(Operation);
+                            if (_reconnectingPutErrorIdList.Count == 0)
+                            {
+                                OnOperationFinished(Operation, LastError);
+                            }
+                            else
+                            {
+                                OnOperationFinished(Operation, _reconnectingPutErrorIdList, LastError);
+                            }
                             break;
                     }
                     break;
@@ -325,6 +334,8 @@ namespace RemoteModel.Core
                         case SettingsState.EstablishingSession:
                             if (!SenseNETMessageDecoding.DecodeConfigurationSessionResponse(message))
                             {
+                                _commandState = CommandState.Idle;
+                                _settingsState = SettingsState.Idle;
                                 OnOperationFinished(Operation, new ConfigurationSessionRemoteModelException("Error opening configuration session.", ConfigurationSessionRemoteModelException.OperationType.Open));
                             }
                             else
@@ -406,6 +417,8 @@ namespace RemoteModel.Core
             catch (SenseNETProtocolException e)
             {
                 DebugTrace.WriteLine(DebugTrace.TraceType.Exception, ToString(), "HandleMessageReceived", "SenseNETProtocolException catched in write multisense settings response processing. Exception: " + e.Message);
+                _commandState = CommandState.Idle;
+                _settingsState = SettingsState.Idle;
                 OnOperationFinished(Operation, new ResponseProcessingRemoteModelException());
             }
         }
