@@ -58,6 +58,7 @@ namespace RemoteModel.Tests
                 var done = h.WaitFinished(MainState.ReadingQuickQuery);
                 Assert.NotNull(done);
                 Assert.IsType<TimeoutRemoteModelException>(done.Error);
+                Assert.IsAssignableFrom<RemoteModelException>(done.Error);
                 Assert.Empty(h.Repository.DeviceCollection);
                 Assert.Equal(MainState.Idle, h.Core.CurrentState);
             }

@@ -106,6 +106,33 @@ namespace RemoteModel.Tests
         }
 
         [Fact]
+        public void MultisenseStatusChangeOfCorrectedLevelAloneIsStored()
+        {
+            using (var h = new Harness(BusKind.Multisense))
+            {
+                h.ConnectAndWaitIdle();
+                var detector = (MultisenseDetector)h.Repository.GetDevice(2);
+                // The first status again, with only the corrected level (payload bytes 9 and 10) one hundredth up.
+                var status = h.Bus.Handlers[Command.GetStatus];
+                byte[] first = null;
+                h.Bus.Handlers[Command.GetStatus] = (d, poll) =>
+                {
+                    if (first == null)
+                        return new[] { first = status(d, poll).Single() };
+                    byte[] payload = SenseNETFrame.Payload(first);
+                    payload[10]++;
+                    return new[] { SenseNETFrame.Build(first[0], d.Address, Command.GetStatus, payload) };
+                };
+                h.Core.StartReadStatus(detector);
+                AssertDone(h, MainState.ReadingStatus);
+                double corrected = detector.DevStatus.CorrectedLevel;
+                h.Core.StartReadStatus(detector);
+                AssertDone(h, MainState.ReadingStatus);
+                Assert.Equal(corrected + 0.01, detector.DevStatus.CorrectedLevel, 2);
+            }
+        }
+
+        [Fact]
         public void TelrovexExtendedStatusShowsFaultAndOutput()
         {
             using (var h = new Harness(BusKind.Telrovex))

@@ -21,12 +21,14 @@ namespace RemoteModel.Tests
                 DeviceSettings old = Read(h, device);
                 var changed = (DeviceSettings)old.Clone();
                 ((DetectorSettings)changed).DevLevels.Fire1Level = 60;
+                ((DetectorSettings)changed).DevLevels.Fire2LevelCombined = 80.996;   // 81.00 in hundredths
                 Assert.True(h.Core.ArePendingSettingsChanges(device, changed, old));
 
                 h.Core.StartWriteDeviceSettings(device, changed, old, false);
                 Assert.True(h.WaitFinished(MainState.WritingSettings).IsFinishedCorrectly);
 
                 Assert.Equal(60, ((DetectorSettings)Read(h, device)).DevLevels.Fire1Level);
+                Assert.Equal(81, h.Bus.Find(2).Levels.Fire2Level);
                 Assert.Equal(50, ((DetectorSettings)Read(h, QueryTelrovex(h, 3))).DevLevels.Fire1Level);
             }
         }
@@ -147,6 +149,9 @@ namespace RemoteModel.Tests
                     h.Core.StartSaveFunctionSettings(path);
                     Assert.Null(h.WaitFinished(MainState.SavingFunctionSettings).Error);
                     string[] saved = h.Bus.Devices.Select(d => State(h, d.Address)).ToArray();
+                    SerializableDeviceSettings file = new DeviceSettingsSerializer().Deserialize(path);
+                    Assert.Equal(((MultisenseDisplaySettings)h.Repository.GetDevice(h.Bus.Head.Address).Settings).DevTCPIP,
+                        ((MultisenseDisplaySettings)file.Settings[file.DevicesAddress.IndexOf(h.Bus.Head.Address)]).DevTCPIP);
                     Device device = h.Repository.GetDevice(2);
                     DeviceSettings old = Read(h, device);
                     var changed = (DeviceSettings)old.Clone();
@@ -154,7 +159,7 @@ namespace RemoteModel.Tests
                     h.Core.StartWriteDeviceSettings(device, changed, old, null);
                     Assert.Null(h.WaitFinished(MainState.WritingSettings).Error);
 
-                    // The display's TCP/IP, e-mail and passwords are not in the file.
+                    // The display's e-mail and passwords are not in the file, and its TCP/IP is left as the display has it.
                     h.Core.StartRestoreFunctionSettings(path, 4321);
                     Assert.Null(h.WaitFinished(MainState.RestoringFunctionSettings, 30000).Error);
                     Assert.Equal(saved, h.Bus.Devices.Select(d => State(h, d.Address)).ToArray());
@@ -259,6 +264,37 @@ namespace RemoteModel.Tests
                 Assert.Equal(h.Port, read.DevTCPIP.TCPPort);
                 Assert.Equal(9, read.DevScreenProps.Brightness);
             }
+        }
+
+        [Fact]
+        public void SettingsCloneKeepsWhatItsSourceHoldsAndEditsAreChanges()
+        {
+            // Access codes a settings file leaves out stay out of the clone.
+            var passwords = new DeviceMultisensePasswords();
+            var passwordsCopy = (DeviceMultisensePasswords)passwords.Clone();
+            Assert.Null(passwordsCopy.AccessCode2);
+            Assert.Equal(passwords, passwordsCopy);
+
+            var levels = new DeviceLevelsMultisenseStandard { Fire2Level = 80, Fire2Level2 = 46 };
+            Assert.Equal(46, ((DeviceLevelsMultisenseStandard)levels.Clone()).Fire2Level2);
+            Assert.NotEqual(levels, new DeviceLevelsMultisenseStandard { Fire2Level = 80, Fire2Level2 = 47 });
+            Assert.NotEqual(new DeviceInfoMultisense { PCIProtocolVersion = "2" }, new DeviceInfoMultisense { PCIProtocolVersion = "3" });
+
+            // A pipe or an APIC more is a change, whichever side holds it.
+            var flow = new DeviceFlowHSSD2();
+            flow.FlowRate.Add(new PipeFlowRateHSSD2());
+            var morePipes = (DeviceFlowHSSD2)flow.Clone();
+            morePipes.FlowRate.Add(new PipeFlowRateHSSD2());
+            Assert.NotEqual(flow, morePipes);
+            Assert.NotEqual(morePipes, flow);
+            var io = new DeviceInputOutputDisplay();
+            var moreApics = (DeviceInputOutputDisplay)io.Clone();
+            moreApics.ApicsList.Add(SN.ApicFunction.None);
+            Assert.NotEqual(io, moreApics);
+            Assert.NotEqual(moreApics, io);
+
+            // Multisense flows as new settings hold them, with no flow rate yet.
+            Assert.Equal(new DeviceFlowMultisense(), new DeviceFlowMultisense());
         }
 
         /// <summary>Connects to the Telrovex bus and quick-queries one address into the repository.</summary>

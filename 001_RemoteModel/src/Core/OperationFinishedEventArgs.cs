@@ -106,7 +106,7 @@ namespace RemoteModel.Core
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return new { Ip, TcpPort, Operation, Error, ErrorId, IsFinishedCorrectly, StartInitialSequence }.GetHashCode();
         }
     }
 }

@@ -5,7 +5,7 @@ namespace RemoteModel.Exceptions
     /// <summary>
     /// Timeout exceptions. These exceptions came from the Remote Model. We are not using the same timeout object that the OS offers us.
     /// </summary>
-    public class TimeoutRemoteModelException : Exception {
+    public class TimeoutRemoteModelException : RemoteModelException {
         /// <summary>
         /// Default Timeout exception constructor.
         /// </summary>

@@ -85,12 +85,11 @@ namespace RemoteModel.Model
 
 
         /// <summary>
-        /// GetHashCode implemented to eliminate compiler warning CS0659
+        /// Hashes the values Equals compares, so equal objects hash alike.
         /// </summary>
-        /// <returns>Default base hashcode</returns>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return new { LatchingFaults, ProgrammedIsolate }.GetHashCode();
         }
         #endregion
         //-----------------------------------------------------------

@@ -213,12 +213,15 @@ namespace RemoteModel.Model
 
 
         /// <summary>
-        /// GetHashCode implemented to eliminate compiler warning CS0659
+        /// Hashes the values Equals compares, so equal objects hash alike.
         /// </summary>
-        /// <returns>Default base hashcode</returns>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return new
+            {
+                LatchingFaults, CascadingAlarms, NetworkingFaults, LatchingAlarms, RemoteIsolate, RemoteReset,
+                RemoteDayNight, IsRemoteIsolate, IsRemoteReset, IsRemoteDayNight, ProgrammedIsolate
+            }.GetHashCode();
         }
         #endregion
         //-----------------------------------------------------------

@@ -98,7 +98,8 @@ namespace RemoteModel.Model
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            // The strings are left out, because Equals compares them culture-sensitively.
+            return new { SMTPPort, IpServer }.GetHashCode();
         }
     }
 }

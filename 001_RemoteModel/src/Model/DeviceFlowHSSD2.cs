@@ -75,10 +75,10 @@ namespace RemoteModel.Model
                     || other.FlowSetup != FlowSetup
                     || other.FaultDelay != FaultDelay
                     || other.EnableSensorMask != EnableSensorMask
+                    || other.FlowRate.Count != FlowRate.Count
                     )
                     return false;
-                // Pipes are compared by position over this instance's count, so the other instance
-                // must have at least as many pipes.
+                // Both hold the same number of pipes here, and they are compared by position.
                 for (int i = 0; i < FlowRate.Count; i++)
                     if (!other.FlowRate[i].Equals(FlowRate[i]))
                         return false;

@@ -119,11 +119,11 @@ namespace RemoteModel.Model
         {
             if (other != null && other.GetType() == GetType())
             {
-                // other.FlowRate must be non-null. EnableFilter is left out because the expiry
-                // values determine it.
+                // A null FlowRate equals only a null one. EnableFilter is left out because the
+                // expiry values determine it.
                 if (other.AspiratorSpeed != AspiratorSpeed
                     || other.PowerSave != PowerSave
-                    || !other.FlowRate.Equals(FlowRate)
+                    || !Equals(other.FlowRate, FlowRate)
                     || other.FlowFaultDelay != FlowFaultDelay
                     || other.FilterExpiryMonth != FilterExpiryMonth
                     || other.FilterExpiryYear != FilterExpiryYear

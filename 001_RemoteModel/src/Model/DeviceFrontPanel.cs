@@ -83,7 +83,7 @@ namespace RemoteModel.Model
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return new { Reset, Test, Isolate }.GetHashCode();
         }
     }
 }

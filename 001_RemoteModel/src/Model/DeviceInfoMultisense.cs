@@ -62,28 +62,28 @@ namespace RemoteModel.Model
         }
 
         /// <summary>
-        /// Null strings become empty strings in the copy, so a clone never holds null text.
-        /// FwVersion is assigned directly. Since strings are immutable, later edits to either
-        /// object replace the value and never alter the other's.
+        /// Null strings stay null in the copy, so a clone equals its source. FwVersion is assigned
+        /// directly. Since strings are immutable, later edits to either object replace the value
+        /// and never alter the other's.
         /// </summary>
         public override object Clone()
         {
             return new DeviceInfoMultisense()
             {
-                AuxFWVersion = AuxFWVersion != null ? string.Copy(AuxFWVersion) : "",
-                HWVersion = HWVersion != null ? string.Copy(HWVersion) : "",
-                SerialNumber = SerialNumber != null ? string.Copy(SerialNumber) : "",
-                SNProtocolVersion = SNProtocolVersion != null ? string.Copy(SNProtocolVersion) : "",
-                PCIProtocolVersion = PCIProtocolVersion != null ? string.Copy(PCIProtocolVersion) : "",
+                AuxFWVersion = AuxFWVersion != null ? string.Copy(AuxFWVersion) : null,
+                HWVersion = HWVersion != null ? string.Copy(HWVersion) : null,
+                SerialNumber = SerialNumber != null ? string.Copy(SerialNumber) : null,
+                SNProtocolVersion = SNProtocolVersion != null ? string.Copy(SNProtocolVersion) : null,
+                PCIProtocolVersion = PCIProtocolVersion != null ? string.Copy(PCIProtocolVersion) : null,
                 DeviceAddress = DeviceAddress,
-                DeviceText = DeviceText != null ? string.Copy(DeviceText) : "",
+                DeviceText = DeviceText != null ? string.Copy(DeviceText) : null,
                 DeviceType = DeviceType,
                 FwVersion = FwVersion,
                 Isolated = Isolated,
                 Parent = Parent,
                 BMS = BMS,
                 NetworkRevisionNumber = NetworkRevisionNumber,
-                IPAddress = IPAddress != null ? string.Copy(IPAddress) : ""
+                IPAddress = IPAddress != null ? string.Copy(IPAddress) : null
             };
         }
 
@@ -116,6 +116,7 @@ namespace RemoteModel.Model
                 other.Parent == Parent &&
                 string.Compare(other.SerialNumber, SerialNumber) == 0 &&
                 string.Compare(other.SNProtocolVersion, SNProtocolVersion) == 0 &&
+                string.Compare(other.PCIProtocolVersion, PCIProtocolVersion) == 0 &&
                 other.BMS == BMS && other.NetworkRevisionNumber == NetworkRevisionNumber &&
                 string.Compare(other.IPAddress, IPAddress) == 0)
                 return true;
@@ -124,7 +125,8 @@ namespace RemoteModel.Model
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            // The strings are left out, because Equals compares them culture-sensitively.
+            return new { DeviceType, Isolated, Parent, BMS, NetworkRevisionNumber }.GetHashCode();
         }
     }
 }

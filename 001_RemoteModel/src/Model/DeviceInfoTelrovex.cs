@@ -95,7 +95,8 @@ namespace RemoteModel.Model
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            // The strings are left out, because Equals compares them culture-sensitively.
+            return new { DeviceType, Isolated, Parent, RuntimeHours, WatchdogCount }.GetHashCode();
         }
     }
 }

@@ -98,7 +98,8 @@ namespace RemoteModel.Model
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            // The entries are compared one by one in Equals; only their numbers are hashed.
+            return new { Inputs = InputsList?.Count, Outputs = OutputsList?.Count }.GetHashCode();
         }
     }
 }

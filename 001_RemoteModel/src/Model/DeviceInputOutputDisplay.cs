@@ -58,8 +58,8 @@ namespace RemoteModel.Model
         }
 
         /// <summary>
-        /// Inputs and outputs must match in count and order. APICs are compared position by
-        /// position across this object's list. Null or a different exact type gives false.
+        /// Inputs, outputs and APICs must match in count and order. Null or a different exact type
+        /// gives false.
         /// </summary>
         public bool Equals(DeviceInputOutputDisplay other)
         {
@@ -68,7 +68,8 @@ namespace RemoteModel.Model
                 if (other.InputsList == null || other.OutputsList == null)
                     return false;
                 if (other.InputsList.Count != InputsList.Count ||
-                    other.OutputsList.Count != OutputsList.Count)
+                    other.OutputsList.Count != OutputsList.Count ||
+                    other.ApicsList.Count != ApicsList.Count)
                     return false;
                 for (int i = 0; i < InputsList.Count; i++)
                 {

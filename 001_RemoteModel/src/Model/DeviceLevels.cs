@@ -105,10 +105,11 @@ namespace RemoteModel.Model
 			set
 			{
 				// The two parts are written before SetProperty, so anything reading the getter on
-				// the combined change sees the new parts. For example, 3.456 gives Fire2Level 3
-				// and Fire2Level2 = round(345.6) % 100 = 46, which reads back as 3.46. The casts
-				// are unchecked, so values outside 0..255 wrap.
-				Fire2Level = (byte)(int)value;
+				// the combined change sees the new parts. Both come from the value rounded to
+				// hundredths: 3.456 gives Fire2Level 3 and Fire2Level2 = round(345.6) % 100 = 46,
+				// which reads back as 3.46, and 3.996 gives 4 and 0. The casts are unchecked, so
+				// values outside 0..255 wrap.
+				Fire2Level = (byte)(int)(Math.Round(value * 100) / 100);
 				Fire2Level2 = (byte)(Math.Round(value * 100) % 100);
 				SetProperty(ref _fire2LevelCombined, value);
 			}

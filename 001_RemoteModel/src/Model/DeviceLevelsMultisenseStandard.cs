@@ -26,6 +26,7 @@ namespace RemoteModel.Model
                 Fire1Level = this.Fire1Level,
                 Fire1Delay = this.Fire1Delay,
                 Fire2Level = this.Fire2Level,
+                Fire2Level2 = this.Fire2Level2,
                 Fire2Delay = this.Fire2Delay,
                 PreAlarmLevel = this.PreAlarmLevel,
                 PreAlarmDelay = this.PreAlarmDelay,
@@ -70,6 +71,7 @@ namespace RemoteModel.Model
                     other.Fire1Level == this.Fire1Level &&
                     other.Fire1Delay == this.Fire1Delay &&
                     other.Fire2Level == this.Fire2Level &&
+                    other.Fire2Level2 == this.Fire2Level2 &&
                     other.Fire2Delay == this.Fire2Delay &&
                     other.PreAlarmDelay == this.PreAlarmDelay &&
                     other.AuxLevel == this.AuxLevel &&

@@ -53,22 +53,21 @@ namespace RemoteModel.Model
         {
             var copy = new DeviceMultisensePasswords();
 
-            // A null code is replaced in the copy by a fixed default string, so the copy never
-            // holds null codes.
+            // A null code stays null in the copy, so the copy equals the original.
             if (this.AccessCode2 != null)
                 copy.AccessCode2 = string.Copy(this.AccessCode2);
             else
-                copy.AccessCode2 = "2222";
+                copy.AccessCode2 = null;
 
             if (this.AccessCode3 != null)
                 copy.AccessCode3 = string.Copy(this.AccessCode3);
             else
-                copy.AccessCode3 = "3333";
+                copy.AccessCode3 = null;
 
             if (this.AccessCode4 != null)
                 copy.AccessCode4 = string.Copy(this.AccessCode4);
             else
-                copy.AccessCode4 = "4444";
+                copy.AccessCode4 = null;
 
             return copy;
         }

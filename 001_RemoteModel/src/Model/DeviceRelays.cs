@@ -115,7 +115,7 @@ namespace RemoteModel.Model
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return new { GeneralFault, PreAlarm, Fire1Alarm, Fire2Alarm, AuxAlarm }.GetHashCode();
         }
     }
 }

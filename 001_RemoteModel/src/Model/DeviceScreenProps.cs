@@ -141,7 +141,7 @@ namespace RemoteModel.Model
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return new { Brightness, SoftKey, TimeoutEnable, Timeout, PowerSave, Backlight }.GetHashCode();
         }
     }
 }

@@ -81,7 +81,7 @@ namespace RemoteModel.Model
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return new { Status, Bargraph, Faults }.GetHashCode();
         }
     }
 }

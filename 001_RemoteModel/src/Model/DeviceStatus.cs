@@ -257,6 +257,7 @@ namespace RemoteModel.Model
                               && other.StatusFlags == StatusFlags
                               && other.LearningPeriod == LearningPeriod
                               && other.DetectorLevel == DetectorLevel
+                              && other.CorrectedLevel == CorrectedLevel
                               && other.Bargraph == Bargraph
                               && other.Fire1Level == Fire1Level
                               && other.Fire2Level == Fire2Level
@@ -290,7 +291,12 @@ namespace RemoteModel.Model
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return new
+            {
+                BasicStatus, StatusFlags, LearningPeriod, DetectorLevel, CorrectedLevel, Bargraph, Fire1Level, Fire2Level,
+                AuxLevel, PreAlarmLevel, FastLearnTime, DayNight, FilterStatus, Flow, Temperature, Drift, BlowerSpeed,
+                FlowLowLimit, FlowHighLimit, StatusReceived
+            }.GetHashCode();
         }
     }
 }

@@ -26,7 +26,6 @@ namespace RemoteModel.Model
 
         #region Properties
 
-        [XmlIgnore]
         public string MACAddress
         {
             get => _macAddress;
@@ -34,7 +33,6 @@ namespace RemoteModel.Model
             set => SetProperty(ref _macAddress, value);
         }
 
-        [XmlIgnore]
         public int TCPPort
         {
             get => _tcpPort;
@@ -52,12 +50,11 @@ namespace RemoteModel.Model
             
         }
 
-        [XmlIgnore]
         public string IpAddressSerializable
         {
-            // Throws NullReferenceException while no address has been set. The same applies to the
-            // other Serializable getters.
-            get => _ipAddress.ToString();
+            // Null while no address has been set, so the serializer leaves it out. The same applies
+            // to the other Serializable getters.
+            get => _ipAddress?.ToString();
             
             set
             {
@@ -84,10 +81,9 @@ namespace RemoteModel.Model
             
         }
 
-        [XmlIgnore]
         public string NetMaskSerializable
         {
-            get => _netMask.ToString();
+            get => _netMask?.ToString();
 
             set
             {
@@ -113,10 +109,9 @@ namespace RemoteModel.Model
             
         }
 
-        [XmlIgnore]
         public string GatewaySerializable
         {
-            get => _gateway.ToString();
+            get => _gateway?.ToString();
 
             set
             {

@@ -118,7 +118,7 @@ namespace RemoteModel.Model
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return new { Hours, Minutes, Seconds, Date }.GetHashCode();
         }
     }
 }

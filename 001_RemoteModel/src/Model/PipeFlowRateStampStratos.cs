@@ -57,7 +57,7 @@ namespace RemoteModel.Model
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return new { FlowRate, FlowHighLimit, FlowLowLimit }.GetHashCode();
         }
     }
 }

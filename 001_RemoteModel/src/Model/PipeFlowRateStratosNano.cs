@@ -58,7 +58,7 @@ namespace RemoteModel.Model
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return new { FlowRate, FlowHighLimit, FlowLowLimit }.GetHashCode();
         }
     }
 }
