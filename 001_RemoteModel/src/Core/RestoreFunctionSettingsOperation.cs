@@ -386,9 +386,10 @@ namespace RemoteModel.Core
         /// The file's settings for the current device in protocol form, with what the file does not
         /// hold (XmlIgnore in the model) taken from the settings the device has now: the clock, the
         /// programmed isolate, the access code, and a command module's or display's matrix, bus
-        /// map, passwords, TCP/IP, e-mail and BMS link (its protocol stays the file's). A password
-        /// (-1: none) is set as access code on the detectors that have one, never on command
-        /// modules.
+        /// map, passwords, e-mail and BMS link (its protocol stays the file's). A display also
+        /// keeps its own TCP/IP, which the file holds, so the link the restore runs on stays. A
+        /// password (-1: none) is set as access code on the detectors that have one, never on
+        /// command modules.
         /// </summary>
         /// <param name="device">Settings read from the device.</param>
         /// <param name="convert">Model to protocol converter of the bus.</param>
