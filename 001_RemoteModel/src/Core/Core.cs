@@ -1354,16 +1354,15 @@ namespace RemoteModel.Core
         /// <summary>
         /// Starts the asynchronous operation of a device Short Poll.
         /// </summary>
-        /// <param name="deviceAddress">The device we want to know its basic status.</param>
-        public void StartShortPoll(Device deviceAddress)
+        /// <param name="device">The device we want to know its basic status.</param>
+        public void StartShortPoll(Device device)
         {
-            // Despite the parameter name, a Device is passed, and _commandDevice is cleared for
-            // this read.
+            // _commandDevice is cleared for this read.
             if (CurrentState == MainState.Idle)
             {
                 CurrentState = MainState.ReadingShortPoll;
                 _commandDevice = null;
-                _currentOperation = new ReadShortPollOperation(_repository, _comManager, _timeoutTimer, deviceAddress);
+                _currentOperation = new ReadShortPollOperation(_repository, _comManager, _timeoutTimer, device);
                 _currentOperation.OperationFinished += _currentOperation_OperationFinished;
 
                 _currentOperation.PropertyChanged += _currentOperation_PropertyChanged;
@@ -1375,7 +1374,7 @@ namespace RemoteModel.Core
             {
                 if (_pendingOperation.Count != 1)
                 {
-                    _pendingOperation.Enqueue(new ReadShortPollOperation(_repository, _comManager, _timeoutTimer, deviceAddress));
+                    _pendingOperation.Enqueue(new ReadShortPollOperation(_repository, _comManager, _timeoutTimer, device));
                 }
             }
             else
