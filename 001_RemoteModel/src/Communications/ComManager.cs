@@ -142,7 +142,7 @@ namespace RemoteModel.Communications
         /// and heartbeat intervals are fixed here. The timeout interval is given on each Start
         /// call. No timer is started.
         /// </summary>
-        public ComManager(IConnectionFactory connectionFactory, ITimer pollingTimer, ITimer timeoutTimer, ITimer hearbeatTimer)
+        public ComManager(IConnectionFactory connectionFactory, ITimer pollingTimer, ITimer timeoutTimer, ITimer heartbeatTimer)
         {
             _connectionFactory = connectionFactory;
 
@@ -150,7 +150,7 @@ namespace RemoteModel.Communications
             _pollingTimer.Interval = PollingTime;
             _pollingTimer.Tick += HandlePollingTimerTick;
 
-            _heartbeatTimer = hearbeatTimer;
+            _heartbeatTimer = heartbeatTimer;
             _heartbeatTimer.Interval = HeartbeatTime;
             _heartbeatTimer.Tick += HandleHeartbeatTimerTick;
 

@@ -1076,14 +1076,14 @@ namespace RemoteModel.Core
         /// Starts the asynchronous opretation for start/stop programmed isolate.
         /// </summary>
         /// <param name="device">Command module.</param>
-        /// <param name="programmedIsolte">True if we start the programmed isolate, false when stopping.</param>
-        public void StartStopProgrammedIsolate(Device device, bool programmedIsolte)
+        /// <param name="programmedIsolate">True if we start the programmed isolate, false when stopping.</param>
+        public void StartStopProgrammedIsolate(Device device, bool programmedIsolate)
         {
             if (CurrentState == MainState.Idle)
             {
                 CurrentState = MainState.StartingStopingProgrammedIsolate;
                 _commandDevice = device;
-                _currentOperation = new StartStopProgrammedIsolateOperation(_comManager, _timeoutTimer, device.Address, programmedIsolte);
+                _currentOperation = new StartStopProgrammedIsolateOperation(_comManager, _timeoutTimer, device.Address, programmedIsolate);
                 _currentOperation.OperationFinished += _currentOperation_OperationFinished;
                 _currentOperation.Start();
             }
@@ -1093,7 +1093,7 @@ namespace RemoteModel.Core
             {
                 if (_pendingOperation.Count != 1)
                 {
-                    _pendingOperation.Enqueue(new StartStopProgrammedIsolateOperation(_comManager, _timeoutTimer, device.Address, programmedIsolte));
+                    _pendingOperation.Enqueue(new StartStopProgrammedIsolateOperation(_comManager, _timeoutTimer, device.Address, programmedIsolate));
                 }
             }
             else
