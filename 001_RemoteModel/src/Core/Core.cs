@@ -919,17 +919,17 @@ namespace RemoteModel.Core
             {
                 List<FuncID> funcIDs = new List<FuncID>();
                 SenseNET.DeviceSettings settings = ModelToSenseNETProtocolConverter.ConvertTelrovexSettings(newSettings);
-                SenseNET.DeviceSettings oldSettingsTransferor = ModelToSenseNETProtocolConverter.ConvertTelrovexSettings(oldSettings);
+                SenseNET.DeviceSettings oldSenseNETSettings = ModelToSenseNETProtocolConverter.ConvertTelrovexSettings(oldSettings);
 
-                return SenseNETProtocol.AreSettingChanges(settings, oldSettingsTransferor, funcIDs);
+                return SenseNETProtocol.AreSettingChanges(settings, oldSenseNETSettings, funcIDs);
             }
             else
             {
                 List<int> funcIDs = new List<int>();
                 SenseNET.DeviceSettings settings = ModelToSenseNETProtocolConverter.ConvertMultisenseSettings(newSettings);
-                SenseNET.DeviceSettings oldSettingsTransferor = ModelToSenseNETProtocolConverter.ConvertMultisenseSettings(oldSettings);
+                SenseNET.DeviceSettings oldSenseNETSettings = ModelToSenseNETProtocolConverter.ConvertMultisenseSettings(oldSettings);
 
-                return SenseNETProtocol.AreSettingChanges(settings, oldSettingsTransferor, funcIDs);
+                return SenseNETProtocol.AreSettingChanges(settings, oldSenseNETSettings, funcIDs);
             }
         }
         #endregion
