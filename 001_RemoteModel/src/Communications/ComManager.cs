@@ -80,12 +80,12 @@ namespace RemoteModel.Communications
 
         // -^- Info for MultiSense connections
 
-        private const int connectionTimeout = 8000;// 8 seconds.
+        private const int connectionTimeout = Timeouts.DefaultPCI;// 8 seconds.
         /// <summary>
         /// sendTimeout applies only to the ACK of a wrapped SenseNET message. The 8 s
         /// connectionTimeout covers connect, disconnect, heartbeat, listen and stop listen.
         /// </summary>
-        private const int sendTimeout = 15000;// 15 seconds.
+        private const int sendTimeout = Timeouts.SendSNThroughPCI;// 15 seconds.
 
         #endregion //Private Members
         
