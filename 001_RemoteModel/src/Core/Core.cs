@@ -651,7 +651,7 @@ namespace RemoteModel.Core
         /// Addresses default to the full range 0x00 to 0x7F, with 2 retries and a scan timeout of
         /// 3000.
         /// </summary>
-        public void StartScanBus(byte startAddress = 0x00, byte endAddress = 0x7F, int retries = 2, int scanTimeout = 3000)
+        public void StartScanBus(byte startAddress = 0x00, byte endAddress = 0x7F, int retries = 2, int scanTimeout = Timeouts.Scanning)
         {
             if (CurrentState == MainState.Idle)
             {
@@ -677,7 +677,7 @@ namespace RemoteModel.Core
                 if (_pendingOperation.Count != 1)
                 {
                     // The queued scan is built with retries 2 and timeout 3000.
-                    _pendingOperation.Enqueue(new ScanBusOperation(_repository, _comManager, _timeoutTimer, startAddress, endAddress, 2, 3000));
+                    _pendingOperation.Enqueue(new ScanBusOperation(_repository, _comManager, _timeoutTimer, startAddress, endAddress, 2, Timeouts.Scanning));
                 }
             }
             else
