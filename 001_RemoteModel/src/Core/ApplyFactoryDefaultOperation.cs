@@ -39,7 +39,7 @@ namespace RemoteModel.Core
         public override void Start()
         {
             // The timer covers only the send, because HandleMessageSent stops it.
-            this._timeoutTimer.Start(15000);
+            this._timeoutTimer.Start(ResponseTimeout);
             if (this._isBroadcast)
             {
                 // In broadcast mode the poll goes to address 0 instead of the device address.
@@ -60,7 +60,7 @@ namespace RemoteModel.Core
                 _timeoutTimer.Stop();
 
                 // we are waiting to give times to the display to appplly the factory default, then we will return
-                Thread.Sleep(5000);
+                Thread.Sleep(Timeouts.FactoryDefault);
 
                 // Only a MultisenseDisplay reports the default address and port. Other devices
                 // finish with no error and no address.

@@ -73,7 +73,7 @@ namespace RemoteModel.Core
         {
             // This single timer bounds the whole attempt. Only a connection change or the timeout
             // ends it.
-            _timeoutTimer.Start(5000);
+            _timeoutTimer.Start(Timeouts.Connection);
             if (this._reconnect)
             {
                 this._comManager.Reconnect(this._ip, this._tcpPort);

@@ -32,7 +32,7 @@ namespace RemoteModel.Core
 
         public override void Start()
         {
-            _timeoutTimer.Start(15000);
+            _timeoutTimer.Start(ResponseTimeout);
             // This type test must match the one in HandleMessageReceived, or the reply is parsed
             // as the wrong kind of message.
             if (_commandDevice is TelrovexCommandModule || _commandDevice is TelrovexDetector)
@@ -52,7 +52,7 @@ namespace RemoteModel.Core
                 this._commandState = CommandState.WaitingForResponse;
                 this._timeoutTimer.Stop();
                 // After sending, the timer restarts so the reply gets 25 s.
-                this._timeoutTimer.Start(25000);
+                this._timeoutTimer.Start(Timeouts.ReadStatusResponse);
             }
             else
             {

@@ -62,9 +62,9 @@ namespace RemoteModel.Core
                 _commandState = CommandState.WaitingForResponse;
                 _timeoutTimer.Stop();
                 if ((_commandDevice as TelrovexDetector) != null)
-                    _timeoutTimer.Start(5000);
+                    _timeoutTimer.Start(Timeouts.ReadTelrovexHistogramResponse);
                 else
-                    _timeoutTimer.Start(25000);
+                    _timeoutTimer.Start(Timeouts.ReadHistogramResponse);
             }
             else
                 DebugTrace.WriteLine(DebugTrace.TraceType.Error, this.ToString(), "HandleMessageSent", "Unexpected message sent in histogram operation.");
@@ -140,7 +140,7 @@ namespace RemoteModel.Core
                         else if (_commandDevice as MultisenseDetector != null)
                         {
                             _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateStatusPoll(_commandDevice.Address));
-                            _timeoutTimer.Start(15000);
+                            _timeoutTimer.Start(ResponseTimeout);
                         }
                         break;
                     case HistogramState.WaitingStatus:
@@ -179,7 +179,7 @@ namespace RemoteModel.Core
                             _histogramState = HistogramState.WaitingStatus2;
                             _commandState = CommandState.SendingCommand;
                             _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateMultisenseProgrammableFunctionPoll(_commandDevice.Address, ProgrammableParameters.SN_ALARM_THRESHOLDS));
-                            _timeoutTimer.Start(15000);
+                            _timeoutTimer.Start(ResponseTimeout);
                         }                        
                         break;
                     // Only Multisense devices reach this state.

@@ -52,7 +52,7 @@ namespace RemoteModel.Core
         public override void Start()
         {
             // 15 s covers the send. HandleMessageSent then allows 5 s for the response.
-            _timeoutTimer.Start(15000);
+            _timeoutTimer.Start(ResponseTimeout);
             _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateStatusPoll(_commandDevice.Address));
         }
 

@@ -135,7 +135,7 @@ namespace RemoteModel.Core
 
             // This 15 s timer covers the send itself. HandleMessageSent replaces it with the
             // response timeout.
-            _timeoutTimer.Start(15000);
+            _timeoutTimer.Start(ResponseTimeout);
             // Date ranges pass the end date before the start date. The number of samples is only
             // sent in NumberRecords mode, and 0 is sent otherwise.
             if (_mode == ChartMode.DateTimePeriod)
@@ -172,13 +172,13 @@ namespace RemoteModel.Core
                 case FileReadState.Preparing:
                     _commandState = CommandState.WaitingForResponse;
                     _timeoutTimer.Stop();
-                    _timeoutTimer.Start(20000);
+                    _timeoutTimer.Start(Timeouts.ReadChartRecordResponse);
                     break;
                 case FileReadState.ReadingSegments:
                 case FileReadState.Cancelling:
                     _commandState = CommandState.WaitingForResponse;
                     _timeoutTimer.Stop();
-                    _timeoutTimer.Start(300000);
+                    _timeoutTimer.Start(Timeouts.ReadFileResponse);
                     break;
                 // Sends outside Preparing, ReadingSegments and Cancelling are only logged and
                 // leave the timer as it is.
@@ -229,7 +229,7 @@ namespace RemoteModel.Core
                         else
                         {
                             DebugTrace.WriteLine(DebugTrace.TraceType.Error, ToString(), "HandleMessageReceived", "NACK type received: SenseNET Timeout. _counter: " + _counter);
-                            _timeoutTimer.Start(15000);
+                            _timeoutTimer.Start(ResponseTimeout);
                             // Keep these branches identical to the ones in Start so a retry sends
                             // the same request.
                             if (_mode == ChartMode.DateTimePeriod)
@@ -575,7 +575,7 @@ namespace RemoteModel.Core
             // The cancel is sent as a segment request for the same file, using the cancel-marker
             // segment number.
             _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateFileSegmentPoll(_commandDevice.Address, _currentFileID, CancelTransmissionId));
-            _timeoutTimer.Start(15000);
+            _timeoutTimer.Start(ResponseTimeout);
         }
 
         private bool CanCreateNewChartRecord(byte[] firstLogSegment, out FileID fileID, out uint segmentID, out byte[] rest, bool isOffline = false)
