@@ -637,14 +637,14 @@ namespace RemoteModel.Core
                 modelisplayMatrixScan.LinkMatrix = ConvertLinkMatrix(senseMatrixScan.LinkMatrix);
                 ((Model.CommandModuleSettings)modelDeviceSettings).DevMatrixScan = modelisplayMatrixScan;
 
-                SenseNET.DeviceFrontPanel senseDeviceFrontPanel = ((SenseNET.TelrovexCommandModuleSettings)(SenseNET.TelrovexCommandModuleSettings)settings).DevFrontPanel;
+                SenseNET.DeviceFrontPanel senseDeviceFrontPanel = ((SenseNET.TelrovexCommandModuleSettings)settings).DevFrontPanel;
                 Model.DeviceFrontPanel modelDeviceFrontPanel = new Model.DeviceFrontPanel();
                 modelDeviceFrontPanel.Reset = senseDeviceFrontPanel.Reset;
                 modelDeviceFrontPanel.Isolate = senseDeviceFrontPanel.Isolate;
                 modelDeviceFrontPanel.Test = senseDeviceFrontPanel.Test;
                 ((Model.TelrovexCommandModuleSettings)modelDeviceSettings).DevFrontPanel = modelDeviceFrontPanel;
 
-                SenseNET.DevicePower senseDevicePower = ((SenseNET.TelrovexCommandModuleSettings)(SenseNET.TelrovexCommandModuleSettings)settings).DevPower;
+                SenseNET.DevicePower senseDevicePower = ((SenseNET.TelrovexCommandModuleSettings)settings).DevPower;
                 Model.DevicePowerTelrovex modelDevicePower = new Model.DevicePowerTelrovex();
 
                 modelDevicePower.AutoPowerSave = senseDevicePower.AutoPowerSave;
@@ -683,7 +683,7 @@ namespace RemoteModel.Core
                 ((Model.DetectorSettings)modelDeviceSettings).DevReference = modelDeviceReference;
 
                 //telrovex detector front panel
-                SenseNET.DeviceFrontPanel senseDeviceFrontPanel = ((SenseNET.TelrovexDetectorSettings)(SenseNET.TelrovexDetectorSettings)settings).DevFrontPanel;
+                SenseNET.DeviceFrontPanel senseDeviceFrontPanel = ((SenseNET.TelrovexDetectorSettings)settings).DevFrontPanel;
                 Model.DeviceFrontPanel modelDeviceFrontPanel = new Model.DeviceFrontPanel();
 
                 modelDeviceFrontPanel.Reset = senseDeviceFrontPanel.Reset;
