@@ -432,14 +432,14 @@ namespace RemoteModel.Core
                     // These casts require the multisense display settings object to also be a
                     // SenseNET.CommandModuleSettings, and the model object to be a
                     // Model.CommandModuleSettings. Otherwise they throw InvalidCastException.
-                    Model.DeviceMatrixScan modelisplayMatrixScan = new Model.DeviceMatrixScan();
+                    Model.DeviceMatrixScan modelMatrixScan = new Model.DeviceMatrixScan();
                     if (senseMatrixScan != null)
                     {
-                        modelisplayMatrixScan.MatrixEnable = senseMatrixScan.MatrixEnable;
-                        modelisplayMatrixScan.BaseAddress = senseMatrixScan.BaseAddress;
-                        modelisplayMatrixScan.LinkMatrix = ConvertLinkMatrix(senseMatrixScan.LinkMatrix);
+                        modelMatrixScan.MatrixEnable = senseMatrixScan.MatrixEnable;
+                        modelMatrixScan.BaseAddress = senseMatrixScan.BaseAddress;
+                        modelMatrixScan.LinkMatrix = ConvertLinkMatrix(senseMatrixScan.LinkMatrix);
                     }
-                    ((Model.CommandModuleSettings)modelDeviceSettings).DevMatrixScan = modelisplayMatrixScan;
+                    ((Model.CommandModuleSettings)modelDeviceSettings).DevMatrixScan = modelMatrixScan;
 
 
                     //multisense display email
@@ -631,11 +631,11 @@ namespace RemoteModel.Core
                 ((Model.TelrovexCommandModuleSettings)modelDeviceSettings).DevBusSetup = modelDeviceBusSetup;
 
                 SenseNET.DeviceMatrixScan senseMatrixScan = ((SenseNET.CommandModuleSettings)(SenseNET.TelrovexCommandModuleSettings)settings).DevMatrixScan;
-                Model.DeviceMatrixScan modelisplayMatrixScan = new Model.DeviceMatrixScan();
-                modelisplayMatrixScan.MatrixEnable = senseMatrixScan.MatrixEnable;
-                modelisplayMatrixScan.BaseAddress = senseMatrixScan.BaseAddress;
-                modelisplayMatrixScan.LinkMatrix = ConvertLinkMatrix(senseMatrixScan.LinkMatrix);
-                ((Model.CommandModuleSettings)modelDeviceSettings).DevMatrixScan = modelisplayMatrixScan;
+                Model.DeviceMatrixScan modelMatrixScan = new Model.DeviceMatrixScan();
+                modelMatrixScan.MatrixEnable = senseMatrixScan.MatrixEnable;
+                modelMatrixScan.BaseAddress = senseMatrixScan.BaseAddress;
+                modelMatrixScan.LinkMatrix = ConvertLinkMatrix(senseMatrixScan.LinkMatrix);
+                ((Model.CommandModuleSettings)modelDeviceSettings).DevMatrixScan = modelMatrixScan;
 
                 SenseNET.DeviceFrontPanel senseDeviceFrontPanel = ((SenseNET.TelrovexCommandModuleSettings)settings).DevFrontPanel;
                 Model.DeviceFrontPanel modelDeviceFrontPanel = new Model.DeviceFrontPanel();
@@ -811,17 +811,17 @@ namespace RemoteModel.Core
                         }
                     case DeviceType.BloodlessDetector:
                         {
-                            Model.DeviceFlowStratosNano modelDeviceFlowFlowStratosNano = new Model.DeviceFlowStratosNano();
+                            Model.DeviceFlowStratosNano modelDeviceFlowStratosNano = new Model.DeviceFlowStratosNano();
 
                             var senseFlowRate = ((SenseNET.DeviceFlow)senseDeviceFlow).FlowRate.ElementAt(0);
                             Model.PipeFlowRateStratosNano flowRateStampStratos = new Model.PipeFlowRateStratosNano();
                             flowRateStampStratos.FlowRate = senseFlowRate.FlowRate;
                             flowRateStampStratos.FlowHighLimit = senseFlowRate.FlowHighLimit;
                             flowRateStampStratos.FlowLowLimit = senseFlowRate.FlowLowLimit;
-                            modelDeviceFlowFlowStratosNano.FlowRate = flowRateStampStratos;
-                            modelDeviceFlowFlowStratosNano.DetLevel = senseDeviceFlow.DetLevel;
-                            modelDeviceFlowFlowStratosNano.FaultDelay = senseDeviceFlow.FaultDelay;
-                            ((Model.TelrovexDetectorSettings)modelDeviceSettings).DevFlow = modelDeviceFlowFlowStratosNano;
+                            modelDeviceFlowStratosNano.FlowRate = flowRateStampStratos;
+                            modelDeviceFlowStratosNano.DetLevel = senseDeviceFlow.DetLevel;
+                            modelDeviceFlowStratosNano.FaultDelay = senseDeviceFlow.FaultDelay;
+                            ((Model.TelrovexDetectorSettings)modelDeviceSettings).DevFlow = modelDeviceFlowStratosNano;
 
                             SenseNET.DeviceMiscellaneousTelrovexNano senseDeviceMiscellaneous = (DeviceMiscellaneousTelrovexNano)((SenseNET.DetectorSettings)(SenseNET.TelrovexDetectorSettings)settings).DevMiscellaneous;
                             Model.DeviceMiscellaneousTelrovexNano modelDeviceMiscellaneous = new Model.DeviceMiscellaneousTelrovexNano();
@@ -1277,7 +1277,7 @@ namespace RemoteModel.Core
         public static Model.DeviceExtendedStatus ConvertExtendedStatus(SenseNET.BasicStatusFlags senseNETBasicStatus, SenseNET.FaultFlags faults = FaultFlags.NONE)
         {
             AlarmFlags alarms = AlarmFlags.NONE;
-            FaultFlags senseNETFaalts = FaultFlags.NONE;
+            FaultFlags senseNETFaults = FaultFlags.NONE;
 
             // Only one alarm flag is reported. The checks run in this order, so the highest alarm
             // set wins: Fire2 (which comes with Fire1) over Fire1, Aux and PreAlarm.
@@ -1295,18 +1295,18 @@ namespace RemoteModel.Core
             // precedence over Warning, and Warning over ProgFault.
             if (senseNETBasicStatus.HasFlag(BasicStatusFlags.Fault))
                 if (faults != FaultFlags.NONE)
-                    senseNETFaalts = faults;
+                    senseNETFaults = faults;
                 else
-                    senseNETFaalts = FaultFlags.CommunicationBetweenBoards;
+                    senseNETFaults = FaultFlags.CommunicationBetweenBoards;
             else if (senseNETBasicStatus.HasFlag(BasicStatusFlags.Warning))
-                senseNETFaalts = FaultFlags.FilterExpired;
+                senseNETFaults = FaultFlags.FilterExpired;
             else if (senseNETBasicStatus.HasFlag(BasicStatusFlags.ProgFault))
-                senseNETFaalts = FaultFlags.ConfigurationBinderror;
+                senseNETFaults = FaultFlags.ConfigurationBinderror;
 
             // Warnings and setup flags are always NONE here, because the basic status is the only
             // input and gives none.
             var modelNetworkStatus = new Model.DeviceExtendedStatus(alarms,
-                senseNETFaalts,
+                senseNETFaults,
                 WarningFlags.NONE,
                 SetupFlags.NONE);
 
