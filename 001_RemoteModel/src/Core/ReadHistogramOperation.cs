@@ -251,13 +251,13 @@ namespace RemoteModel.Core
                 {
                     // FilterStatus comes from SeparatorCondition. The Nano type is checked first,
                     // and any other miscellaneous settings are treated as Telrovex.
-                    double conversionLevel = 0;
+                    double separatorCondition = 0;
                     DeviceMiscellaneous miscellaneous = (modelDevSettings as DetectorSettings).DevMiscellaneous;
                     if ((miscellaneous as DeviceMiscellaneousTelrovexNano) != null)
-                        conversionLevel = (miscellaneous as DeviceMiscellaneousTelrovexNano).SeparatorCondition;
+                        separatorCondition = (miscellaneous as DeviceMiscellaneousTelrovexNano).SeparatorCondition;
                     else
-                        conversionLevel = (miscellaneous as DeviceMiscellaneousTelrovex).SeparatorCondition;
-                    _histogram.FilterStatus = conversionLevel;
+                        separatorCondition = (miscellaneous as DeviceMiscellaneousTelrovex).SeparatorCondition;
+                    _histogram.FilterStatus = separatorCondition;
                     (_repository.GetDevice(_commandDevice.Address) as Detector).DevHistogram = _histogram;
                     // The device's settings are replaced with the ones decoded from this response.
                     _repository.GetDevice(_commandDevice.Address).Settings = modelDevSettings;

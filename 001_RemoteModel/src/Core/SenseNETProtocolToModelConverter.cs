@@ -814,11 +814,11 @@ namespace RemoteModel.Core
                             Model.DeviceFlowStratosNano modelDeviceFlowStratosNano = new Model.DeviceFlowStratosNano();
 
                             var senseFlowRate = ((SenseNET.DeviceFlow)senseDeviceFlow).FlowRate.ElementAt(0);
-                            Model.PipeFlowRateStratosNano flowRateStampStratos = new Model.PipeFlowRateStratosNano();
-                            flowRateStampStratos.FlowRate = senseFlowRate.FlowRate;
-                            flowRateStampStratos.FlowHighLimit = senseFlowRate.FlowHighLimit;
-                            flowRateStampStratos.FlowLowLimit = senseFlowRate.FlowLowLimit;
-                            modelDeviceFlowStratosNano.FlowRate = flowRateStampStratos;
+                            Model.PipeFlowRateStratosNano flowRateStratosNano = new Model.PipeFlowRateStratosNano();
+                            flowRateStratosNano.FlowRate = senseFlowRate.FlowRate;
+                            flowRateStratosNano.FlowHighLimit = senseFlowRate.FlowHighLimit;
+                            flowRateStratosNano.FlowLowLimit = senseFlowRate.FlowLowLimit;
+                            modelDeviceFlowStratosNano.FlowRate = flowRateStratosNano;
                             modelDeviceFlowStratosNano.DetLevel = senseDeviceFlow.DetLevel;
                             modelDeviceFlowStratosNano.FaultDelay = senseDeviceFlow.FaultDelay;
                             ((Model.TelrovexDetectorSettings)modelDeviceSettings).DevFlow = modelDeviceFlowStratosNano;
