@@ -514,10 +514,10 @@ namespace RemoteModel.Core
                 case DeviceType.MultisenseCommandModule:
                 case DeviceType.MultisenseDisplay_v3:
                 case DeviceType.MultisenseDisplay_v5:
-                    Model.DeviceInputOutputDisplay donInputOutput = ((Model.MultisenseDisplaySettings)settings).DevInputOutput;
+                    Model.DeviceInputOutputDisplay devInputOutput1 = ((Model.MultisenseDisplaySettings)settings).DevInputOutput;
                     DeviceInputOutputDisplay depInputOutput1 = new DeviceInputOutputDisplay();
 
-                    foreach (var input in donInputOutput.InputsList)
+                    foreach (var input in devInputOutput1.InputsList)
                     {
                         Input depInput = new Input();
                         depInput.ExternalAddress = input.ExternalAddress;
@@ -527,7 +527,7 @@ namespace RemoteModel.Core
                         depInputOutput1.InputsList.Add(depInput);
                     }
 
-                    foreach (var output in donInputOutput.OutputsList)
+                    foreach (var output in devInputOutput1.OutputsList)
                     {
                         Output depOutput = new Output();
                         depOutput.ExternalAddress = output.ExternalAddress;
@@ -538,7 +538,7 @@ namespace RemoteModel.Core
                     }
 
                     // APIC entries are added to the protocol list as they are, without conversion.
-                    foreach (var apic in donInputOutput.ApicsList)
+                    foreach (var apic in devInputOutput1.ApicsList)
                     {
                         depInputOutput1.ApicsList.Add(apic);
                     }
@@ -679,14 +679,14 @@ namespace RemoteModel.Core
 		/// </summary>
 		public static DeviceRelays ConvertRelays(Model.DeviceRelays relays)
 		{
-			DeviceRelays deplRelays = new DeviceRelays();
-			deplRelays.AuxAlarm = relays.AuxAlarm;
-			deplRelays.Fire1Alarm = relays.Fire1Alarm;
-			deplRelays.Fire2Alarm = relays.Fire2Alarm;
-			deplRelays.GeneralFault = relays.GeneralFault;
-			deplRelays.PreAlarm = relays.PreAlarm;
+			DeviceRelays depRelays = new DeviceRelays();
+			depRelays.AuxAlarm = relays.AuxAlarm;
+			depRelays.Fire1Alarm = relays.Fire1Alarm;
+			depRelays.Fire2Alarm = relays.Fire2Alarm;
+			depRelays.GeneralFault = relays.GeneralFault;
+			depRelays.PreAlarm = relays.PreAlarm;
 
-			return deplRelays;
+			return depRelays;
 		}
 
 		#region Helper methods
