@@ -459,8 +459,7 @@ namespace RemoteModel.Core
                             SenseNET.DeviceEmailAccount senseDeviceEmailAccount = senseDeviceEmail.Account.ElementAt(i);
                             // Addresses are space-padded by the device, so the trailing spaces are
                             // trimmed.
-                            string destAdd = senseDeviceEmailAccount.DestinationAddress.TrimEnd(' ');
-                            modelDeviceEmailAccount.DestinationAddress = destAdd;
+                            modelDeviceEmailAccount.DestinationAddress = senseDeviceEmailAccount.DestinationAddress.TrimEnd(' ');
                             modelDeviceEmailAccount.Alarm = senseDeviceEmailAccount.Alarm;
                             modelDeviceEmailAccount.Fault = senseDeviceEmailAccount.Fault;
                             modelDeviceEmailAccount.Information = senseDeviceEmailAccount.Information;
@@ -861,8 +860,7 @@ namespace RemoteModel.Core
             SenseNET.DeviceInfoTelrovex senseDeviceInfo = (SenseNET.DeviceInfoTelrovex)settings.DevInfo;
             Model.DeviceInfoTelrovex deviceInfo = new Model.DeviceInfoTelrovex();
             // The device pads its text with trailing spaces, which are removed for display.
-            var text = senseDeviceInfo.DeviceText.TrimEnd(' ');
-            deviceInfo.DeviceText = text;
+            deviceInfo.DeviceText = senseDeviceInfo.DeviceText.TrimEnd(' ');
             deviceInfo.RuntimeHours = senseDeviceInfo.RuntimeHours;
             deviceInfo.DeviceType = senseDeviceInfo.DeviceType;
             deviceInfo.FwVersion = senseDeviceInfo.FwVersion;
@@ -912,15 +910,13 @@ namespace RemoteModel.Core
         /// </summary>
         public static Model.DeviceTime ConvertDeviceTime(SenseNET.DeviceTime senseNETTime)
         {
-            Model.DeviceTime modelTime = new Model.DeviceTime
+            return new Model.DeviceTime
             {
                 Date = new DateTime(senseNETTime.Year, senseNETTime.Month, senseNETTime.Day),
                 Hours = senseNETTime.Hours,
                 Minutes = senseNETTime.Minutes,
                 Seconds = senseNETTime.Seconds
             };
-
-            return modelTime;
         }
 
         public static Model.EventLog ConvertMultisenseEventLog(SenseNET.EventLog eLog)
@@ -1262,12 +1258,10 @@ namespace RemoteModel.Core
 
         public static Model.DeviceExtendedStatus ConvertExtendedStatus(SenseNET.DeviceStatusFlags senseNETNetworkStatus)
         {
-            var modelNetworkStatus = new Model.DeviceExtendedStatus(senseNETNetworkStatus.AlarmsFlags,
+            return new Model.DeviceExtendedStatus(senseNETNetworkStatus.AlarmsFlags,
                 senseNETNetworkStatus.FaultsFlags,
                 senseNETNetworkStatus.WarningsFlags,
                 senseNETNetworkStatus.SetupFlags);
-
-            return modelNetworkStatus;
         }
 
         /// <summary>
@@ -1305,12 +1299,10 @@ namespace RemoteModel.Core
 
             // Warnings and setup flags are always NONE here, because the basic status is the only
             // input and gives none.
-            var modelNetworkStatus = new Model.DeviceExtendedStatus(alarms,
+            return new Model.DeviceExtendedStatus(alarms,
                 senseNETFaults,
                 WarningFlags.NONE,
                 SetupFlags.NONE);
-
-            return modelNetworkStatus;
         }
 
         /// <summary>
