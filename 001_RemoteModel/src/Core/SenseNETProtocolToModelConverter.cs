@@ -432,14 +432,14 @@ namespace RemoteModel.Core
                     // These casts require the multisense display settings object to also be a
                     // SenseNET.CommandModuleSettings, and the model object to be a
                     // Model.CommandModuleSettings. Otherwise they throw InvalidCastException.
-                    Model.DeviceMatrixScan modelisplayMatrixScan = new Model.DeviceMatrixScan();
+                    Model.DeviceMatrixScan modelMatrixScan = new Model.DeviceMatrixScan();
                     if (senseMatrixScan != null)
                     {
-                        modelisplayMatrixScan.MatrixEnable = senseMatrixScan.MatrixEnable;
-                        modelisplayMatrixScan.BaseAddress = senseMatrixScan.BaseAddress;
-                        modelisplayMatrixScan.LinkMatrix = ConvertLinkMatrix(senseMatrixScan.LinkMatrix);
+                        modelMatrixScan.MatrixEnable = senseMatrixScan.MatrixEnable;
+                        modelMatrixScan.BaseAddress = senseMatrixScan.BaseAddress;
+                        modelMatrixScan.LinkMatrix = ConvertLinkMatrix(senseMatrixScan.LinkMatrix);
                     }
-                    ((Model.CommandModuleSettings)modelDeviceSettings).DevMatrixScan = modelisplayMatrixScan;
+                    ((Model.CommandModuleSettings)modelDeviceSettings).DevMatrixScan = modelMatrixScan;
 
 
                     //multisense display email
@@ -459,8 +459,7 @@ namespace RemoteModel.Core
                             SenseNET.DeviceEmailAccount senseDeviceEmailAccount = senseDeviceEmail.Account.ElementAt(i);
                             // Addresses are space-padded by the device, so the trailing spaces are
                             // trimmed.
-                            string destAdd = senseDeviceEmailAccount.DestinationAddress.TrimEnd(' ');
-                            modelDeviceEmailAccount.DestinationAddress = destAdd;
+                            modelDeviceEmailAccount.DestinationAddress = senseDeviceEmailAccount.DestinationAddress.TrimEnd(' ');
                             modelDeviceEmailAccount.Alarm = senseDeviceEmailAccount.Alarm;
                             modelDeviceEmailAccount.Fault = senseDeviceEmailAccount.Fault;
                             modelDeviceEmailAccount.Information = senseDeviceEmailAccount.Information;
@@ -631,20 +630,20 @@ namespace RemoteModel.Core
                 ((Model.TelrovexCommandModuleSettings)modelDeviceSettings).DevBusSetup = modelDeviceBusSetup;
 
                 SenseNET.DeviceMatrixScan senseMatrixScan = ((SenseNET.CommandModuleSettings)(SenseNET.TelrovexCommandModuleSettings)settings).DevMatrixScan;
-                Model.DeviceMatrixScan modelisplayMatrixScan = new Model.DeviceMatrixScan();
-                modelisplayMatrixScan.MatrixEnable = senseMatrixScan.MatrixEnable;
-                modelisplayMatrixScan.BaseAddress = senseMatrixScan.BaseAddress;
-                modelisplayMatrixScan.LinkMatrix = ConvertLinkMatrix(senseMatrixScan.LinkMatrix);
-                ((Model.CommandModuleSettings)modelDeviceSettings).DevMatrixScan = modelisplayMatrixScan;
+                Model.DeviceMatrixScan modelMatrixScan = new Model.DeviceMatrixScan();
+                modelMatrixScan.MatrixEnable = senseMatrixScan.MatrixEnable;
+                modelMatrixScan.BaseAddress = senseMatrixScan.BaseAddress;
+                modelMatrixScan.LinkMatrix = ConvertLinkMatrix(senseMatrixScan.LinkMatrix);
+                ((Model.CommandModuleSettings)modelDeviceSettings).DevMatrixScan = modelMatrixScan;
 
-                SenseNET.DeviceFrontPanel senseDeviceFrontPanel = ((SenseNET.TelrovexCommandModuleSettings)(SenseNET.TelrovexCommandModuleSettings)settings).DevFrontPanel;
+                SenseNET.DeviceFrontPanel senseDeviceFrontPanel = ((SenseNET.TelrovexCommandModuleSettings)settings).DevFrontPanel;
                 Model.DeviceFrontPanel modelDeviceFrontPanel = new Model.DeviceFrontPanel();
                 modelDeviceFrontPanel.Reset = senseDeviceFrontPanel.Reset;
                 modelDeviceFrontPanel.Isolate = senseDeviceFrontPanel.Isolate;
                 modelDeviceFrontPanel.Test = senseDeviceFrontPanel.Test;
                 ((Model.TelrovexCommandModuleSettings)modelDeviceSettings).DevFrontPanel = modelDeviceFrontPanel;
 
-                SenseNET.DevicePower senseDevicePower = ((SenseNET.TelrovexCommandModuleSettings)(SenseNET.TelrovexCommandModuleSettings)settings).DevPower;
+                SenseNET.DevicePower senseDevicePower = ((SenseNET.TelrovexCommandModuleSettings)settings).DevPower;
                 Model.DevicePowerTelrovex modelDevicePower = new Model.DevicePowerTelrovex();
 
                 modelDevicePower.AutoPowerSave = senseDevicePower.AutoPowerSave;
@@ -683,7 +682,7 @@ namespace RemoteModel.Core
                 ((Model.DetectorSettings)modelDeviceSettings).DevReference = modelDeviceReference;
 
                 //telrovex detector front panel
-                SenseNET.DeviceFrontPanel senseDeviceFrontPanel = ((SenseNET.TelrovexDetectorSettings)(SenseNET.TelrovexDetectorSettings)settings).DevFrontPanel;
+                SenseNET.DeviceFrontPanel senseDeviceFrontPanel = ((SenseNET.TelrovexDetectorSettings)settings).DevFrontPanel;
                 Model.DeviceFrontPanel modelDeviceFrontPanel = new Model.DeviceFrontPanel();
 
                 modelDeviceFrontPanel.Reset = senseDeviceFrontPanel.Reset;
@@ -811,17 +810,17 @@ namespace RemoteModel.Core
                         }
                     case DeviceType.BloodlessDetector:
                         {
-                            Model.DeviceFlowStratosNano modelDeviceFlowFlowStratosNano = new Model.DeviceFlowStratosNano();
+                            Model.DeviceFlowStratosNano modelDeviceFlowStratosNano = new Model.DeviceFlowStratosNano();
 
                             var senseFlowRate = ((SenseNET.DeviceFlow)senseDeviceFlow).FlowRate.ElementAt(0);
-                            Model.PipeFlowRateStratosNano flowRateStampStratos = new Model.PipeFlowRateStratosNano();
-                            flowRateStampStratos.FlowRate = senseFlowRate.FlowRate;
-                            flowRateStampStratos.FlowHighLimit = senseFlowRate.FlowHighLimit;
-                            flowRateStampStratos.FlowLowLimit = senseFlowRate.FlowLowLimit;
-                            modelDeviceFlowFlowStratosNano.FlowRate = flowRateStampStratos;
-                            modelDeviceFlowFlowStratosNano.DetLevel = senseDeviceFlow.DetLevel;
-                            modelDeviceFlowFlowStratosNano.FaultDelay = senseDeviceFlow.FaultDelay;
-                            ((Model.TelrovexDetectorSettings)modelDeviceSettings).DevFlow = modelDeviceFlowFlowStratosNano;
+                            Model.PipeFlowRateStratosNano flowRateStratosNano = new Model.PipeFlowRateStratosNano();
+                            flowRateStratosNano.FlowRate = senseFlowRate.FlowRate;
+                            flowRateStratosNano.FlowHighLimit = senseFlowRate.FlowHighLimit;
+                            flowRateStratosNano.FlowLowLimit = senseFlowRate.FlowLowLimit;
+                            modelDeviceFlowStratosNano.FlowRate = flowRateStratosNano;
+                            modelDeviceFlowStratosNano.DetLevel = senseDeviceFlow.DetLevel;
+                            modelDeviceFlowStratosNano.FaultDelay = senseDeviceFlow.FaultDelay;
+                            ((Model.TelrovexDetectorSettings)modelDeviceSettings).DevFlow = modelDeviceFlowStratosNano;
 
                             SenseNET.DeviceMiscellaneousTelrovexNano senseDeviceMiscellaneous = (DeviceMiscellaneousTelrovexNano)((SenseNET.DetectorSettings)(SenseNET.TelrovexDetectorSettings)settings).DevMiscellaneous;
                             Model.DeviceMiscellaneousTelrovexNano modelDeviceMiscellaneous = new Model.DeviceMiscellaneousTelrovexNano();
@@ -861,8 +860,7 @@ namespace RemoteModel.Core
             SenseNET.DeviceInfoTelrovex senseDeviceInfo = (SenseNET.DeviceInfoTelrovex)settings.DevInfo;
             Model.DeviceInfoTelrovex deviceInfo = new Model.DeviceInfoTelrovex();
             // The device pads its text with trailing spaces, which are removed for display.
-            var text = senseDeviceInfo.DeviceText.TrimEnd(' ');
-            deviceInfo.DeviceText = text;
+            deviceInfo.DeviceText = senseDeviceInfo.DeviceText.TrimEnd(' ');
             deviceInfo.RuntimeHours = senseDeviceInfo.RuntimeHours;
             deviceInfo.DeviceType = senseDeviceInfo.DeviceType;
             deviceInfo.FwVersion = senseDeviceInfo.FwVersion;
@@ -912,15 +910,13 @@ namespace RemoteModel.Core
         /// </summary>
         public static Model.DeviceTime ConvertDeviceTime(SenseNET.DeviceTime senseNETTime)
         {
-            Model.DeviceTime modelTime = new Model.DeviceTime
+            return new Model.DeviceTime
             {
                 Date = new DateTime(senseNETTime.Year, senseNETTime.Month, senseNETTime.Day),
                 Hours = senseNETTime.Hours,
                 Minutes = senseNETTime.Minutes,
                 Seconds = senseNETTime.Seconds
             };
-
-            return modelTime;
         }
 
         public static Model.EventLog ConvertMultisenseEventLog(SenseNET.EventLog eLog)
@@ -1262,12 +1258,10 @@ namespace RemoteModel.Core
 
         public static Model.DeviceExtendedStatus ConvertExtendedStatus(SenseNET.DeviceStatusFlags senseNETNetworkStatus)
         {
-            var modelNetworkStatus = new Model.DeviceExtendedStatus(senseNETNetworkStatus.AlarmsFlags,
+            return new Model.DeviceExtendedStatus(senseNETNetworkStatus.AlarmsFlags,
                 senseNETNetworkStatus.FaultsFlags,
                 senseNETNetworkStatus.WarningsFlags,
                 senseNETNetworkStatus.SetupFlags);
-
-            return modelNetworkStatus;
         }
 
         /// <summary>
@@ -1277,7 +1271,7 @@ namespace RemoteModel.Core
         public static Model.DeviceExtendedStatus ConvertExtendedStatus(SenseNET.BasicStatusFlags senseNETBasicStatus, SenseNET.FaultFlags faults = FaultFlags.NONE)
         {
             AlarmFlags alarms = AlarmFlags.NONE;
-            FaultFlags senseNETFaalts = FaultFlags.NONE;
+            FaultFlags senseNETFaults = FaultFlags.NONE;
 
             // Only one alarm flag is reported. The checks run in this order, so the highest alarm
             // set wins: Fire2 (which comes with Fire1) over Fire1, Aux and PreAlarm.
@@ -1295,22 +1289,20 @@ namespace RemoteModel.Core
             // precedence over Warning, and Warning over ProgFault.
             if (senseNETBasicStatus.HasFlag(BasicStatusFlags.Fault))
                 if (faults != FaultFlags.NONE)
-                    senseNETFaalts = faults;
+                    senseNETFaults = faults;
                 else
-                    senseNETFaalts = FaultFlags.CommunicationBetweenBoards;
+                    senseNETFaults = FaultFlags.CommunicationBetweenBoards;
             else if (senseNETBasicStatus.HasFlag(BasicStatusFlags.Warning))
-                senseNETFaalts = FaultFlags.FilterExpired;
+                senseNETFaults = FaultFlags.FilterExpired;
             else if (senseNETBasicStatus.HasFlag(BasicStatusFlags.ProgFault))
-                senseNETFaalts = FaultFlags.ConfigurationBinderror;
+                senseNETFaults = FaultFlags.ConfigurationBinderror;
 
             // Warnings and setup flags are always NONE here, because the basic status is the only
             // input and gives none.
-            var modelNetworkStatus = new Model.DeviceExtendedStatus(alarms,
-                senseNETFaalts,
+            return new Model.DeviceExtendedStatus(alarms,
+                senseNETFaults,
                 WarningFlags.NONE,
                 SetupFlags.NONE);
-
-            return modelNetworkStatus;
         }
 
         /// <summary>
