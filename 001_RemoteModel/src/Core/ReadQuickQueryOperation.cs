@@ -177,9 +177,9 @@ namespace RemoteModel.Core
                             }
                         }
                         // If an error occurs, an ResponseProcessingRemoteModelException will be thrown.
-                        catch (SenseNETProtocolException SenseNETEXception)
+                        catch (SenseNETProtocolException senseNETException)
                         {
-                            DebugTrace.WriteLine(DebugTrace.TraceType.Error, this.ToString(), "HandleMessageReceived", "SenseNETProtocolException catched in Query response processing. Exception: " + SenseNETEXception.Message);
+                            DebugTrace.WriteLine(DebugTrace.TraceType.Error, this.ToString(), "HandleMessageReceived", "SenseNETProtocolException catched in Query response processing. Exception: " + senseNETException.Message);
                             OnOperationFinished(this.Operation, new ResponseProcessingRemoteModelException());
                             break;
                         }
@@ -215,9 +215,9 @@ namespace RemoteModel.Core
                             }
                         }
                         // If an error occurs, an ResponseProcessingRemoteModelException will be thrown.
-                        catch (SenseNETProtocolException SenseNETEXception)
+                        catch (SenseNETProtocolException senseNETException)
                         {
-                            DebugTrace.WriteLine(DebugTrace.TraceType.Exception, this.ToString(), "HandleMessageReceived", "SenseNETProtocolException catched in Query response processing. Exception: " + SenseNETEXception.Message);
+                            DebugTrace.WriteLine(DebugTrace.TraceType.Exception, this.ToString(), "HandleMessageReceived", "SenseNETProtocolException catched in Query response processing. Exception: " + senseNETException.Message);
                             OnOperationFinished(this.Operation, new ResponseProcessingRemoteModelException());
                             break;
                         }

@@ -180,13 +180,13 @@ namespace RemoteModel.Core
         {
             if (SenseNETProtocol.IsValidMsg(message) && SenseNETProtocol.IsExpectedMsg(Command.GetStatus, _commandDevice.Address, message))
             {
-                var dstatstus = SenseNETMessageDecoding.DecodeStatusResponse(message);
-                if (dstatstus == null)
+                var snDeviceStatus = SenseNETMessageDecoding.DecodeStatusResponse(message);
+                if (snDeviceStatus == null)
                 {
                     return false;
                 }
 
-                SenseNETProtocolToModelConverter.ConvertStatus(dstatstus, ref this._status);
+                SenseNETProtocolToModelConverter.ConvertStatus(snDeviceStatus, ref this._status);
                 (_repository.GetDevice(_commandDevice.Address) as MultisenseDetector).DevStatus = _status;
                 return true;
             }

@@ -19,14 +19,14 @@ namespace RemoteModel.Core
 
         #region Constructor
 
-        public StartStopProgrammedIsolateOperation(IComManager comManager, ITimer timeoutTimer, byte commandAddress, bool programmedIsoalte)
+        public StartStopProgrammedIsolateOperation(IComManager comManager, ITimer timeoutTimer, byte commandAddress, bool programmedIsolate)
         {
             this.Operation = MainState.StartingStopingProgrammedIsolate;
             _comManager = comManager;
             _timeoutTimer = timeoutTimer;
             _commandState = CommandState.SendingCommand;
             _commandAddress = commandAddress;
-            _programmedIsolate = programmedIsoalte;
+            _programmedIsolate = programmedIsolate;
         }
 
         #endregion
