@@ -20,7 +20,7 @@ namespace RemoteModel.Core
     {
         private ChartLiveState _chartLiveState;
         private RemoteModel.Model.TelrovexChartRecord _chartRepository;
-        private Histogram _modelStatus;
+        private Histogram _modelHistogram;
 
         /// <summary>
         /// When isFirstSample is true the device gets a new, empty chart; otherwise the sample is
@@ -39,18 +39,18 @@ namespace RemoteModel.Core
             if (isFirstSample)
             {
 
-                List<DateTime> lst = new List<DateTime>();
+                List<DateTime> timeStamps = new List<DateTime>();
                 // An HSSD2 chart has four flow lines; other detectors have a single flow line.
                 if (_commandDevice is Hssd2Detector)
                 {
-                    _chartRepository = new HSSD2ChartRecord(new ChartLine(ChartLineType.DetectorLevel, new List<double>(), lst), new ChartLine(ChartLineType.Fire1, new List<double>(), lst),
-                                                                            new ChartLine(ChartLineType.Flow1, new List<double>(), lst), new ChartLine(ChartLineType.Flow2, new List<double>(), lst),
-                                                                            new ChartLine(ChartLineType.Flow3, new List<double>(), lst), new ChartLine(ChartLineType.Flow4, new List<double>(), lst));//empty line
+                    _chartRepository = new HSSD2ChartRecord(new ChartLine(ChartLineType.DetectorLevel, new List<double>(), timeStamps), new ChartLine(ChartLineType.Fire1, new List<double>(), timeStamps),
+                                                                            new ChartLine(ChartLineType.Flow1, new List<double>(), timeStamps), new ChartLine(ChartLineType.Flow2, new List<double>(), timeStamps),
+                                                                            new ChartLine(ChartLineType.Flow3, new List<double>(), timeStamps), new ChartLine(ChartLineType.Flow4, new List<double>(), timeStamps));//empty line
                 }
                 else
                 {
-                    _chartRepository = new RemoteModel.Model.TelrovexChartRecord(new ChartLine(ChartLineType.DetectorLevel, new List<double>(), lst), new ChartLine(ChartLineType.Fire1, new List<double>(), lst),
-                                                                new ChartLine(ChartLineType.Flow1, new List<double>(), lst));//empty line
+                    _chartRepository = new RemoteModel.Model.TelrovexChartRecord(new ChartLine(ChartLineType.DetectorLevel, new List<double>(), timeStamps), new ChartLine(ChartLineType.Fire1, new List<double>(), timeStamps),
+                                                                new ChartLine(ChartLineType.Flow1, new List<double>(), timeStamps));//empty line
                 }
                 // The device is cast to TelrovexDetector here, so a first sample needs an
                 // TelrovexDetector device or this throws InvalidCastException.
@@ -188,7 +188,7 @@ namespace RemoteModel.Core
                 DeviceHistogram histogram = SenseNETMessageDecoding.DecodeHistogramResponse(message, false);
                 // The converted histogram is held until the GetFunction reply arrives, where its
                 // level and fire values are paired with the flow.
-                _modelStatus = SenseNETProtocolToModelConverter.ConvertHistogram(histogram);
+                _modelHistogram = SenseNETProtocolToModelConverter.ConvertHistogram(histogram);
                 return true;
             }
             return false; //Reading Telrovex Chart Live failed - operation failed
@@ -202,7 +202,7 @@ namespace RemoteModel.Core
                 // The chart is read back from the device because, for a sample after the first,
                 // the field is still unset at this point.
                 _chartRepository = (RemoteModel.Model.TelrovexChartRecord)((Detector)_commandDevice).Chart;
-                AddNewSample(_chartRepository, _modelStatus, settings);
+                AddNewSample(_chartRepository, _modelHistogram, settings);
                 // The chart is also stored on the repository's copy of the device. If the address
                 // is not in the repository, the reply still counts as success and the sample stays
                 // only on the polled device.
