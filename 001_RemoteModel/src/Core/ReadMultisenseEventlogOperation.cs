@@ -606,12 +606,12 @@ namespace RemoteModel.Core
                 return false;
             }
             // Convert the response in the correct object regarding multisense or other protocol.
-            RemoteModel.Model.EventLog comparator = SenseNETProtocolToModelConverter.ConvertMultisenseEventLog(multisenseLog);
+            RemoteModel.Model.EventLog eventLog = SenseNETProtocolToModelConverter.ConvertMultisenseEventLog(multisenseLog);
 
             if (_commandDevice != null)
             {
                 // Creates the object
-                _commandDevice.DeviceEventLog = comparator;
+                _commandDevice.DeviceEventLog = eventLog;
 
                 return true;
             }
