@@ -364,8 +364,8 @@ namespace RemoteModel.Core
             {
                 int j = i / 8;
                 byte map = (byte)(busSetup.ClusterDevices[j] & 0xFF);
-                int shiftedMap = i - 8 * j;
-                if (((map >> shiftedMap) & 1) == 1)
+                int bitIndex = i - 8 * j;
+                if (((map >> bitIndex) & 1) == 1)
                 {
                     addressList.Add((byte)i);
                 }
