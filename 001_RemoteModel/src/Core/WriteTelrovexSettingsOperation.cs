@@ -224,7 +224,7 @@ namespace RemoteModel.Core
 
         private bool CanProcessQueryResponse(byte[] message)
         {
-            bool decodeError = false;
+            bool isMultisense = false;
             if (SenseNETProtocol.IsValidMsg(message))
             {
                 // With device address 0, any QueryV2 reply is accepted by message type alone.
@@ -232,10 +232,10 @@ namespace RemoteModel.Core
                 if ((_commandDevice.Address == 0 && SenseNETDecodingTools.DecodeMessageType(message) == Command.QueryV2) || SenseNETProtocol.IsExpectedMsg(Command.QueryV2, _commandDevice.Address, message))
                 {
                     Device tmpDevice = null;
-                    tmpDevice = SenseNETProtocolToModelConverter.CreateNewDevice(SenseNETMessageDecoding.DecodeQueryResponse(message), _commandDevice.Address, out decodeError);
-                    // On a decode error the repository DevInfo is left unchanged, but the method
-                    // still returns true.
-                    if (!decodeError)
+                    tmpDevice = SenseNETProtocolToModelConverter.CreateNewDevice(SenseNETMessageDecoding.DecodeQueryResponse(message), _commandDevice.Address, out isMultisense);
+                    // For a Multisense reply no device is built: the repository DevInfo is left
+                    // unchanged, but the method still returns true.
+                    if (!isMultisense)
                     {
                         _repository.GetDevice(_commandDevice.Address).Settings.DevInfo = tmpDevice.Settings.DevInfo;
                     }
