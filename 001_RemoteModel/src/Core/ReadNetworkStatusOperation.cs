@@ -33,7 +33,7 @@ namespace RemoteModel.Core
         {
             // The poll has 15 s to be sent. After sending, the timer restarts with 25 s for the
             // reply.
-            _timeoutTimer.Start(15000);
+            _timeoutTimer.Start(ResponseTimeout);
             _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateGetNetworkStatusFlagsPoll(_commandDevice.Address));
         }
 
@@ -45,7 +45,7 @@ namespace RemoteModel.Core
                 // Restarting the timer here means the reply window is counted from the moment of
                 // sending.
                 _timeoutTimer.Stop();
-                _timeoutTimer.Start(25000);
+                _timeoutTimer.Start(Timeouts.ReadStatusResponse);
             }
             else
             {

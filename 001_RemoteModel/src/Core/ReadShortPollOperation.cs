@@ -43,7 +43,7 @@ namespace RemoteModel.Core
         {
             // The poll has 1 s to be sent. HandleMessageSent then restarts the timer with another
             // 1 s for the reply.
-            _timeoutTimer.Start(1000);
+            _timeoutTimer.Start(Timeouts.ReadingShortPoll);
             _statusState = StatusState.ReadingShortResponse;
             _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateShortPoll(_commandDevice.Address));
         }
@@ -54,7 +54,7 @@ namespace RemoteModel.Core
             {
                 _commandState = CommandState.WaitingForResponse;
                 _timeoutTimer.Stop();
-                _timeoutTimer.Start(1000);
+                _timeoutTimer.Start(Timeouts.ReadingShortPoll);
             }
             else
             {

@@ -40,7 +40,7 @@ namespace RemoteModel.Core
         public override void Start()
         {
             // The poll has 15 s to be sent. HandleMessageSent then allows 25 s for the reply.
-            _timeoutTimer.Start(15000);
+            _timeoutTimer.Start(ResponseTimeout);
             _statusState = StatusState.ReadingGetStatus;
             _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateStatusPoll(_commandAddress));
         }
@@ -51,7 +51,7 @@ namespace RemoteModel.Core
             {
                 _commandState = CommandState.WaitingForResponse;
                 _timeoutTimer.Stop();
-                _timeoutTimer.Start(25000);
+                _timeoutTimer.Start(Timeouts.ReadStatusResponse);
             }
             else
             {
