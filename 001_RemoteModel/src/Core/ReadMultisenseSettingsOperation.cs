@@ -63,7 +63,7 @@ namespace RemoteModel.Core
         public override void Start()
         {
             // Wait 15 seconds for the response.
-            _timeoutTimer.Start(15000);
+            _timeoutTimer.Start(ResponseTimeout);
             // All programmable parameters are read in one request, and the response is decoded
             // with AllParameters (0).
             _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateMultisenseProgrammableFunctionPoll(_commandDevice.Address, ProgrammableParameters.ReadAllProgrammableParameters ));
@@ -86,7 +86,7 @@ namespace RemoteModel.Core
             {
                 _commandState = CommandState.WaitingForResponse;
                 _timeoutTimer.Stop();
-                _timeoutTimer.Start(15000);
+                _timeoutTimer.Start(Timeouts.ReadConfigurationResponse);
             }
             else
             {
@@ -160,7 +160,7 @@ namespace RemoteModel.Core
                                     // The date/time read follows the settings read because the
                                     // settings step replaces the whole Settings object. Reading
                                     // the time afterwards keeps its DevTime.
-                                    _timeoutTimer.Start(15000);
+                                    _timeoutTimer.Start(ResponseTimeout);
                                     _commandState = CommandState.SendingCommand;
                                     _settingsState = SettingsState.ReadingTime;
                                     _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateGetMultisenseDateTimePoll(this._commandDevice.Address));

@@ -35,7 +35,7 @@ namespace RemoteModel.Core
         {
             _counter = 0;
             _commandState = CommandState.SendingCommand;
-            _timeoutTimer.Start(15000);
+            _timeoutTimer.Start(ResponseTimeout);
             _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateTelrovexGetFunctionPoll(_commandDevice.Address, FuncID.DetectorFlowParameters, FuncID.LastDetectorCialibrationTime));
         }
 
@@ -45,7 +45,7 @@ namespace RemoteModel.Core
             {
                 _commandState = CommandState.WaitingForResponse;
                 _timeoutTimer.Stop();
-                _timeoutTimer.Start(15000);
+                _timeoutTimer.Start(Timeouts.ReadConfigurationResponse);
                 return;
             }
             DebugTrace.WriteLine(DebugTrace.TraceType.Error, ToString(), "HandleMessageSent", "Unexpected message sent in read telrovex settings operation.");
@@ -81,7 +81,7 @@ namespace RemoteModel.Core
                         // Cleared before the retry is sent because the return skips the reset at
                         // the end of the method.
                         _blocking = false;
-                        _timeoutTimer.Start(15000);
+                        _timeoutTimer.Start(ResponseTimeout);
                         _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateTelrovexGetFunctionPoll(_commandDevice.Address, FuncID.DetectorFlowParameters, FuncID.LastDetectorCialibrationTime));
                         return;
                     }
