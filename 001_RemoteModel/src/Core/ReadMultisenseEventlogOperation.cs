@@ -206,7 +206,7 @@ namespace RemoteModel.Core
             _fileState = FileReadState.Preparing;
             
             // Wait 15s according to DI-01632-MS-v3.pdf for the response.
-            _timeoutTimer.Start(15000);
+            _timeoutTimer.Start(ResponseTimeout);
             // The 15 s timer covers the send, and HandleMessageSent replaces it with 20 s once the
             // prepare request is out.
             if (_mode == EventLogMode.ByDate)
@@ -250,7 +250,7 @@ namespace RemoteModel.Core
                     _commandState = CommandState.WaitingForResponse;
                     _timeoutTimer.Stop();
                     // Preparing the log gets 20 s for the device's answer.
-                    _timeoutTimer.Start(20000);
+                    _timeoutTimer.Start(Timeouts.ReadEventLogResponse);
                     break;
 
                 // Reading file status and aborting the transmission are the same to the timer and the Operation
@@ -260,7 +260,7 @@ namespace RemoteModel.Core
                     _timeoutTimer.Stop();
                     // Each segment request and the cancel request get 300 s, replacing the 15 s
                     // started before the send.
-                    _timeoutTimer.Start(300000);
+                    _timeoutTimer.Start(Timeouts.ReadFileResponse);
                     break;
 
                 default:
@@ -572,7 +572,7 @@ namespace RemoteModel.Core
             _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateFileSegmentPoll(_commandDevice.Address, _currentFileID, _currentFileSegment));
             // The 15 s covers the send, and HandleMessageSent replaces it with the 300 s wait for
             // the reply.
-            _timeoutTimer.Start(15000);
+            _timeoutTimer.Start(ResponseTimeout);
         }
 
         /// <summary>
@@ -584,7 +584,7 @@ namespace RemoteModel.Core
             DebugTrace.WriteLine(DebugTrace.TraceType.Information, this.ToString(), "CancelTransmisionFile", "Requesting Cancel of transmission... ");
             // The cancel request is a segment poll whose segment ID is CancelTransmissionId.
             _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateFileSegmentPoll(_commandDevice.Address, _currentFileID, CancelTransmissionId));
-            _timeoutTimer.Start(15000);
+            _timeoutTimer.Start(ResponseTimeout);
         }
 
         /// <summary>

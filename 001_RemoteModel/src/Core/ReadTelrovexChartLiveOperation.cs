@@ -64,7 +64,7 @@ namespace RemoteModel.Core
         {
             // This 15 s only covers the send; HandleMessageSent replaces it once the send is
             // confirmed.
-            _timeoutTimer.Start(15000);
+            _timeoutTimer.Start(ResponseTimeout);
             _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateHistogramPoll(_commandDevice.Address, false));
         }
 
@@ -79,9 +79,9 @@ namespace RemoteModel.Core
                 _timeoutTimer.Stop();
                 // The histogram reply gets 25 s, the GetFunction reply 15 s.
                 if (_chartLiveState == ChartLiveState.WaitingHistogram)
-                    _timeoutTimer.Start(25000);
+                    _timeoutTimer.Start(Timeouts.ReadHistogramResponse);
                 else
-                    _timeoutTimer.Start(15000);
+                    _timeoutTimer.Start(Timeouts.ReadConfigurationResponse);
                 return;
             }
             DebugTrace.WriteLine(DebugTrace.TraceType.Error, ToString(), "HandleMessageSent", "Unexpected message sent in Chart Live operation.");
@@ -147,7 +147,7 @@ namespace RemoteModel.Core
                                 _chartLiveState = ChartLiveState.WaitingGetFunction;
                                 // The state is already WaitingGetFunction, so HandleMessageSent
                                 // swaps this timer for the 15 s reply timeout.
-                                _timeoutTimer.Start(15000);
+                                _timeoutTimer.Start(ResponseTimeout);
                                 _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateTelrovexGetFunctionPoll(_commandDevice.Address, FuncID.DetectorFlowParameters, FuncID.LastDetectorCialibrationTime));
 
                                 break;

@@ -42,7 +42,7 @@ namespace RemoteModel.Core
             _counter = 0;
             _commandState = CommandState.SendingCommand;
             _chartState = ASChartState.ReadingChart;
-            _timeoutTimer.Start(20000);
+            _timeoutTimer.Start(Timeouts.ReadChartRecordResponse);
             _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateTelrovexChartRecordPoll(_commandDevice.Address));
         }
 
@@ -55,10 +55,10 @@ namespace RemoteModel.Core
                 case ASChartState.ReadingChart:
                     // A chart record reply gets 20 s and a settings reply 15 s; in any other state
                     // the timer stays stopped.
-                    _timeoutTimer.Start(20000);
+                    _timeoutTimer.Start(Timeouts.ReadChartRecordResponse);
                     break;
                 case ASChartState.ReadingSettings:
-                    _timeoutTimer.Start(15000);
+                    _timeoutTimer.Start(Timeouts.ReadConfigurationResponse);
                     break;
             }
             
@@ -121,7 +121,7 @@ namespace RemoteModel.Core
                                     // reset at the end of the method, and the retry's reply would
                                     // otherwise be dropped.
                                     _blocking = false;
-                                    _timeoutTimer.Start(20000);
+                                    _timeoutTimer.Start(Timeouts.ReadChartRecordResponse);
                                     _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateTelrovexChartRecordPoll(_commandDevice.Address));
                                     return;
                                 }
@@ -132,7 +132,7 @@ namespace RemoteModel.Core
                             {
                                 //hssd2 need to get the DFP 181 function too 
                                 _blocking = false;
-                                _timeoutTimer.Start(15000);
+                                _timeoutTimer.Start(ResponseTimeout);
                                 _chartState = ASChartState.ReadingSettings;
                                 _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateTelrovexGetFunctionPoll(_commandDevice.Address, FuncID.DetectorFlowParameters, FuncID.LastDetectorCialibrationTime));
                                 return;

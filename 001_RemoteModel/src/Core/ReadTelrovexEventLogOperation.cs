@@ -36,7 +36,7 @@ namespace RemoteModel.Core
         {
             _counter = 0;
             _commandState = CommandState.SendingCommand;
-            _timeoutTimer.Start(20000);
+            _timeoutTimer.Start(Timeouts.ReadEventLogResponse);
             _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateTelrovexEventLogPoll(_commandDevice.Address, null));
         }
 
@@ -45,7 +45,7 @@ namespace RemoteModel.Core
             _commandState = CommandState.WaitingForResponse;
             _timeoutTimer.Stop();
             // The first poll and every retry get the same 20 s reply timeout.
-            _timeoutTimer.Start(20000);
+            _timeoutTimer.Start(Timeouts.ReadEventLogResponse);
         }
 
         public override void HandleTimeoutExpired()
@@ -78,7 +78,7 @@ namespace RemoteModel.Core
                     {
                         _commandState = CommandState.SendingCommand;
                         _blocking = false;
-                        _timeoutTimer.Start(20000);
+                        _timeoutTimer.Start(Timeouts.ReadEventLogResponse);
                         _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateTelrovexEventLogPoll(_commandDevice.Address, null));
                         return;
                     }
