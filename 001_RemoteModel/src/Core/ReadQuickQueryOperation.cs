@@ -57,7 +57,7 @@ namespace RemoteModel.Core
         public override void Start()
         {
             // Wait 5s for the response.
-            _timeoutTimer.Start(5000);
+            _timeoutTimer.Start(Timeouts.ReadQuickQueryResponse);
 
             // V3 is compatible with PCI2.2
             if ((DeviceType)_comManager.DisplayType == DeviceType.SMARTsense_Monitor)
@@ -88,7 +88,7 @@ namespace RemoteModel.Core
                 _timeoutTimer.Stop();
                 // The timer resets to 5 s after every send. This includes the V3 follow-up, which
                 // set 15 s before sending.
-                _timeoutTimer.Start(5000);
+                _timeoutTimer.Start(Timeouts.ReadQuickQueryResponse);
             }
             else
             {
@@ -143,7 +143,7 @@ namespace RemoteModel.Core
                     // On a V3 timeout, V2 is tried once with a fresh 5 s timer. A timeout during
                     // V2 ends the operation.
                     _timeoutTimer.Stop();
-                    _timeoutTimer.Start(5000);
+                    _timeoutTimer.Start(Timeouts.ReadQuickQueryResponse);
 
                     _queryState = ScanState.QueryingV2;
                     _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateQueryV2Poll(_commandAddress));
@@ -199,7 +199,7 @@ namespace RemoteModel.Core
                             _queryState = ScanState.QueryingV3;
                             // The 15 s covers the send, and HandleMessageSent then shortens it to
                             // 5 s.
-                            _timeoutTimer.Start(15000);
+                            _timeoutTimer.Start(ResponseTimeout);
                             _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateQueryV3Poll(_commandAddress));
                         }
                         break;

@@ -75,17 +75,17 @@ namespace RemoteModel.Core
                 case ConnectionState.ReadingAccessCode:
                     _commandState = CommandState.WaitingForResponse;
                     _timeoutTimer.Stop(); // Stop previous timeout-expiration                    
-                    _timeoutTimer.Start(15000);
+                    _timeoutTimer.Start(ResponseTimeout);
                     break;
                 case ConnectionState.ReadingClusterMap:
                     _commandState = CommandState.WaitingForResponse;
                     _timeoutTimer.Stop(); // Stop previous timeout-expiration                    
-                    _timeoutTimer.Start(10000);
+                    _timeoutTimer.Start(Timeouts.ReadNetworkMap);
                     break;
                 case ConnectionState.QueryingCluster:
                     _commandState = CommandState.WaitingForResponse;
                     _timeoutTimer.Stop(); // Stop previous timeout-expiration                    
-                    _timeoutTimer.Start(5000);
+                    _timeoutTimer.Start(Timeouts.ReadQueryResponse);
                     break;
                 default:
                     DebugTrace.WriteLine(DebugTrace.TraceType.Error, this.ToString(), "HandleMessageSent", "Unexpected message sent in reading multisense chart recording operation.");
@@ -117,7 +117,7 @@ namespace RemoteModel.Core
                         _timeoutTimer.Start();
                         _commandState = CommandState.SendingCommand;
                         _connState = ConnectionState.QueryingCluster;
-                        _timeoutTimer.Start(15000);
+                        _timeoutTimer.Start(ResponseTimeout);
                         _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateQueryV3Poll(_commandAddress));
                         // The address is removed after its poll is sent, so the list holds only
                         // devices not yet polled.
@@ -180,7 +180,7 @@ namespace RemoteModel.Core
                                 // Password is valid
                                 _connState = ConnectionState.ReadingClusterMap;
                                 // It is expected that the device responses in its timeout
-                                _timeoutTimer.Start(15000);
+                                _timeoutTimer.Start(ResponseTimeout);
                                 _timeoutTimer.Start();
                                 _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateReadNetworkMapsPoll(_display.Address));
                             }
@@ -216,7 +216,7 @@ namespace RemoteModel.Core
                                 _connState = ConnectionState.QueryingCluster;
                                 _commandAddress = _display.Address;
                                 // It is expected that the device responses in its timeout
-                                _timeoutTimer.Start(15000);
+                                _timeoutTimer.Start(ResponseTimeout);
                                 _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateQueryV3Poll(_display.Address));
                             }
                             else
@@ -260,7 +260,7 @@ namespace RemoteModel.Core
                             _commandState = CommandState.SendingCommand;
                             _connState = ConnectionState.QueryingCluster;
                             // It is expected that the device responses in its timeout
-                            _timeoutTimer.Start(15000);
+                            _timeoutTimer.Start(ResponseTimeout);
                             _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateQueryV3Poll(_commandAddress));
                             _clusterAddress.RemoveAt(0);
                         }
