@@ -439,7 +439,7 @@ namespace RemoteModel.Core
             // ClosingSession uses the count to decide whether to Apply.
             _changedId.Clear();
             // Multisense steps allow 15 s per message, against 3 s for Telrovex.
-            _timeoutTimer.Start(15000);
+            _timeoutTimer.Start(ResponseTimeout);
             _commandState = CommandState.SendingCommand;
             _writeSettingsState = SettingsState.EstablishingSession;
             _commandDevice = _repository.GetDevice(_devicesAddressList[_currentIndexAddress]);
@@ -485,7 +485,7 @@ namespace RemoteModel.Core
                 case SettingsState.WritingSettings:
                     _commandState = CommandState.WaitingForResponse;
                     _timeoutTimer.Stop();
-                    _timeoutTimer.Start(15000);
+                    _timeoutTimer.Start(ResponseTimeout);
                     break;
 
                 // Apply has no reply handler either. Once it is sent, the thread blocks for 2 s
@@ -510,7 +510,7 @@ namespace RemoteModel.Core
                     {
                         _commandState = CommandState.SendingCommand;
                         _writeSettingsState = SettingsState.Querying;
-                        _timeoutTimer.Start(15000);
+                        _timeoutTimer.Start(ResponseTimeout);
                         Thread.Sleep(200);
                         _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateQueryV3Poll(_commandDevice.Address));
                     }
@@ -533,7 +533,7 @@ namespace RemoteModel.Core
                     if (_changedId.Count > 0)
                     {
                         _commandState = CommandState.SendingCommand;
-                        _timeoutTimer.Start(15000);
+                        _timeoutTimer.Start(ResponseTimeout);
                         _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateConfigurationSessionPoll(_commandDevice.Address, ConfigurationSessionOperation.Apply));
                         _writeSettingsState = SettingsState.ApplyingChanges;
                     }
@@ -551,7 +551,7 @@ namespace RemoteModel.Core
                 case SettingsState.Querying:
                     _commandState = CommandState.WaitingForResponse;
                     _timeoutTimer.Stop();
-                    _timeoutTimer.Start(15000);
+                    _timeoutTimer.Start(ResponseTimeout);
                     break;
             }
         }
@@ -568,7 +568,7 @@ namespace RemoteModel.Core
                 case SettingsState.WritingSettings:
                     _commandState = CommandState.WaitingForResponse;
                     _timeoutTimer.Stop();
-                    _timeoutTimer.Start(15000);
+                    _timeoutTimer.Start(ResponseTimeout);
                     break;
 
                 case SettingsState.ApplyingChanges:
@@ -589,7 +589,7 @@ namespace RemoteModel.Core
                     {
                         _commandState = CommandState.SendingCommand;
                         _writeSettingsState = SettingsState.Querying;
-                        _timeoutTimer.Start(15000);
+                        _timeoutTimer.Start(ResponseTimeout);
                         Thread.Sleep(200);
                         _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateQueryV3Poll(_commandDevice.Address));
                     }
@@ -609,7 +609,7 @@ namespace RemoteModel.Core
                     if (_changedId.Count > 0)
                     {
                         _commandState = CommandState.SendingCommand;
-                        _timeoutTimer.Start(15000);
+                        _timeoutTimer.Start(ResponseTimeout);
                         _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateConfigurationSessionPoll(_commandDevice.Address, ConfigurationSessionOperation.Apply));
                         _writeSettingsState = SettingsState.ApplyingChanges;
                     }
@@ -627,7 +627,7 @@ namespace RemoteModel.Core
                 case SettingsState.Querying:
                     _commandState = CommandState.WaitingForResponse;
                     _timeoutTimer.Stop();
-                    _timeoutTimer.Start(15000);
+                    _timeoutTimer.Start(ResponseTimeout);
                     break;
             }
         }
@@ -644,7 +644,7 @@ namespace RemoteModel.Core
                 case SettingsState.WritingSettings:
                     _commandState = CommandState.WaitingForResponse;
                     _timeoutTimer.Stop();
-                    _timeoutTimer.Start(15000);
+                    _timeoutTimer.Start(ResponseTimeout);
                     break;
 
                 case SettingsState.ApplyingChanges:
@@ -715,7 +715,7 @@ namespace RemoteModel.Core
                     {
                         _commandState = CommandState.SendingCommand;
                         _writeSettingsState = SettingsState.Querying;
-                        _timeoutTimer.Start(15000);
+                        _timeoutTimer.Start(ResponseTimeout);
                         Thread.Sleep(200);
                         _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateQueryV3Poll(_commandDevice.Address));
                     }
@@ -735,7 +735,7 @@ namespace RemoteModel.Core
                     if (_changedId.Count > 0)
                     {
                         _commandState = CommandState.SendingCommand;
-                        _timeoutTimer.Start(15000);
+                        _timeoutTimer.Start(ResponseTimeout);
                         _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateConfigurationSessionPoll(_commandDevice.Address, ConfigurationSessionOperation.Apply));
                         _writeSettingsState = SettingsState.ApplyingChanges;
                     }
@@ -805,7 +805,7 @@ namespace RemoteModel.Core
                         // Once the session is open, the device's settings are read.
                         _commandState = CommandState.SendingCommand;
                         _writeSettingsState = SettingsState.ReadingSettings;
-                        _timeoutTimer.Start(15000);
+                        _timeoutTimer.Start(ResponseTimeout);
                         _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateMultisenseProgrammableFunctionPoll(_commandDevice.Address, ProgrammableParameters.ALL_PARAMETERS));
                         break;
 
@@ -836,7 +836,7 @@ namespace RemoteModel.Core
                         }
                         _commandState = CommandState.SendingCommand;
                         _writeSettingsState = SettingsState.WritingSettings;
-                        _timeoutTimer.Start(15000);
+                        _timeoutTimer.Start(ResponseTimeout);
                         _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateMultisensePutFunctionPoll(_commandDevice.Address, (byte)(_changedId[_indexId]), _newSenseNETSettings, _commandDevice.Settings.DevInfo.DeviceType));
                         break;
 
@@ -879,7 +879,7 @@ namespace RemoteModel.Core
                         if (_indexId < _changedId.Count)
                         {
                             _commandState = CommandState.SendingCommand;
-                            _timeoutTimer.Start(15000);
+                            _timeoutTimer.Start(ResponseTimeout);
                             _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateMultisensePutFunctionPoll(_commandDevice.Address, (byte)(_changedId[_indexId]), _newSenseNETSettings, _commandDevice.Settings.DevInfo.DeviceType));
                         }
                         else
@@ -960,7 +960,7 @@ namespace RemoteModel.Core
                     if (_indexId < _changedId.Count)
                     {
                         _commandState = CommandState.SendingCommand;
-                        _timeoutTimer.Start(15000);
+                        _timeoutTimer.Start(ResponseTimeout);
                         _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateMultisensePutFunctionPoll(_commandDevice.Address, (byte)(_changedId[_indexId]), _newSenseNETSettings, _commandDevice.Settings.DevInfo.DeviceType));
                     }
                     else
@@ -1032,7 +1032,7 @@ namespace RemoteModel.Core
         {
             _writeSettingsState = SettingsState.ClosingSession;
             _commandState = CommandState.SendingCommand;
-            _timeoutTimer.Start(15000);
+            _timeoutTimer.Start(ResponseTimeout);
             _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateConfigurationSessionPoll(_commandDevice.Address, ConfigurationSessionOperation.Close));
         }
 

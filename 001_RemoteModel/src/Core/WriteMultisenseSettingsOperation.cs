@@ -66,7 +66,7 @@ namespace RemoteModel.Core
         {
             // Settings are converted and compared only after the device confirms the session is
             // open.
-            _timeoutTimer.Start(15000);
+            _timeoutTimer.Start(ResponseTimeout);
             _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateConfigurationSessionPoll(_commandDevice.Address, ConfigurationSessionOperation.Open));
         }
 
@@ -82,7 +82,7 @@ namespace RemoteModel.Core
                     case SettingsState.WritingSettings:
                         _commandState = CommandState.WaitingForResponse;
                         _timeoutTimer.Stop();
-                        _timeoutTimer.Start(15000);
+                        _timeoutTimer.Start(ResponseTimeout);
                         break;
                     case SettingsState.ReadingSettings:
                     case SettingsState.ReadingTime:
@@ -164,7 +164,7 @@ namespace RemoteModel.Core
                         {
                             _commandState = CommandState.SendingCommand;
                             _settingsState = SettingsState.Querying;
-                            _timeoutTimer.Start(15000);
+                            _timeoutTimer.Start(ResponseTimeout);
                             Thread.Sleep(200);
                             // No case handles Querying when this message is sent. The state stays
                             // SendingCommand until the reply arrives or the 15 s timer expires.
@@ -193,7 +193,7 @@ namespace RemoteModel.Core
                         {
                             _commandState = CommandState.SendingCommand;
                             _settingsState = SettingsState.WritingTime;
-                            _timeoutTimer.Start(15000);
+                            _timeoutTimer.Start(ResponseTimeout);
                             // The date/time is set after the session closes and before apply. This
                             // poll takes no device address.
                             _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateSetDateTimePoll(_newSenseNETSettings.DevTime));
@@ -203,7 +203,7 @@ namespace RemoteModel.Core
                             if (_changedId.Count > 0 )
                             {
                                 _commandState = CommandState.SendingCommand;
-                                _timeoutTimer.Start(15000);
+                                _timeoutTimer.Start(ResponseTimeout);
                                 _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateConfigurationSessionPoll(_commandDevice.Address, ConfigurationSessionOperation.Apply));
                                 _settingsState = SettingsState.ApplyingChanges;
                             }
@@ -224,7 +224,7 @@ namespace RemoteModel.Core
                         if (_changedId.Count > 0)
                         {
                             _commandState = CommandState.SendingCommand;
-                            _timeoutTimer.Start(15000);
+                            _timeoutTimer.Start(ResponseTimeout);
                             _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateConfigurationSessionPoll(_commandDevice.Address, ConfigurationSessionOperation.Apply));
                             _settingsState = SettingsState.ApplyingChanges;
                         }
@@ -265,12 +265,12 @@ namespace RemoteModel.Core
                             if (_indexId < _changedId.Count)
                             {
                                 _commandState = CommandState.SendingCommand;
-                                _timeoutTimer.Start(15000);
+                                _timeoutTimer.Start(ResponseTimeout);
                                 _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateMultisensePutFunctionPoll(_commandDevice.Address, (byte)_changedId[_indexId], _newSenseNETSettings, _commandDevice.Settings.DevInfo.DeviceType));
                             }
                             else
                             {
-                                _timeoutTimer.Start(15000);
+                                _timeoutTimer.Start(ResponseTimeout);
                                 _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateConfigurationSessionPoll(_commandDevice.Address, ConfigurationSessionOperation.Close));
                                 _settingsState = SettingsState.ClosingSession;
                                 _commandState = CommandState.SendingCommand;
@@ -349,12 +349,12 @@ namespace RemoteModel.Core
                                     _indexId = 0;
                                     _commandState = CommandState.SendingCommand;
                                     _settingsState = SettingsState.WritingSettings;
-                                    _timeoutTimer.Start(15000);
+                                    _timeoutTimer.Start(ResponseTimeout);
                                     _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateMultisensePutFunctionPoll(_commandDevice.Address, (byte)_changedId[_indexId], _newSenseNETSettings, _commandDevice.Settings.DevInfo.DeviceType));
                                 }
                                 else
                                 {
-                                    _timeoutTimer.Start(15000);
+                                    _timeoutTimer.Start(ResponseTimeout);
                                     _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateConfigurationSessionPoll(_commandDevice.Address, ConfigurationSessionOperation.Close));
                                     _settingsState = SettingsState.ClosingSession;
                                     _commandState = CommandState.SendingCommand;
@@ -373,12 +373,12 @@ namespace RemoteModel.Core
                             if (_indexId < _changedId.Count)
                             {
                                 _commandState = CommandState.SendingCommand;
-                                _timeoutTimer.Start(15000);
+                                _timeoutTimer.Start(ResponseTimeout);
                                 _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateMultisensePutFunctionPoll(_commandDevice.Address, (byte)_changedId[_indexId], _newSenseNETSettings, _commandDevice.Settings.DevInfo.DeviceType));
                             }
                             else
                             {
-                                _timeoutTimer.Start(15000);
+                                _timeoutTimer.Start(ResponseTimeout);
                                 _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateConfigurationSessionPoll(_commandDevice.Address, ConfigurationSessionOperation.Close));
                                 _settingsState = SettingsState.ClosingSession;
                                 _commandState = CommandState.SendingCommand;

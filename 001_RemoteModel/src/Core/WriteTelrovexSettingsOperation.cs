@@ -55,7 +55,7 @@ namespace RemoteModel.Core
         {
             // This 15 s timer covers sending the put poll. A timeout while sending finishes with
             // TimeoutRemoteModelException.
-            _timeoutTimer.Start(15000);
+            _timeoutTimer.Start(ResponseTimeout);
             _oldSenseNETSettings = ModelToSenseNETProtocolConverter.ConvertTelrovexSettings(_oldSettings);
             _newSenseNETSettings = ModelToSenseNETProtocolConverter.ConvertTelrovexSettings(_newSettings);
 
@@ -135,7 +135,7 @@ namespace RemoteModel.Core
                         {
                             _commandState = CommandState.SendingCommand;
                             _settingsState = TelrovexSettingsState.Querying;
-                            _timeoutTimer.Start(15000);
+                            _timeoutTimer.Start(ResponseTimeout);
                             System.Threading.Thread.Sleep(200);
                             _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateQueryV2Poll(_commandDevice.Address));
                         }
@@ -151,7 +151,7 @@ namespace RemoteModel.Core
                     case TelrovexSettingsState.Querying:
                         _commandState = CommandState.WaitingForResponse;
                         _timeoutTimer.Stop();
-                        _timeoutTimer.Start(5000);
+                        _timeoutTimer.Start(Timeouts.ReadQueryResponse);
                         break;
                 }
             }
