@@ -23,7 +23,7 @@ namespace RemoteModel.Core
             // Cleared on every start so a repeated reset sends the device reset first again.
             IsTelrovexCMGlobalReset = false;
             _commandState = CommandState.SendingCommand;
-            _timeoutTimer.Start(15000);
+            _timeoutTimer.Start(ResponseTimeout);
             _comManager.SendSenseNETMessage(_commandSent = SenseNETMessageEncoding.CreateResetPoll(_commandAddress));
         }
 
@@ -40,7 +40,7 @@ namespace RemoteModel.Core
                     IsTelrovexCMGlobalReset = true;
                     // Each send gets its own 15000 ms window, so a Telrovex reset can take up to
                     // 30 s.
-                    _timeoutTimer.Start(15000);
+                    _timeoutTimer.Start(ResponseTimeout);
                      _comManager.SendSenseNETMessage(_commandSent = SenseNETMessageEncoding.CreateCommandModuleResetPoll());
                 }
                 else
@@ -62,7 +62,7 @@ namespace RemoteModel.Core
                 // Leaving SendingCommand means a late acknowledgement is only logged and cannot
                 // finish the operation twice.
                 _commandState = CommandState.Idle;
-                DebugTrace.WriteLine(DebugTrace.TraceType.Error, ToString(), "HandleTimeoutExpired", "Timeout expired while waiting Reset message ACK. [Timeout: " + 15000 + " ms]");
+                DebugTrace.WriteLine(DebugTrace.TraceType.Error, ToString(), "HandleTimeoutExpired", "Timeout expired while waiting Reset message ACK. [Timeout: " + ResponseTimeout + " ms]");
                 OnOperationFinished(Operation, new TimeoutRemoteModelException());
             }
             else

@@ -40,7 +40,7 @@ namespace RemoteModel.Core
         {
             // Each poll gets its own 15 s window, so a long upgrade never times out while the
             // device keeps answering InProgress.
-            _timeoutTimer.Start(15000);
+            _timeoutTimer.Start(ResponseTimeout);
             _upgradeState = FileUpgradeState.Starting;
             // Only this first poll passes true. Follow-up polls in HandleMessageReceived pass
             // false.
@@ -126,7 +126,7 @@ namespace RemoteModel.Core
                                     // so a value of 40 becomes 40 %.
                                     CalculateReceptionProgressPercentage((int)_progress, 100);
                                     DebugTrace.WriteLine(DebugTrace.TraceType.Information, ToString(), " HandleMessageReceived ", " Upgrade file in progress " + _progress);
-                                    _timeoutTimer.Start(15000);
+                                    _timeoutTimer.Start(ResponseTimeout);
                                     // Starting and Upgrading are handled alike, so staying in
                                     // Starting keeps later replies on this path.
                                     _upgradeState = FileUpgradeState.Starting;

@@ -45,7 +45,7 @@ namespace RemoteModel.Core
 
         public override void Start()
         {
-            _timeoutTimer.Start(15000);
+            _timeoutTimer.Start(ResponseTimeout);
             _fileState = FileWriteState.WritingSegments;
             // The whole file is read in the constructor, so its length and segment count are
             // already known when the header segment is built.
@@ -68,7 +68,7 @@ namespace RemoteModel.Core
                 // Once the command has been sent, the 15 s send window is replaced by a 300 s wait
                 // for the device's reply. Stopping first keeps the shorter timer from firing.
                 _timeoutTimer.Stop();
-                _timeoutTimer.Start(300000);
+                _timeoutTimer.Start(Timeouts.WriteFileResponse);
                 return;
             }
 
@@ -150,7 +150,7 @@ namespace RemoteModel.Core
                                 _fileState = FileWriteState.FileProcessing;
                                 DebugTrace.WriteLine(DebugTrace.TraceType.Information, ToString(), nameof(HandleMessageReceived), "Starting the request to process the sent file.");
                                 _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateWaitFileProcessedPoll(_commandDevice.Address, _currentFileID));
-                                _timeoutTimer.Start(15000);
+                                _timeoutTimer.Start(ResponseTimeout);
                             }
                         }
                         else
@@ -256,7 +256,7 @@ namespace RemoteModel.Core
             
             DebugTrace.WriteLine(DebugTrace.TraceType.Information, ToString(), nameof(WriteNextFileSegment), "Writing segment " + _currentSegmentID);
             _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateWriteFileSegmentNPoll(_commandDevice.Address, _currentFileID, _currentSegmentID, bytesToWrite));
-            _timeoutTimer.Start(15000);
+            _timeoutTimer.Start(ResponseTimeout);
         }
 
         private void CancelTransmisionFile()
@@ -266,7 +266,7 @@ namespace RemoteModel.Core
             _commandState = CommandState.SendingCommand;
             DebugTrace.WriteLine(DebugTrace.TraceType.Information, ToString(), nameof(CancelTransmisionFile), "Requesting Cancel of transmission... ");
             _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateWriteFileCancelTxPoll(_commandDevice.Address, _currentFileID));
-            _timeoutTimer.Start(15000);
+            _timeoutTimer.Start(ResponseTimeout);
         }
 
         private void GetFileContent(string filePath)
