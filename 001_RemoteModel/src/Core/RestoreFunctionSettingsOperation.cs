@@ -492,7 +492,7 @@ namespace RemoteModel.Core
                 // and the device step continues from here.
                 case SettingsState.ApplyingChanges:
                     _timeoutTimer.Stop();
-                    Thread.Sleep(2000);
+                    Thread.Sleep(Timeouts.ApplyingChanges);
 
                     // A changed prompt option is read back with QueryV3, so the repository's
                     // DevInfo for this device is replaced by the device's reply.
@@ -573,7 +573,7 @@ namespace RemoteModel.Core
 
                 case SettingsState.ApplyingChanges:
                     _timeoutTimer.Stop();
-                    Thread.Sleep(2000);
+                    Thread.Sleep(Timeouts.ApplyingChanges);
 
                     bool needVerification = false;
                     foreach (int i in _changedId)
@@ -649,7 +649,7 @@ namespace RemoteModel.Core
 
                 case SettingsState.ApplyingChanges:
                     _timeoutTimer.Stop();
-                    Thread.Sleep(2000);
+                    Thread.Sleep(Timeouts.ApplyingChanges);
 
                     // A changed TCP/IP parameter that was written without failure ends the whole
                     // operation here. It reports the new address and port taken from the restored

@@ -91,7 +91,7 @@ namespace RemoteModel.Core
                     // sent. The 2 s sleep blocks the calling thread.
                     case SettingsState.ApplyingChanges:
                         _timeoutTimer.Stop();
-                        System.Threading.Thread.Sleep(2000);
+                        System.Threading.Thread.Sleep(Timeouts.ApplyingChanges);
 
                         // A TCP/IP change takes precedence and returns here. No QueryV3 follows,
                         // even if FR1 also changed.
