@@ -43,7 +43,7 @@ namespace RemoteModel.Core
         {
             // The poll has 1 s to be sent. HandleMessageSent then restarts the timer with another
             // 1 s for the reply.
-            _timeoutTimer.Start(1000);
+            _timeoutTimer.Start(Timeouts.ReadingShortPoll);
             _statusState = StatusState.ReadingShortResponse;
             _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateShortPoll(_commandDevice.Address));
         }
@@ -54,7 +54,7 @@ namespace RemoteModel.Core
             {
                 _commandState = CommandState.WaitingForResponse;
                 _timeoutTimer.Stop();
-                _timeoutTimer.Start(1000);
+                _timeoutTimer.Start(Timeouts.ReadingShortPoll);
             }
             else
             {
@@ -180,13 +180,13 @@ namespace RemoteModel.Core
         {
             if (SenseNETProtocol.IsValidMsg(message) && SenseNETProtocol.IsExpectedMsg(Command.GetStatus, _commandDevice.Address, message))
             {
-                var dstatstus = SenseNETMessageDecoding.DecodeStatusResponse(message);
-                if (dstatstus == null)
+                var snDeviceStatus = SenseNETMessageDecoding.DecodeStatusResponse(message);
+                if (snDeviceStatus == null)
                 {
                     return false;
                 }
 
-                SenseNETProtocolToModelConverter.ConvertStatus(dstatstus, ref this._status);
+                SenseNETProtocolToModelConverter.ConvertStatus(snDeviceStatus, ref this._status);
                 (_repository.GetDevice(_commandDevice.Address) as MultisenseDetector).DevStatus = _status;
                 return true;
             }

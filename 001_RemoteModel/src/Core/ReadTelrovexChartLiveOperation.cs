@@ -20,7 +20,7 @@ namespace RemoteModel.Core
     {
         private ChartLiveState _chartLiveState;
         private RemoteModel.Model.TelrovexChartRecord _chartRepository;
-        private Histogram _modelStatus;
+        private Histogram _modelHistogram;
 
         /// <summary>
         /// When isFirstSample is true the device gets a new, empty chart; otherwise the sample is
@@ -39,18 +39,18 @@ namespace RemoteModel.Core
             if (isFirstSample)
             {
 
-                List<DateTime> lst = new List<DateTime>();
+                List<DateTime> timeStamps = new List<DateTime>();
                 // An HSSD2 chart has four flow lines; other detectors have a single flow line.
                 if (_commandDevice is Hssd2Detector)
                 {
-                    _chartRepository = new HSSD2ChartRecord(new ChartLine(ChartLineType.DetectorLevel, new List<double>(), lst), new ChartLine(ChartLineType.Fire1, new List<double>(), lst),
-                                                                            new ChartLine(ChartLineType.Flow1, new List<double>(), lst), new ChartLine(ChartLineType.Flow2, new List<double>(), lst),
-                                                                            new ChartLine(ChartLineType.Flow3, new List<double>(), lst), new ChartLine(ChartLineType.Flow4, new List<double>(), lst));//empty line
+                    _chartRepository = new HSSD2ChartRecord(new ChartLine(ChartLineType.DetectorLevel, new List<double>(), timeStamps), new ChartLine(ChartLineType.Fire1, new List<double>(), timeStamps),
+                                                                            new ChartLine(ChartLineType.Flow1, new List<double>(), timeStamps), new ChartLine(ChartLineType.Flow2, new List<double>(), timeStamps),
+                                                                            new ChartLine(ChartLineType.Flow3, new List<double>(), timeStamps), new ChartLine(ChartLineType.Flow4, new List<double>(), timeStamps));//empty line
                 }
                 else
                 {
-                    _chartRepository = new RemoteModel.Model.TelrovexChartRecord(new ChartLine(ChartLineType.DetectorLevel, new List<double>(), lst), new ChartLine(ChartLineType.Fire1, new List<double>(), lst),
-                                                                new ChartLine(ChartLineType.Flow1, new List<double>(), lst));//empty line
+                    _chartRepository = new RemoteModel.Model.TelrovexChartRecord(new ChartLine(ChartLineType.DetectorLevel, new List<double>(), timeStamps), new ChartLine(ChartLineType.Fire1, new List<double>(), timeStamps),
+                                                                new ChartLine(ChartLineType.Flow1, new List<double>(), timeStamps));//empty line
                 }
                 // The device is cast to TelrovexDetector here, so a first sample needs an
                 // TelrovexDetector device or this throws InvalidCastException.
@@ -64,7 +64,7 @@ namespace RemoteModel.Core
         {
             // This 15 s only covers the send; HandleMessageSent replaces it once the send is
             // confirmed.
-            _timeoutTimer.Start(15000);
+            _timeoutTimer.Start(ResponseTimeout);
             _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateHistogramPoll(_commandDevice.Address, false));
         }
 
@@ -79,9 +79,9 @@ namespace RemoteModel.Core
                 _timeoutTimer.Stop();
                 // The histogram reply gets 25 s, the GetFunction reply 15 s.
                 if (_chartLiveState == ChartLiveState.WaitingHistogram)
-                    _timeoutTimer.Start(25000);
+                    _timeoutTimer.Start(Timeouts.ReadHistogramResponse);
                 else
-                    _timeoutTimer.Start(15000);
+                    _timeoutTimer.Start(Timeouts.ReadConfigurationResponse);
                 return;
             }
             DebugTrace.WriteLine(DebugTrace.TraceType.Error, ToString(), "HandleMessageSent", "Unexpected message sent in Chart Live operation.");
@@ -147,7 +147,7 @@ namespace RemoteModel.Core
                                 _chartLiveState = ChartLiveState.WaitingGetFunction;
                                 // The state is already WaitingGetFunction, so HandleMessageSent
                                 // swaps this timer for the 15 s reply timeout.
-                                _timeoutTimer.Start(15000);
+                                _timeoutTimer.Start(ResponseTimeout);
                                 _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateTelrovexGetFunctionPoll(_commandDevice.Address, FuncID.DetectorFlowParameters, FuncID.LastDetectorCialibrationTime));
 
                                 break;
@@ -188,7 +188,7 @@ namespace RemoteModel.Core
                 DeviceHistogram histogram = SenseNETMessageDecoding.DecodeHistogramResponse(message, false);
                 // The converted histogram is held until the GetFunction reply arrives, where its
                 // level and fire values are paired with the flow.
-                _modelStatus = SenseNETProtocolToModelConverter.ConvertHistogram(histogram);
+                _modelHistogram = SenseNETProtocolToModelConverter.ConvertHistogram(histogram);
                 return true;
             }
             return false; //Reading Telrovex Chart Live failed - operation failed
@@ -202,7 +202,7 @@ namespace RemoteModel.Core
                 // The chart is read back from the device because, for a sample after the first,
                 // the field is still unset at this point.
                 _chartRepository = (RemoteModel.Model.TelrovexChartRecord)((Detector)_commandDevice).Chart;
-                AddNewSample(_chartRepository, _modelStatus, settings);
+                AddNewSample(_chartRepository, _modelHistogram, settings);
                 // The chart is also stored on the repository's copy of the device. If the address
                 // is not in the repository, the reply still counts as success and the sample stays
                 // only on the polled device.

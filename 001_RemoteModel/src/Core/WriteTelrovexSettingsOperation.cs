@@ -55,7 +55,7 @@ namespace RemoteModel.Core
         {
             // This 15 s timer covers sending the put poll. A timeout while sending finishes with
             // TimeoutRemoteModelException.
-            _timeoutTimer.Start(15000);
+            _timeoutTimer.Start(ResponseTimeout);
             _oldSenseNETSettings = ModelToSenseNETProtocolConverter.ConvertTelrovexSettings(_oldSettings);
             _newSenseNETSettings = ModelToSenseNETProtocolConverter.ConvertTelrovexSettings(_newSettings);
 
@@ -135,7 +135,7 @@ namespace RemoteModel.Core
                         {
                             _commandState = CommandState.SendingCommand;
                             _settingsState = TelrovexSettingsState.Querying;
-                            _timeoutTimer.Start(15000);
+                            _timeoutTimer.Start(ResponseTimeout);
                             System.Threading.Thread.Sleep(200);
                             _comManager.SendSenseNETMessage(SenseNETMessageEncoding.CreateQueryV2Poll(_commandDevice.Address));
                         }
@@ -151,7 +151,7 @@ namespace RemoteModel.Core
                     case TelrovexSettingsState.Querying:
                         _commandState = CommandState.WaitingForResponse;
                         _timeoutTimer.Stop();
-                        _timeoutTimer.Start(5000);
+                        _timeoutTimer.Start(Timeouts.ReadQueryResponse);
                         break;
                 }
             }
@@ -224,7 +224,7 @@ namespace RemoteModel.Core
 
         private bool CanProcessQueryResponse(byte[] message)
         {
-            bool decodeError = false;
+            bool isMultisense = false;
             if (SenseNETProtocol.IsValidMsg(message))
             {
                 // With device address 0, any QueryV2 reply is accepted by message type alone.
@@ -232,10 +232,10 @@ namespace RemoteModel.Core
                 if ((_commandDevice.Address == 0 && SenseNETDecodingTools.DecodeMessageType(message) == Command.QueryV2) || SenseNETProtocol.IsExpectedMsg(Command.QueryV2, _commandDevice.Address, message))
                 {
                     Device tmpDevice = null;
-                    tmpDevice = SenseNETProtocolToModelConverter.CreateNewDevice(SenseNETMessageDecoding.DecodeQueryResponse(message), _commandDevice.Address, out decodeError);
-                    // On a decode error the repository DevInfo is left unchanged, but the method
-                    // still returns true.
-                    if (!decodeError)
+                    tmpDevice = SenseNETProtocolToModelConverter.CreateNewDevice(SenseNETMessageDecoding.DecodeQueryResponse(message), _commandDevice.Address, out isMultisense);
+                    // For a Multisense reply no device is built: the repository DevInfo is left
+                    // unchanged, but the method still returns true.
+                    if (!isMultisense)
                     {
                         _repository.GetDevice(_commandDevice.Address).Settings.DevInfo = tmpDevice.Settings.DevInfo;
                     }
