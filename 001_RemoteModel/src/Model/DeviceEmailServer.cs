@@ -43,14 +43,14 @@ namespace RemoteModel.Model
             get { return _ipServer.ToString(); }
             set
             {
-                string[] b = value.Split('.');
-                byte[] i = new byte[4];
-                for (int o = 0; o < 4; o++)
-                    i[o] = byte.Parse(b[o]);
+                string[] parts = value.Split('.');
+                byte[] ipBytes = new byte[4];
+                for (int i = 0; i < 4; i++)
+                    ipBytes[i] = byte.Parse(parts[i]);
 
                 // The setter writes the field directly, so no change notification is raised for
                 // IpServer.
-                _ipServer = new IPAddress(i);
+                _ipServer = new IPAddress(ipBytes);
             }
         }
 
