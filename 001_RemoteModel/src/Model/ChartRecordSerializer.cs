@@ -110,14 +110,14 @@ namespace RemoteModel.Model
                     int adjustMin = binReader.ReadByte();
                     int adjustSec = binReader.ReadByte();
 
-                    DateTime newestSampleDataTime;
+                    DateTime newestSampleDateTime;
                     try
                     {
-                        newestSampleDataTime = new DateTime(adjustYear, adjustMonth, adjustDay, adjustHour, adjustMin, adjustSec);
+                        newestSampleDateTime = new DateTime(adjustYear, adjustMonth, adjustDay, adjustHour, adjustMin, adjustSec);
                     }
                     catch (ArgumentOutOfRangeException exception)
                     {
-                        newestSampleDataTime = DateTime.Now;
+                        newestSampleDateTime = DateTime.Now;
                         DebugTrace.WriteLine(DebugTrace.TraceType.Exception,
                                              "RemoteModel.Model.ChartRecordSerializer", "DeserializePreviousChart",
                                              "Telrovex Chart Record incorrect DateTime received. A default Newest Sample DateTime has been assigned. (DateTime.Now). Exception thrown: " +
@@ -156,19 +156,19 @@ namespace RemoteModel.Model
                     switch (sampleType)
                     {
                         case SenseNET.TelrovexChartRecord.SampleType.Fast:
-                            chart = new SenseNET.TelrovexChartRecord(iNumberOfSamples, newestSampleDataTime, chartRate)
+                            chart = new SenseNET.TelrovexChartRecord(iNumberOfSamples, newestSampleDateTime, chartRate)
                             {
                                 Fire1 = listFire1Level
                             };
                             break;
                         case SenseNET.TelrovexChartRecord.SampleType.FullSecond:
-                            chart = new SenseNET.TelrovexChartRecord(iNumberOfSamples, newestSampleDataTime, chartRate)
+                            chart = new SenseNET.TelrovexChartRecord(iNumberOfSamples, newestSampleDateTime, chartRate)
                             {
                                 Flow = listFlow1Level
                             };
                             break;
                         case SenseNET.TelrovexChartRecord.SampleType.HalfSecond:
-                            chart = new SenseNET.HSSD2ChartRecord(iNumberOfSamples, newestSampleDataTime, chartRate)
+                            chart = new SenseNET.HSSD2ChartRecord(iNumberOfSamples, newestSampleDateTime, chartRate)
                             {
                                 Flow = listFlow1Level,
                                 Flow2 = listFlow2Level,
@@ -186,7 +186,7 @@ namespace RemoteModel.Model
                     {
                         Chart =
                         {
-                            NewestSample = newestSampleDataTime,
+                            NewestSample = newestSampleDateTime,
                             NumberOfSamples = iNumberOfSamples,
                             ChartRate = chartRate
                         },
