@@ -68,7 +68,7 @@ namespace RemoteModel.Model
                     binReader.ReadBytes(4);
                     string sFirmwareVersion = string.Join(".", binReader.ReadBytes(2));
                     int iNumberOfSamples = binReader.ReadInt32();
-                    Int16 data2 = (binReader.ReadInt16());
+                    Int16 chartFormat = (binReader.ReadInt16());
                     // The stored value is one below the address used here; a stored 4 gives
                     // address 5.
                     int iDeviceAddress = (binReader.ReadInt16()) + 1;
@@ -77,7 +77,7 @@ namespace RemoteModel.Model
                     // The second header field selects the half-second layout. For that layout the
                     // stored count is divided by four, so 400 becomes 100. Otherwise a chart rate
                     // above 6 selects fast samples.
-                    if (data2 == 0x0084)
+                    if (chartFormat == 0x0084)
                     {
                         sampleType = SenseNET.TelrovexChartRecord.SampleType.HalfSecond;
                         iNumberOfSamples /= 4;
