@@ -94,10 +94,10 @@ namespace RemoteModel.Model
                 currentIndexToRead++;
                 var funcID = (FuncID)GetByteFromFile(byteInput, ref currentIndexToRead);
                 currentIndexToRead++;
-                address = GetByteFromFile(byteInput, ref currentIndexToRead);
+                var value = GetByteFromFile(byteInput, ref currentIndexToRead);
                 currentIndexToRead++;
                 currentIndexToRead++;
-                settings.Add(funcID, address);
+                settings.Add(funcID, value);
             }
             // The last device's settings are closed after the loop.
             if (settings.Count != 0)
