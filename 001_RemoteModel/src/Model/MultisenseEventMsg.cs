@@ -33,10 +33,10 @@ namespace RemoteModel.Model
             _eventType = eventType;
         }
 
-        public MultisenseEventMsg(SenseNET.MultisenseEventMsg eLog)
-            : base(eLog.Address, eLog.Aux1, eLog.Aux2, eLog.Aux3, eLog.EventDateTime)
+        public MultisenseEventMsg(SenseNET.MultisenseEventMsg eventMsg)
+            : base(eventMsg.Address, eventMsg.Aux1, eventMsg.Aux2, eventMsg.Aux3, eventMsg.EventDateTime)
         {
-            _eventType = eLog.MsgType;
+            _eventType = eventMsg.MsgType;
         }
 
         /// <summary>
