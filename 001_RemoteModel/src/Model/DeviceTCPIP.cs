@@ -144,7 +144,7 @@ namespace RemoteModel.Model
 
         public object Clone()
         {
-            var d = new DeviceTCPIP
+            var copy = new DeviceTCPIP
             {
                 MACAddress = MACAddress,
                 TCPPort = TCPPort
@@ -152,34 +152,34 @@ namespace RemoteModel.Model
 
             if (IpAddress == null)
             {
-                d.IpAddress = null;
+                copy.IpAddress = null;
             }
             else
             {
                 // Rebuilt from its bytes so that the clone does not share an IPAddress instance
                 // with the source.
-                d.IpAddress = new IPAddress(IpAddress.GetAddressBytes());
+                copy.IpAddress = new IPAddress(IpAddress.GetAddressBytes());
             }
 
             if (NetMask == null)
             {
-                d.NetMask = null;
+                copy.NetMask = null;
             }
             else
             {
-                d.NetMask = new IPAddress(NetMask.GetAddressBytes());
+                copy.NetMask = new IPAddress(NetMask.GetAddressBytes());
             }
 
             if (Gateway == null)
             {
-                d.Gateway = null;
+                copy.Gateway = null;
             }
             else
             {
-                d.Gateway = new IPAddress(Gateway.GetAddressBytes());
+                copy.Gateway = new IPAddress(Gateway.GetAddressBytes());
             }
 
-            return d;
+            return copy;
         }
 
         public bool Equals(DeviceTCPIP other)
