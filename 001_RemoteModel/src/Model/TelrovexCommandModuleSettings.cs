@@ -79,7 +79,7 @@ namespace RemoteModel.Model
             // The initializer runs after the constructor, so its fresh defaults are replaced by
             // copies. Every part must be non-null here, and the casts to the Telrovex types fail
             // if a part holds another type.
-            TelrovexCommandModuleSettings set = new TelrovexCommandModuleSettings()
+            return new TelrovexCommandModuleSettings()
             {
                 DevInfo       = (DeviceInfoTelrovex)this.DevInfo.Clone(),
                 DevActions    = (DeviceActionsTelrovex)this.DevActions.Clone(),
@@ -91,8 +91,6 @@ namespace RemoteModel.Model
                 DevFrontPanel = (DeviceFrontPanel)this.DevFrontPanel.Clone(),
                 DevBusSetup   = (DeviceBusSetup)this.DevBusSetup.Clone(),
             };
-
-            return set;
         }
 
         public bool Equals(TelrovexCommandModuleSettings other)
