@@ -82,7 +82,7 @@ namespace RemoteModel.Model
             Seconds = 0;
             Minutes = 0;
             Hours = 0;
-            Date = new DateTime(2015, 1, 1);
+            Date = MinDate;
         }
         #endregion
 
