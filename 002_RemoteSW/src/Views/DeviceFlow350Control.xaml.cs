@@ -69,7 +69,7 @@ namespace RemoteSW.Views
 
             if (findTextBox != null)
             {
-                UpClick(findTextBox, 1, MaxSpeed);
+                UpClick(findTextBox, MinSpeed, MaxSpeed);
             }
         }
         private void AspiratorSpeed_Click_Down(object sender, RoutedEventArgs e)
@@ -79,7 +79,7 @@ namespace RemoteSW.Views
 
             if (findTextBox != null)
             {
-                DownClick(findTextBox, 1, MaxSpeed);
+                DownClick(findTextBox, MinSpeed, MaxSpeed);
             }
         }
 
