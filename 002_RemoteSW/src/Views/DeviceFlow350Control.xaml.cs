@@ -254,7 +254,7 @@ namespace RemoteSW.Views
             return value;
         }
         // 버튼과 같은 Grid에 있는 textbox
-        private TextBox SearchSpinnerTextBox(RepeatButton button, bool last=false)
+        private TextBox SearchSpinnerTextBox(RepeatButton button, bool first=false)
         {
             TextBox findTextBox = null;
             // The button must sit directly in a Grid. Any other parent throws on the cast, and a
@@ -263,9 +263,9 @@ namespace RemoteSW.Views
             {
                 if (child is TextBox)
                 {
-                    // With last true, the first TextBox in child order is returned. Otherwise the
+                    // With first true, the first TextBox in child order is returned. Otherwise the
                     // loop keeps overwriting, so the last one is returned.
-                    if (last)
+                    if (first)
                     {
                         return (child as TextBox);
                     }
