@@ -283,26 +283,26 @@ namespace RemoteSW.Views
         // 위쪽 버튼 누를때
         private void UpClick(TextBox currentTextBox, int minValue, int maxValue)
         {
-            int currentSpeed = maxValue;
+            int currentValue = maxValue;
             // Empty or non-numeric text parses as 0, so Up yields 1 before clamping. An empty
             // month therefore becomes 1.
-            int.TryParse(currentTextBox.Text, out currentSpeed);
+            int.TryParse(currentTextBox.Text, out currentValue);
 
             // A typed value outside the range snaps to the nearest bound. Fault delay 300 becomes
             // 240 here, not 301.
-            int resultValue = CheckValueInRange(++currentSpeed, minValue, maxValue);
+            int resultValue = CheckValueInRange(++currentValue, minValue, maxValue);
 
             currentTextBox.Text = resultValue.ToString();
         }
         // 아래쪽 버튼 누를때
         private void DownClick(TextBox currentTextBox, int minValue, int maxValue)
         {
-            int currentSpeed = minValue;
+            int currentValue = minValue;
             // Empty or non-numeric text parses as 0, so Down yields -1, which clamps to the
             // minimum. An empty speed therefore becomes 1.
-            int.TryParse(currentTextBox.Text, out currentSpeed);
+            int.TryParse(currentTextBox.Text, out currentValue);
 
-            int resultValue = CheckValueInRange(--currentSpeed, minValue, maxValue);
+            int resultValue = CheckValueInRange(--currentValue, minValue, maxValue);
 
             currentTextBox.Text = resultValue.ToString();
         }
