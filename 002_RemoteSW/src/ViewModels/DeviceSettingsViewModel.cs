@@ -1454,7 +1454,7 @@ namespace RemoteSW.ViewModels
                     }
                     else
                     {
-                        var invalidAccess = true;
+                        var accessGranted = true;
                         if (_currentDevice is TelrovexCommandModule || _currentDevice is TelrovexDetector)
                         {
                             if (_core.ConnectionInfo.DeviceConnection == DeviceConnection.Telrovex
@@ -1465,12 +1465,12 @@ namespace RemoteSW.ViewModels
                                 // When the check failed, a password prompt is already on its way,
                                 // and the editable copy is made in UserRequestResponse once a
                                 // password comes back.
-                                invalidAccess = !CheckTelrovexPassword();
+                                accessGranted = !CheckTelrovexPassword();
                             }
                         }
                         // The editable copy is made only here, after the read completes. Until
                         // then every tab getter returns null.
-                        if (invalidAccess)
+                        if (accessGranted)
                         {
                             _modifiedSettings = (DeviceSettings)_currentDevice.Settings.Clone();
                             UpdateTabsContent();
