@@ -2098,14 +2098,14 @@ namespace RemoteSW.ViewModels
             // The edits are committed to the device before serializing, so they stay on the device
             // even if the write then fails.
             _currentDevice.Settings = _modifiedSettings;
-            var targets = new List<DeviceSettings>();
+            var deviceSettings = new List<DeviceSettings>();
             var devs = new List<Device>();
             foreach (var item in _repository.OfflineDeviceCollection)
             {
-                targets.Add(item.Settings);
+                deviceSettings.Add(item.Settings);
                 devs.Add(item);
             }
-            var serializableSettings = new SerializableDeviceSettings(targets, devs);
+            var serializableSettings = new SerializableDeviceSettings(deviceSettings, devs);
 
 
             try
