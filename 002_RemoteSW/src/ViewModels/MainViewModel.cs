@@ -163,8 +163,8 @@ namespace RemoteSW.ViewModels
         private bool CheckUpgradeCompatibilityVersion()
         {
             // The list holds one supported version.
-            List<RemoteSW.Models.Version> list = new List<RemoteSW.Models.Version>();
-            list.Add(new Models.Version((byte)1, (byte)1, (byte)13));
+            List<RemoteSW.Models.Version> supportedVersions = new List<RemoteSW.Models.Version>();
+            supportedVersions.Add(new Models.Version((byte)1, (byte)1, (byte)13));
             if (_repository.DeviceCollection.Count > 0)
             {
                 // Only the first MultisenseDisplay in the repository decides the result. With no
@@ -174,7 +174,7 @@ namespace RemoteSW.ViewModels
                     if (device is MultisenseDisplay)
                     {
                         string version = device.Settings.DevInfo.FwVersion;
-                        return RemoteSW.Models.SupportedVersions.IsCurrentVersionSupported(list, new RemoteSW.Models.Version(version));
+                        return RemoteSW.Models.SupportedVersions.IsCurrentVersionSupported(supportedVersions, new RemoteSW.Models.Version(version));
                     }
                 }
             }
