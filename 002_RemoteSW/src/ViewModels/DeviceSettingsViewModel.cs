@@ -1562,7 +1562,7 @@ namespace RemoteSW.ViewModels
         /// </summary>
         private ObservableCollection<string> CreateDevicesListAndSelectDevice(ObservableCollection<Device> deviceCollection)
         {
-            var list = new ObservableCollection<string>();
+            var devicesList = new ObservableCollection<string>();
             _devicesIndexes = new Dictionary<int, int>();
             // With no current device the list and the map stay empty, so nothing is selected.
             if (_repository != null && _currentDevice != null)
@@ -1571,7 +1571,7 @@ namespace RemoteSW.ViewModels
 
                 foreach (var device in deviceCollection)
                 {
-                    list.Add(_translator["COMMON_DEVICE"] + " " + device.Address.ToString("000"));
+                    devicesList.Add(_translator["COMMON_DEVICE"] + " " + device.Address.ToString("000"));
                     _devicesIndexes.Add(device.Address, i);
                     i++;
                 }
@@ -1579,7 +1579,7 @@ namespace RemoteSW.ViewModels
                 // already non-null, so SetDevice runs inside this call.
                 SelectedDevice = _devicesIndexes[_currentDevice.Address];
             }
-            return list;
+            return devicesList;
         }
 
         private void UpdateView()
