@@ -572,7 +572,7 @@ namespace RemoteSW.ViewModels
             {
                 // The BMS tab needs a Multisense display of type ModuLaserCMD on protocol 350 or
                 // 351.
-                return ((_currentDevice is MultisenseDisplay) && ((MultisenseDisplay)_currentDevice).Settings.DevInfo.DeviceType == DeviceType.ModuLaserCMD && (SenseNETProtocol.SenseNETProtocolVersion == SenseNETVersion.Version350 || SenseNETProtocol.SenseNETProtocolVersion == SenseNETVersion.Version351));
+                return ((_currentDevice is MultisenseDisplay) && _currentDevice.Settings.DevInfo.DeviceType == DeviceType.ModuLaserCMD && (SenseNETProtocol.SenseNETProtocolVersion == SenseNETVersion.Version350 || SenseNETProtocol.SenseNETProtocolVersion == SenseNETVersion.Version351));
             }
         }
 

@@ -164,7 +164,7 @@ namespace RemoteSW.ViewModels
         {
             // The list holds one supported version.
             List<RemoteSW.Models.Version> supportedVersions = new List<RemoteSW.Models.Version>();
-            supportedVersions.Add(new Models.Version((byte)1, (byte)1, (byte)13));
+            supportedVersions.Add(new Models.Version(1, 1, 13));
             if (_repository.DeviceCollection.Count > 0)
             {
                 // Only the first MultisenseDisplay in the repository decides the result. With no
