@@ -1774,8 +1774,7 @@ namespace RemoteSW.ViewModels
                             {
                                 if (result == true)
                                 {
-                                    var fileName = saveFileDialog.FileName;
-                                    SaveDeviceSettingsFile(fileName);
+                                    SaveDeviceSettingsFile(saveFileDialog.FileName);
                                 }
                             }
                             catch (NullReferenceException)
