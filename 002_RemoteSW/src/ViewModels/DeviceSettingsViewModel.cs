@@ -572,7 +572,7 @@ namespace RemoteSW.ViewModels
             {
                 // The BMS tab needs a Multisense display of type ModuLaserCMD on protocol 350 or
                 // 351.
-                return ((_currentDevice is MultisenseDisplay) && ((MultisenseDisplay)_currentDevice).Settings.DevInfo.DeviceType == DeviceType.ModuLaserCMD && (SenseNETProtocol.SenseNETProtocolVersion == SenseNETVersion.Version350 || SenseNETProtocol.SenseNETProtocolVersion == SenseNETVersion.Version351));
+                return ((_currentDevice is MultisenseDisplay) && _currentDevice.Settings.DevInfo.DeviceType == DeviceType.ModuLaserCMD && (SenseNETProtocol.SenseNETProtocolVersion == SenseNETVersion.Version350 || SenseNETProtocol.SenseNETProtocolVersion == SenseNETVersion.Version351));
             }
         }
 
@@ -1454,7 +1454,7 @@ namespace RemoteSW.ViewModels
                     }
                     else
                     {
-                        var invalidAccess = true;
+                        var accessGranted = true;
                         if (_currentDevice is TelrovexCommandModule || _currentDevice is TelrovexDetector)
                         {
                             if (_core.ConnectionInfo.DeviceConnection == DeviceConnection.Telrovex
@@ -1465,12 +1465,12 @@ namespace RemoteSW.ViewModels
                                 // When the check failed, a password prompt is already on its way,
                                 // and the editable copy is made in UserRequestResponse once a
                                 // password comes back.
-                                invalidAccess = !CheckTelrovexPassword();
+                                accessGranted = !CheckTelrovexPassword();
                             }
                         }
                         // The editable copy is made only here, after the read completes. Until
                         // then every tab getter returns null.
-                        if (invalidAccess)
+                        if (accessGranted)
                         {
                             _modifiedSettings = (DeviceSettings)_currentDevice.Settings.Clone();
                             UpdateTabsContent();
@@ -1562,7 +1562,7 @@ namespace RemoteSW.ViewModels
         /// </summary>
         private ObservableCollection<string> CreateDevicesListAndSelectDevice(ObservableCollection<Device> deviceCollection)
         {
-            var list = new ObservableCollection<string>();
+            var devicesList = new ObservableCollection<string>();
             _devicesIndexes = new Dictionary<int, int>();
             // With no current device the list and the map stay empty, so nothing is selected.
             if (_repository != null && _currentDevice != null)
@@ -1571,7 +1571,7 @@ namespace RemoteSW.ViewModels
 
                 foreach (var device in deviceCollection)
                 {
-                    list.Add(_translator["COMMON_DEVICE"] + " " + device.Address.ToString("000"));
+                    devicesList.Add(_translator["COMMON_DEVICE"] + " " + device.Address.ToString("000"));
                     _devicesIndexes.Add(device.Address, i);
                     i++;
                 }
@@ -1579,7 +1579,7 @@ namespace RemoteSW.ViewModels
                 // already non-null, so SetDevice runs inside this call.
                 SelectedDevice = _devicesIndexes[_currentDevice.Address];
             }
-            return list;
+            return devicesList;
         }
 
         private void UpdateView()
@@ -1774,8 +1774,7 @@ namespace RemoteSW.ViewModels
                             {
                                 if (result == true)
                                 {
-                                    var fileName = saveFileDialog.FileName;
-                                    SaveDeviceSettingsFile(fileName);
+                                    SaveDeviceSettingsFile(saveFileDialog.FileName);
                                 }
                             }
                             catch (NullReferenceException)
@@ -2098,14 +2097,14 @@ namespace RemoteSW.ViewModels
             // The edits are committed to the device before serializing, so they stay on the device
             // even if the write then fails.
             _currentDevice.Settings = _modifiedSettings;
-            var targets = new List<DeviceSettings>();
+            var deviceSettings = new List<DeviceSettings>();
             var devs = new List<Device>();
             foreach (var item in _repository.OfflineDeviceCollection)
             {
-                targets.Add(item.Settings);
+                deviceSettings.Add(item.Settings);
                 devs.Add(item);
             }
-            var serializableSettings = new SerializableDeviceSettings(targets, devs);
+            var serializableSettings = new SerializableDeviceSettings(deviceSettings, devs);
 
 
             try

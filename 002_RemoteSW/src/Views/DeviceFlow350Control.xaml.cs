@@ -69,7 +69,7 @@ namespace RemoteSW.Views
 
             if (findTextBox != null)
             {
-                UpClick(findTextBox, 1, MaxSpeed);
+                UpClick(findTextBox, MinSpeed, MaxSpeed);
             }
         }
         private void AspiratorSpeed_Click_Down(object sender, RoutedEventArgs e)
@@ -79,7 +79,7 @@ namespace RemoteSW.Views
 
             if (findTextBox != null)
             {
-                DownClick(findTextBox, 1, MaxSpeed);
+                DownClick(findTextBox, MinSpeed, MaxSpeed);
             }
         }
 
@@ -254,7 +254,7 @@ namespace RemoteSW.Views
             return value;
         }
         // 버튼과 같은 Grid에 있는 textbox
-        private TextBox SearchSpinnerTextBox(RepeatButton button, bool last=false)
+        private TextBox SearchSpinnerTextBox(RepeatButton button, bool first=false)
         {
             TextBox findTextBox = null;
             // The button must sit directly in a Grid. Any other parent throws on the cast, and a
@@ -263,9 +263,9 @@ namespace RemoteSW.Views
             {
                 if (child is TextBox)
                 {
-                    // With last true, the first TextBox in child order is returned. Otherwise the
+                    // With first true, the first TextBox in child order is returned. Otherwise the
                     // loop keeps overwriting, so the last one is returned.
-                    if (last)
+                    if (first)
                     {
                         return (child as TextBox);
                     }
@@ -283,26 +283,26 @@ namespace RemoteSW.Views
         // 위쪽 버튼 누를때
         private void UpClick(TextBox currentTextBox, int minValue, int maxValue)
         {
-            int currentSpeed = maxValue;
+            int currentValue = maxValue;
             // Empty or non-numeric text parses as 0, so Up yields 1 before clamping. An empty
             // month therefore becomes 1.
-            int.TryParse(currentTextBox.Text, out currentSpeed);
+            int.TryParse(currentTextBox.Text, out currentValue);
 
             // A typed value outside the range snaps to the nearest bound. Fault delay 300 becomes
             // 240 here, not 301.
-            int resultValue = CheckValueInRange(++currentSpeed, minValue, maxValue);
+            int resultValue = CheckValueInRange(++currentValue, minValue, maxValue);
 
             currentTextBox.Text = resultValue.ToString();
         }
         // 아래쪽 버튼 누를때
         private void DownClick(TextBox currentTextBox, int minValue, int maxValue)
         {
-            int currentSpeed = minValue;
+            int currentValue = minValue;
             // Empty or non-numeric text parses as 0, so Down yields -1, which clamps to the
             // minimum. An empty speed therefore becomes 1.
-            int.TryParse(currentTextBox.Text, out currentSpeed);
+            int.TryParse(currentTextBox.Text, out currentValue);
 
-            int resultValue = CheckValueInRange(--currentSpeed, minValue, maxValue);
+            int resultValue = CheckValueInRange(--currentValue, minValue, maxValue);
 
             currentTextBox.Text = resultValue.ToString();
         }
